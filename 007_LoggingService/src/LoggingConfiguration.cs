@@ -1,0 +1,51 @@
+using System.Linq;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
+using log4net.Core;
+using log4net.Layout;
+using log4net.Repository.Hierarchy;
+using Optimizer.Infrastructure;
+
+namespace LoggingService
+{
+    internal static class LoggingConfiguration
+    {
+        private static readonly object MutexLock = new object();
+        private static bool configured;
+        private const string LogPattern = "%date{ABSOLUTE} [%thread] %logger{1} %-5p %m%n";
+        private const string LogPath = @"{vendor}\{product}\logs";
+
+        internal static void Configure()
+        {
+            lock (MutexLock)
+            {
+                if (configured)
+                {
+                    return;
+                }
+              
+                var h = (Hierarchy)LogManager.GetRepository();
+
+                var traceAppender = new TraceAppender();
+                var patternLayout = new PatternLayout() { ConversionPattern = LogPattern };
+                patternLayout.ActivateOptions();
+
+                traceAppender.Threshold = Level.Error;
+                traceAppender.Layout = patternLayout;
+                traceAppender.ActivateOptions();
+                h.Root.AddAppender(traceAppender);
+
+                h.Root.Level = Level.Info;
+                h.Configured = true;
+
+                configured = true;
+            }
+        }
+
+        internal static string GetLogFilename()
+        {
+            return ((Hierarchy)LogManager.GetRepository()).GetAppenders().Where(appender => appender is FileAppender).Select(appender => (appender as FileAppender).File).FirstOrDefault() ?? string.Empty;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace PrivacyProtectorModule.Models
+{
+    using MaterialDesignThemes.Wpf;
+
+    public class BrowserResultToggleItem
+    {
+        public PackIcon PackIcon { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PrivacyProtectorModule.Models.Settings
+{
+    internal class PrivacyProtectorSettings
+    {
+        public bool IsEnabled { get; set; }
+    }
+}

@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.Linq;
+using Optimizer.Infrastructure;
+using Optimizer.Infrastructure.Contracts.Services;
+using PrivacyProtectorModule.Views.Results.Cookies;
+using Prism.Events;
+using Prism.Regions;
+
+namespace PrivacyProtectorModule.ViewModels.Results.Cookies
+{
+    [Export(typeof(IEdgeCookieResultsViewModel))]
+    public class EdgeCookieResultsViewModel : CookieResultsViewModelBase, IEdgeCookieResultsViewModel
+    {
+        private readonly IScannerService scannerService;
+        private bool _resultsFound;
+
+        public bool ResultsFound
+        {
+            get => _resultsFound;
+            set
+            {
+                if (_resultsFound == value)
+                    return;
+                _resultsFound = value;
+                OnPropertyChanged(nameof(ResultsFound));
+            }
+        }
+
+        [ImportingConstructor]
+        public EdgeCookieResultsViewModel(IBrowserCookieResultsView view, IRegionManager regionManager, IEventAggregator eventAggregator,
+            IScannerService scannerService, ILoggingService loggingService, IApiService apiService) : base(view, regionManager, loggingService, apiService)
+        {
+            this.scannerService = scannerService;
+            PopulateCookieResults();
+
+        }
+
+        private void PopulateCookieResults()
+        {
+            CookieResults.Clear();
+            CookieResults.AddRange(scannerService.PrivacyProtectorScanResults.Where(x => x is BrowserCookieItem).Cast<BrowserCookieItem>().Where(x => x.Browser == BrowserType.Edge));
+            ResultsFound = CookieResults.Any();
+        }
+        
+        public override void OnNavigatedTo(NavigationContext navigationContext)
+        {
+            base.OnNavigatedTo(navigationContext);
+            PopulateCookieResults();
+        }
+    }
+}

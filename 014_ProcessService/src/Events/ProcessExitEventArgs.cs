@@ -1,0 +1,9 @@
+using System;
+
+namespace ProcessService.Events
+{
+    public class ProcessExitEventArgs : EventArgs
+    {
+        public int ExitCode;
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace ProcessService.Events
+{
+    public class ProcessTextEventArgs : EventArgs
+    {
+        public string Text;
+    }
+}

@@ -1,0 +1,40 @@
+/*
+ * Hosts the settings content in a WPF list box and keeps its view model as the data context. Every
+ * left mouse press on a list item goes to one handler that selects the third entry.
+ */
+using System.ComponentModel.Composition;
+using System.Windows.Controls;
+using System.Windows.Input;
+using SettingsModule.Common;
+using SettingsModule.ViewModels;
+
+namespace SettingsModule.Views
+{
+    [Export(typeof(ISettingsContentView))]
+    public partial class SettingsContentView : UserControl, ISettingsContentView
+    {
+        #region Implementation of IView
+
+        /// <summary>Gets or sets the view model.</summary>
+        /// <value>The view model.</value>
+        public Optimizer.Infrastructure.Contracts.IViewModel ViewModel
+        {
+            // As in the general view, any view model type other than SettingsContentViewModel
+            // makes this cast throw.
+            get { return (SettingsContentViewModel) DataContext; }
+            set { DataContext = value; }
+        }
+        #endregion
+        [ImportingConstructor]
+        public SettingsContentView()
+        {
+            InitializeComponent();         
+        }
+
+        private void EventSetter_OnHandler(object sender, MouseButtonEventArgs e)
+        {
+            // Index 2 is the third entry, chosen no matter which item was pressed.
+            ListBox.SelectedIndex = 2;
+        }
+    }
+}

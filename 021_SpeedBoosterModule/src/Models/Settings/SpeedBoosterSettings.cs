@@ -1,0 +1,6 @@
+namespace SpeedBoosterModule.Models.Settings
+{
+    public class SpeedBoosterSettings
+    {
+    }
+}

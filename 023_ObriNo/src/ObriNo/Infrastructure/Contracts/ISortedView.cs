@@ -1,0 +1,7 @@
+namespace ObriNo.Infrastructure.Contracts
+{
+    public interface ISortedView
+    {
+        int Index { get; }
+    }
+}

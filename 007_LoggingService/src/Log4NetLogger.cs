@@ -23,6 +23,7 @@ namespace LoggingService
         {
             if (list == null || list.Length <= 0)
             {
+                logger.Debug(message);
                 return;
             }
 

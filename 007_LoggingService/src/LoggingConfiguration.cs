@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using log4net;
 using log4net.Appender;
@@ -6,6 +8,7 @@ using log4net.Core;
 using log4net.Layout;
 using log4net.Repository.Hierarchy;
 using Optimizer.Infrastructure;
+using Optimizer.Infrastructure.Utilities;
 
 namespace LoggingService
 {
@@ -35,6 +38,19 @@ namespace LoggingService
                 traceAppender.Layout = patternLayout;
                 traceAppender.ActivateOptions();
                 h.Root.AddAppender(traceAppender);
+
+                // The log file: <LocalApplicationData>\<LogPath>\log.txt; MinimalLock lets the program and the updater share it.
+                var logFolder = LogPath.Replace("{vendor}", AssemblyHelpers.GetAssemblyCompanyName())
+                    .Replace("{product}", AssemblyHelpers.GetAssemblyProductName()).Replace('\\', Path.DirectorySeparatorChar);
+                var fileAppender = new FileAppender
+                {
+                    File = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), logFolder, "log.txt"),
+                    AppendToFile = true,
+                    LockingModel = new FileAppender.MinimalLock(),
+                    Layout = patternLayout
+                };
+                fileAppender.ActivateOptions();
+                h.Root.AddAppender(fileAppender);
 
                 h.Root.Level = Level.Info;
                 h.Configured = true;

@@ -64,7 +64,7 @@ namespace FileSystemService
 
                 loggingService.Debug("Deleting file using File.Delete method. path: {0}", path);
                 File.Delete(path);
-                return false;
+                return File.Exists(path) == false;
             }
             catch (IOException ex)
             {

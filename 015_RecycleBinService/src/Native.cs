@@ -17,7 +17,7 @@ namespace RecycleBinService
         internal enum RecycleFlag
         {
             SHERB_NOCONFIRMATION = 0x00000001,
-            SHERB_NOPROGRESSUI = 0x00000001,
+            SHERB_NOPROGRESSUI = 0x00000002,
             SHERB_NOSOUND = 0x00000004
         }
 

@@ -12,7 +12,6 @@ using System.Security.AccessControl;
 using Microsoft.Win32;
 using Optimizer.Infrastructure.Contracts.ScanResults;
 using Optimizer.Infrastructure.Contracts.Services;
-using ObriNo.Properties;
 
 namespace ObriNo.Business.Models
 {

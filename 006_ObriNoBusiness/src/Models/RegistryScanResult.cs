@@ -9,7 +9,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Microsoft.Win32;
 using Optimizer.Infrastructure.Contracts.ScanResults;
-using ObriNo.Properties;
 
 namespace ObriNo.Business.Models
 {

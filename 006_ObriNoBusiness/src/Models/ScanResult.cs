@@ -11,7 +11,6 @@ using System.Runtime.CompilerServices;
 using Microsoft.Win32;
 using Optimizer.Infrastructure.Contracts.ScanResults;
 using Optimizer.Infrastructure.Contracts.Services;
-using ObriNo.Properties;
 
 namespace ObriNo.Business.Models
 {

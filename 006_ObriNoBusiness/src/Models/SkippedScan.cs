@@ -2,7 +2,6 @@
  * Marks a scan that was skipped, and carries only the selection and cancellation flags.
  */
 using Optimizer.Infrastructure.Contracts.ScanResults;
-using ObriNo.Properties;
 
 namespace ObriNo.Business.Models
 {

@@ -4,7 +4,6 @@
  */
 using Optimizer.Infrastructure.Contracts.ScanResults;
 using Optimizer.Infrastructure.Contracts.Services;
-using ObriNo.Properties;
 using ObriNo.Business.Enums;
 
 namespace ObriNo.Business.Models

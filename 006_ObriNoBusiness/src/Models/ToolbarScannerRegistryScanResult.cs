@@ -5,7 +5,6 @@
  */
 using Optimizer.Infrastructure.Contracts.ScanResults;
 using Optimizer.Infrastructure.Contracts.Services;
-using ObriNo.Properties;
 using Microsoft.Win32;
 using ObriNo.Business.Enums;
 

@@ -1,0 +1,6 @@
+namespace Optimizer.Infrastructure.Contracts
+{
+    public interface IActivateDialogView : IView
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Optimizer.Infrastructure.Contracts
+{
+    /// <summary>
+    /// A view; its view model is its data context.
+    /// </summary>
+    public interface IView
+    {
+        IViewModel ViewModel { get; set; }
+    }
+}

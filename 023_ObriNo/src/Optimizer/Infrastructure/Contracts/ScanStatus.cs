@@ -1,0 +1,10 @@
+namespace Optimizer.Infrastructure.Contracts
+{
+    public enum ScanStatus
+    {
+        Running,
+        Completed,
+        Skipped,
+        Disabled
+    }
+}

@@ -1,0 +1,6 @@
+namespace Optimizer.Infrastructure.Contracts.Services
+{
+    public interface IBrowserScanSetupService
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Optimizer.Infrastructure.Contracts.Settings
+{
+    public interface IOptimizerSettings
+    {
+        bool IsEnabled { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Media;
+
+namespace Optimizer.Wpf
+{
+    public static class WpfHelpers
+    {
+        /// <summary>
+        /// Walks the visual tree below obj and yields every element of type T (without looking inside those).
+        /// </summary>
+        public static IEnumerable<T> FindVisualChildren<T>(this DependencyObject obj) where T : DependencyObject
+        {
+            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
+            {
+                var child = VisualTreeHelper.GetChild(obj, i);
+
+                if (child is T found)
+                {
+                    yield return found;
+                }
+                else if (child != null)
+                {
+                    foreach (var descendant in FindVisualChildren<T>(child))
+                    {
+                        yield return descendant;
+                    }
+                }
+            }
+        }
+    }
+}

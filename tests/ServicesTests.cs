@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Linq.Expressions;
+using log4net;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
+using ObriNo.Business;
+using ObriNo.Business.Models.Settings;
+using ObriNo.Business.Models.Tables;
+using Optimizer.Infrastructure;
+using Optimizer.Infrastructure.Contracts.ScanResults;
+using Optimizer.Infrastructure.Contracts.Services;
+using Prism.Events;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The basic services (004, 007, 008, 011, 014, 016, 019) composed by MEF as the program does.</summary>
+    public class ServicesTests
+    {
+        private readonly System.ComponentModel.Composition.Hosting.CompositionContainer container = Parts.Compose(
+            "LoggingService", "SettingsService", "ScannerService", "FileSystemService", "ProcessService",
+            "OperatingSystemInformationServic", "DataStorageService");
+
+        private T Get<T>() => container.GetExportedValue<T>();
+
+        [Fact]
+        public void SettingsAreDefaultsUntilSavedThenReadBack()
+        {
+            var settings = Get<ISettingsService>();
+            var defaults = settings.GetSettingsForType<SnackbarMessageSettings>();
+            Assert.Equal(JsonOf(settings.GetDefaultSettingsForType<SnackbarMessageSettings>()), JsonOf(defaults));
+
+            var saved = settings.GetSettingsForType<ObriNoSettings>();
+            saved.AutomaticUpdateEnabled = true;
+            saved.DataCollectionEnabled = false;
+            Assert.True(settings.SaveSettingsForType(saved));
+
+            var read = Get<ISettingsService>().GetSettingsForType<ObriNoSettings>();
+            Assert.True(read.AutomaticUpdateEnabled);
+            Assert.False(read.DataCollectionEnabled);
+        }
+
+        [Fact]
+        public void LoggerWritesThroughLog4NetIntoTheLogFileIncludingPlainDebugMessages()
+        {
+            var logging = Get<ILoggingService>();
+            var logFile = logging.GetOutputSinks().Single();
+            Assert.False(string.IsNullOrEmpty(logFile));
+
+            var logger = logging.CreateLogger<ServicesTests>();
+            var root = ((Hierarchy)LogManager.GetRepository()).Root;
+            var level = root.Level;
+            root.Level = Level.Debug;
+            try
+            {
+                logger.Info("info {0}", "formatted");
+                logger.Debug("debug without arguments");
+            }
+            finally
+            {
+                root.Level = level;
+            }
+
+            var text = ReadShared(logFile);
+            Assert.Contains("info formatted", text);
+            Assert.Contains("debug without arguments", text);
+        }
+
+        [Fact]
+        public void ProcessIsFoundAndClosed()
+        {
+            var processes = Get<IProcessService>();
+            using (var sleeper = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false }))
+            {
+                System.Threading.Thread.Sleep(500);
+                Assert.True(processes.ProcessExists("sleep"));
+                Assert.True(processes.CloseProcess("sleep"));
+                Assert.True(sleeper.WaitForExit(5000));
+                Assert.False(processes.ProcessExists("sleep"));
+                Assert.False(processes.CloseProcess("sleep"));
+            }
+        }
+
+        [Fact]
+        public void ScannerPublishesTheTotalAndStartsEveryNewScanEmptyWithFreshSettings()
+        {
+            var scanner = Get<IScannerService>();
+            var published = new List<int>();
+            Action<int> onCount = published.Add;
+            Get<IEventAggregator>().GetEvent<ObjectFoundCountIncrementEvent>().Subscribe(onCount);
+
+            scanner.TotalIssuesFound = 3;
+            scanner.SpeedBoosterScanResults.Add(new ObriNo.Business.Models.TempFileScanResult());
+            var settings = Get<ISettingsService>();
+            var changed = settings.GetSettingsForType<PrivacyProtectorSettings>();
+            changed.IsEnabled = !changed.IsEnabled;
+            settings.SaveSettingsForType(changed);
+
+            Get<IEventAggregator>().GetEvent<StartNewScanEvent>().Publish(true);
+
+            Assert.Equal(new[] { 3 }, published);
+            Assert.Equal(0, scanner.TotalIssuesFound);
+            Assert.Empty(scanner.SpeedBoosterScanResults);
+            Assert.Equal(changed.IsEnabled, ((PrivacyProtectorSettings)scanner.PrivacyProtectorSettings).IsEnabled);
+        }
+
+        [Fact]
+        public void MachineIdIsStableAcrossCallsAndInstances()
+        {
+            var id = Get<IOperatingEnvironmentService>().GetMachineId();
+            Assert.Matches("^[0-9A-F]{64}$", id);
+            Assert.Equal(id, Get<IOperatingEnvironmentService>().GetMachineId());
+            Assert.Equal(id, Parts.Compose("LoggingService", "OperatingSystemInformationServic")
+                .GetExportedValue<IOperatingEnvironmentService>().GetMachineId());
+        }
+
+        [Fact]
+        public void FilesAreWalkedRecursivelyHashedAndDeleted()
+        {
+            var files = Get<IFileSystemService>();
+            var root = Parts.TempFolder();
+            var nested = Directory.CreateDirectory(Path.Combine(root, "a", "b")).FullName;
+            var top = Path.Combine(root, "top.txt");
+            var deep = Path.Combine(nested, "deep.log");
+            File.WriteAllText(top, "abc");
+            File.WriteAllText(deep, "x");
+
+            Assert.Equal(new[] { deep, top }.OrderBy(p => p), files.GetFilesRecursive(root, null).OrderBy(p => p));
+            Assert.Equal(new[] { deep }, files.GetFilesRecursive(root, p => p.EndsWith(".log")));
+            Assert.Equal("BA7816BF8F01CFEA414140DE5DAE2223B00361A396177A9CB410FF61F20015AD", files.GetSha256HashAsString(top));
+
+            Assert.True(files.DeleteFile(top));
+            Assert.False(File.Exists(top));
+            Assert.Equal(new[] { deep }, files.GetFilesRecursive(root, null));
+        }
+
+        [Fact]
+        public void WhitelistEntriesAreStoredInSqliteAndReadBackBySection()
+        {
+            var storage = Get<ILocalDataStorageService>();
+            var section = "tests-" + Guid.NewGuid().ToString("N");
+            Assert.True(storage.Insert(new Whitelist { Section = section, Value = "example.com", Enabled = true }));
+            Assert.True(storage.Insert(new Whitelist { Section = section, Value = "example.org", Enabled = false }));
+
+            var again = Parts.Compose("LoggingService", "DataStorageService").GetExportedValue<ILocalDataStorageService>();
+            // The service reads the compared section as a constant, as a literal in the caller's code gives it.
+            var row = Expression.Parameter(typeof(Whitelist), "w");
+            var bySection = Expression.Lambda<Func<Whitelist, bool>>(
+                Expression.Equal(Expression.Property(row, "Section"), Expression.Constant(section)), row);
+            var found = again.FindMatchingEntities(bySection).ToList();
+            Assert.Equal(new[] { "example.com:True", "example.org:False" },
+                found.Select(w => w.Value + ":" + w.Enabled).OrderBy(s => s));
+            Assert.Contains(again.GetAll<Whitelist>(), w => w.Section == section && w.Value == "example.org");
+        }
+
+        [Fact]
+        public void CommandLineSwitchesAreParsedIntoOptimizerAppArguments()
+        {
+            var parsed = ApplicationArguments.Parse<OptimizerAppArguments>(new[]
+                { Environment.GetCommandLineArgs()[0], "-SkipKillingBrowsers", "optimizer://activate/KEY", "/purgesettings=true", "/PurgeLicense=false", "/Unknown" });
+
+            Assert.True(parsed.SkipKillingBrowsers);
+            Assert.True(parsed.PurgeSettings);
+            Assert.False(parsed.PurgeLicense);
+            Assert.False(parsed.PurgeUserdata);
+            Assert.Equal("optimizer://activate/KEY", parsed.UrlParameter);
+            Assert.Null(ApplicationArguments.Parse<OptimizerAppArguments>(new string[0]).UrlParameter);
+        }
+
+        private static string JsonOf(object o) => Newtonsoft.Json.JsonConvert.SerializeObject(o);
+
+        private static string ReadShared(string path)
+        {
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+    }
+}

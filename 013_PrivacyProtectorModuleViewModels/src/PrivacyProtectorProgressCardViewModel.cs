@@ -1011,6 +1011,11 @@ namespace PrivacyProtectorModule.ViewModels
                        { nameof(PrivacyProtectorModule), 99 }
                    });
             });
+            // A cancel branch in the task has already reported the end of the scan.
+            if (ScanCompleted)
+            {
+                return;
+            }
             eventAggregator.GetEvent<ScanProgressChangedEvent>()
                    .Publish(new Dictionary<string, int>
                    {

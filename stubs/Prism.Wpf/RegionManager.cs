@@ -11,9 +11,9 @@ using System.Windows.Markup;
 using Microsoft.Practices.ServiceLocation;
 using IRegionManager = PrismCore::Prism.Regions.IRegionManager;
 
-[assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Regions")]
+[assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Wpf.Regions")]
 
-namespace Prism.Regions
+namespace Prism.Wpf.Regions
 {
     public static class RegionManager
     {

@@ -688,7 +688,7 @@ namespace MainModule.ViewModels
                 firstNavigation = false;
             }
 
-            if (TotalObjectsFoundCount > 0)
+            else if (TotalObjectsFoundCount > 0)
             {
                 Title = "Computer Scan Results";
             }

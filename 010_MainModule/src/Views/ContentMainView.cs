@@ -23,5 +23,7 @@ namespace MainModule.Views
             get { return (ContentMainViewModel)this.DataContext; }
             set { this.DataContext = value; }
         }
+
+        public override string ToString() => this.GetType().FullName;
     }
 }

@@ -419,6 +419,12 @@ namespace PrivacyProtectorModule.ViewModels.Results
         {
             if (obj.Key != "PrivacyProtectorModule")
                 return;
+            // A cancelled scan reports from its worker thread; the views and regions belong to the UI thread.
+            if (!System.Windows.Application.Current.Dispatcher.CheckAccess())
+            {
+                System.Windows.Application.Current.Dispatcher.Invoke(() => ScanCompleted(obj));
+                return;
+            }
             if (!scannerService.PrivacyProtectorScanResults.Any())
                 return;
             if (scannerService.PrivacyProtectorScanResults

@@ -4,7 +4,6 @@
  */
 using Prism.Events;
 using Prism.Regions;
-using SettingsModule.Common;
 using SettingsModule.ViewModels;
 using System.ComponentModel.Composition;
 using System.Windows.Controls;
@@ -31,6 +30,8 @@ namespace SettingsModule.Views
             get { return (GeneralSettingsViewModel) DataContext;}
             set { DataContext = value; }
         }
+
+        public override string ToString() => GetType().FullName;
         #endregion
     }
 }

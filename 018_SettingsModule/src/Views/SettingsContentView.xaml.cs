@@ -5,7 +5,6 @@
 using System.ComponentModel.Composition;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SettingsModule.Common;
 using SettingsModule.ViewModels;
 
 namespace SettingsModule.Views
@@ -36,5 +35,12 @@ namespace SettingsModule.Views
             // Index 2 is the third entry, chosen no matter which item was pressed.
             ListBox.SelectedIndex = 2;
         }
+
+        private void ListBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as SettingsContentViewModel)?.SelectionChangedCommand?.Execute(ListBox.SelectedItem);
+        }
+
+        public override string ToString() => GetType().FullName;
     }
 }

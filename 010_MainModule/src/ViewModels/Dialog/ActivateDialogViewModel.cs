@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using MainModule.Views.Dialog;
 using Optimizer.Infrastructure;
+using IActivateDialogView = MainModule.Views.Dialog.IActivateDialogView;
 using Prism.Commands;
 using Prism.Events;
 using Optimizer.Infrastructure.Contracts;
@@ -225,6 +226,7 @@ namespace MainModule.ViewModels.Dialog
             apiService.EnqueueTelementryEvent(DateTime.UtcNow, 2u, 256u, "TryAgain", EventDataFlags.None);
             NotActivated = true;
             ActivationFailed = false;
+            ActivationLimitReached = false;
             ActivationButtonVisible = true;
             Title = "Enter Activation Code";
         }

@@ -9,6 +9,7 @@ using Prism.Events;
 namespace MainModule.ViewModels.Dialog
 {
     [Export(typeof(ICloseDialogViewModel))]
+    [PartCreationPolicy(CreationPolicy.NonShared)]
     public class CloseDialogViewModel : ViewModelBase, ICloseDialogViewModel
     {
         [ImportingConstructor]

@@ -31,6 +31,7 @@ namespace MainModule.ViewModels.Settings
         private readonly IMainSnackbarMessageQueue mainSnackbarMessageQueue;
         private readonly ISettingsService settingsService;
         private readonly IOperatingEnvironmentService operatingEnvironmentService;
+        private readonly IEventAggregator eventAggregator;
         private List<string> days;
         private string selectedDay;
         private double textOpacity;
@@ -165,6 +166,7 @@ namespace MainModule.ViewModels.Settings
             this.mainSnackbarMessageQueue = mainSnackbarMessageQueue;
             this.settingsService = settingsService;
             this.operatingEnvironmentService = operatingEnvironmentService;
+            this.eventAggregator = eventAggregator;
 
             ToggleScheduledTaskScanEnabledCommand = new DelegateCommand(ToggleScheduledTaskScanEnabled);
             RestoreDefaultSettingsCommand = new DelegateCommand(RestoreDefaultSettings);
@@ -207,6 +209,7 @@ namespace MainModule.ViewModels.Settings
             settingsService.SaveSettingsForType(settingsService.GetDefaultSettingsForType<SystemOptimizerSettings>());
             settingsService.SaveSettingsForType(settingsService.GetDefaultSettingsForType<ToolbarScannerSettings>());
             settingsService.SaveSettingsForType(settingsService.GetDefaultSettingsForType<ObriNoSettings>());
+            eventAggregator.GetEvent<RestoreDefaultSettingsEvent>().Publish();
 
             mainSnackbarMessageQueue.MessageQueue.Enqueue("Default settings have been restored", "OK", () => { });
         }

@@ -64,7 +64,7 @@ namespace MainModule.ViewModels.Settings
 
         private void ShowMainSettings()
         {
-            var views = regionManager.Regions["SettingsContentRegion"].Views.Where(view => view.ToString().Contains("MainModule"));
+            var views = regionManager.Regions["SettingsContentRegion"].Views.Where(view => view.ToString().Contains("MainModuleSettingsContent"));
 
             foreach (var view in views)
             {

@@ -24,5 +24,7 @@ namespace MainModule.Views.About
             get { return (AboutViewModel)this.DataContext; }
             set { this.DataContext = value; }
         }
+
+        public override string ToString() => this.GetType().FullName;
     }
 }

@@ -25,5 +25,7 @@ namespace MainModule.Views.Settings
             get { return (MainModuleRestoreSettingsViewModel)this.DataContext; }
             set { this.DataContext = value; }
         }
+
+        public override string ToString() => this.GetType().FullName;
     }
 }

@@ -23,5 +23,7 @@ namespace MainModule.Views.Settings
             get { return (MainModuleSettingsContentViewModel)this.DataContext; }
             set { this.DataContext = value; }
         }
+
+        public override string ToString() => this.GetType().FullName;
     }
 }

@@ -5,20 +5,25 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
     using PrivacyProtectorModule.Views.Results.Cache;
     using Optimizer.Infrastructure.Contracts;
     using Optimizer.Infrastructure.Contracts.Services;
-    using Optimizer.Infrastructure.Core;
     using Prism.Events;
     using Prism.Regions;
-    using Optimizer.Infrastructure.Wpf.Controls;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel.Composition;
     using System.Linq;
 
+    /// <summary>
+    /// ChromeCacheResultsViewModel class.
+    /// </summary>
     [Export(typeof(IChromeCacheResultsViewModel))]
     public class ChromeCacheResultsViewModel : CacheResultsViewModelBase, IChromeCacheResultsViewModel
     {
         private readonly IScannerService scannerService;
 
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ChromeCacheResultsViewModel"/> class.
+        /// </summary>
+        /// <param name="view">The <see cref="IBrowserCacheResultsView"/></param>
         [ImportingConstructor]
         public ChromeCacheResultsViewModel(IBrowserCacheResultsView view,
             IRegionManager regionManager, IEventAggregator eventAggregator,
@@ -30,8 +35,9 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
         }
 
 
-
-
+        /// <summary>
+        /// Populates the cache results.
+        /// </summary>
         private void PopulateCacheResults()
         {
             this.CacheResults = new List<BrowserCacheItemProxy>();
@@ -57,6 +63,10 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
 
         #region INavigationAware
 
+        /// <summary>
+        /// Called when the view is navigated to; repopulates the cache results.
+        /// </summary>
+        /// <param name="navigationContext"></param>
         public override void OnNavigatedTo(NavigationContext navigationContext)
         {
             base.OnNavigatedTo(navigationContext);

@@ -5,20 +5,24 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
     using PrivacyProtectorModule.Views.Results.Cache;
     using Optimizer.Infrastructure.Contracts;
     using Optimizer.Infrastructure.Contracts.Services;
-    using Optimizer.Infrastructure.Core;
     using Prism.Events;
     using Prism.Regions;
-    using Optimizer.Infrastructure.Wpf.Controls;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel.Composition;
     using System.Linq;
 
+    /// <summary>
+    /// FirefoxCacheResultsViewModel class.
+    /// </summary>
     [Export(typeof(IFirefoxCacheResultsViewModel))]
     public class FirefoxCacheResultsViewModel : CacheResultsViewModelBase, IFirefoxCacheResultsViewModel
     {
         private readonly IScannerService scannerService;
-
+        /// <summary>
+        /// Initializes a new instance of the <see cref="FirefoxCacheResultsViewModel"/> class.
+        /// </summary>
+        /// <param name="view">The <see cref="IBrowserCacheResultsView"/></param>
         [ImportingConstructor]
         public FirefoxCacheResultsViewModel(IBrowserCacheResultsView view,
             IRegionManager regionManager, IScannerService scannerService, IEventAggregator eventAggregator,
@@ -28,6 +32,10 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
             this.scannerService = scannerService;
         }
 
+
+        /// <summary>
+        /// Populates the cache results.
+        /// </summary>
         private void PopulateCacheResults()
         {
             this.CacheResults = new List<BrowserCacheItemProxy>();
@@ -46,8 +54,13 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
             }
         }
 
+
         #region INavigationAware
 
+        /// <summary>
+        /// Called when the view is navigated to; repopulates the cache results.
+        /// </summary>
+        /// <param name="navigationContext"></param>
         public override void OnNavigatedTo(NavigationContext navigationContext)
         {
             base.OnNavigatedTo(navigationContext);

@@ -5,19 +5,24 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
     using PrivacyProtectorModule.Views.Results.Cache;
     using Optimizer.Infrastructure.Contracts;
     using Optimizer.Infrastructure.Contracts.Services;
-    using Optimizer.Infrastructure.Core;
     using Prism.Events;
     using Prism.Regions;
-    using Optimizer.Infrastructure.Wpf.Controls;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel.Composition;
     using System.Linq;
 
+    /// <summary>
+    /// InternetExplorerCacheResultsViewModel class.
+    /// </summary>
     [Export(typeof(IInternetExplorerCacheResultsViewModel))]
     public class InternetExplorerCacheResultsViewModel : CacheResultsViewModelBase, IInternetExplorerCacheResultsViewModel
     {
         private readonly IScannerService scannerService;
+        /// <summary>
+        /// Initializes a new instance of the <see cref="InternetExplorerCacheResultsViewModel"/> class.
+        /// </summary>
+        /// <param name="view">The <see cref="IBrowserCacheResultsView"/></param>
         [ImportingConstructor]
         public InternetExplorerCacheResultsViewModel(IBrowserCacheResultsView view,
             IRegionManager regionManager, IEventAggregator eventAggregator,
@@ -30,6 +35,9 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
         }
 
 
+        /// <summary>
+        /// Populates the cache results.
+        /// </summary>
         private void PopulateCacheResults()
         {
             this.CacheResults = new List<BrowserCacheItemProxy>();
@@ -52,6 +60,10 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
 
         #region INavigationAware
 
+        /// <summary>
+        /// Called when the view is navigated to; repopulates the cache results.
+        /// </summary>
+        /// <param name="navigationContext"></param>
         public override void OnNavigatedTo(NavigationContext navigationContext)
         {
             base.OnNavigatedTo(navigationContext);

@@ -47,8 +47,7 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cookies
         
         private void PopulateCookieResults()
         {
-            CookieResults.Clear();
-            CookieResults.AddRange(scannerService.PrivacyProtectorScanResults.Where(x => x is BrowserCookieItem).Cast<BrowserCookieItem>().Where(x => x.Browser == BrowserType.Chrome));
+            CookieResults = new List<BrowserCookieItem>(scannerService.PrivacyProtectorScanResults.Where(x => x is BrowserCookieItem).Cast<BrowserCookieItem>().Where(x => x.Browser == BrowserType.Chrome));
             ResultsFound = CookieResults.Any();
         }
     }

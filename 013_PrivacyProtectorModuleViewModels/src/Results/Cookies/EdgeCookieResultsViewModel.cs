@@ -38,8 +38,7 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cookies
 
         private void PopulateCookieResults()
         {
-            CookieResults.Clear();
-            CookieResults.AddRange(scannerService.PrivacyProtectorScanResults.Where(x => x is BrowserCookieItem).Cast<BrowserCookieItem>().Where(x => x.Browser == BrowserType.Edge));
+            CookieResults = new List<BrowserCookieItem>(scannerService.PrivacyProtectorScanResults.Where(x => x is BrowserCookieItem).Cast<BrowserCookieItem>().Where(x => x.Browser == BrowserType.Edge));
             ResultsFound = CookieResults.Any();
         }
         

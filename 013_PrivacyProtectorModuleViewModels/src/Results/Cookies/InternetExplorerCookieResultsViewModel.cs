@@ -37,8 +37,7 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cookies
 
         private void PopulateCookieResults()
         {
-            CookieResults.Clear();
-            CookieResults.AddRange(scannerService.PrivacyProtectorScanResults.Where(x => x is BrowserCookieItem).Cast<BrowserCookieItem>().Where(x => x.Browser == BrowserType.InternetExplorer));
+            CookieResults = new List<BrowserCookieItem>(scannerService.PrivacyProtectorScanResults.Where(x => x is BrowserCookieItem).Cast<BrowserCookieItem>().Where(x => x.Browser == BrowserType.InternetExplorer));
             ResultsFound = CookieResults.Any();
         }
         

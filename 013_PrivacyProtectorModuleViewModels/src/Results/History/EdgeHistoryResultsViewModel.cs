@@ -4,11 +4,9 @@ using System.Linq;
 using System.Windows;
 using Optimizer.Infrastructure;
 using Optimizer.Infrastructure.Contracts.Services;
-using Optimizer.Infrastructure.Contracts.UICleaner;
 using PrivacyProtectorModule.Views.Results.History;
 using Prism.Commands;
 using Prism.Events;
-using Prism.Interactivity.InteractionRequest;
 using Prism.Regions;
 
 namespace PrivacyProtectorModule.ViewModels.Results.History
@@ -25,15 +23,14 @@ namespace PrivacyProtectorModule.ViewModels.Results.History
             : base(view, regionManager, loggingService, apiService)
         {
             this.scannerService = scannerService;
+            BrowserIconKind = "Edge";
             PopulateHistoryResults();
         }
 
         private void PopulateHistoryResults()
         {
-            HistoryResults.Clear();
-
             var results = scannerService.PrivacyProtectorScanResults.Where(x => x is BrowserHistoryItem);
-            HistoryResults.AddRange(
+            HistoryResults = new List<BrowserHistoryItem>(
                                     results.Where(x => (x as BrowserHistoryItem).Browser == BrowserType.Edge)
                                            .Cast<BrowserHistoryItem>());
         }

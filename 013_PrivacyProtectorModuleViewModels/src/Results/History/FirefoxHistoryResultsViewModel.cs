@@ -4,11 +4,9 @@ using System.Linq;
 using System.Windows;
 using Optimizer.Infrastructure;
 using Optimizer.Infrastructure.Contracts.Services;
-using Optimizer.Infrastructure.Contracts.UICleaner;
 using PrivacyProtectorModule.Views.Results.History;
 using Prism.Commands;
 using Prism.Events;
-using Prism.Interactivity.InteractionRequest;
 using Prism.Regions;
 
 namespace PrivacyProtectorModule.ViewModels.Results.History
@@ -30,10 +28,8 @@ namespace PrivacyProtectorModule.ViewModels.Results.History
 
         private void PopulateHistoryResults()
         {
-            HistoryResults.Clear();
-
             var results = scannerService.PrivacyProtectorScanResults.Where(x => x is BrowserHistoryItem);
-            HistoryResults.AddRange(
+            HistoryResults = new List<BrowserHistoryItem>(
                                     results.Where(x => (x as BrowserHistoryItem).Browser == BrowserType.Firefox)
                                            .Cast<BrowserHistoryItem>());
         }

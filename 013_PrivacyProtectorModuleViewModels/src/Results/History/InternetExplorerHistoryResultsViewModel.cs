@@ -24,8 +24,7 @@ namespace PrivacyProtectorModule.ViewModels.Results.History
 
         private void PopulateHistoryResults()
         {
-            HistoryResults.Clear();
-            HistoryResults.AddRange(scannerService.PrivacyProtectorScanResults.Where(x => x is BrowserHistoryItem).Cast<BrowserHistoryItem>().Where(x => x.Browser == BrowserType.InternetExplorer));
+            HistoryResults = scannerService.PrivacyProtectorScanResults.Where(x => x is BrowserHistoryItem).Cast<BrowserHistoryItem>().Where(x => x.Browser == BrowserType.InternetExplorer).ToList();
         }
 
         public override void OnNavigatedTo(NavigationContext navigationContext)

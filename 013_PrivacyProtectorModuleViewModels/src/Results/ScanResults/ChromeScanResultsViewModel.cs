@@ -7,8 +7,6 @@ using Microsoft.Practices.ServiceLocation;
 using Optimizer.Infrastructure;
 using Optimizer.Infrastructure.Contracts;
 using Optimizer.Infrastructure.Contracts.Services;
-using Optimizer.Infrastructure.Framework;
-using Optimizer.Infrastructure.ViewModels;
 using Optimizer.Wpf;
 using PrivacyProtectorModule.ViewModels.Results.Cache;
 using PrivacyProtectorModule.ViewModels.Results.Cookies;

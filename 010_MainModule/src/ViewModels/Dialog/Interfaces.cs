@@ -1,0 +1,17 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace MainModule.ViewModels.Dialog
+{
+    public interface IActivateDialogViewModel : IViewModel { }
+
+    public interface IPostCleanupDialogViewModel : IViewModel
+    {
+        void SetRebootRequired();
+    }
+
+    public interface IRebootRequiredDialogViewModel : IViewModel { }
+
+    public interface IScanAgainConfirmationViewModel : IViewModel { }
+
+    public interface IThirdPartyLicenseViewModel : IViewModel { }
+}

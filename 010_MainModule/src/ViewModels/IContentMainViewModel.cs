@@ -1,0 +1,6 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace MainModule.ViewModels
+{
+    public interface IContentMainViewModel : IViewModel { }
+}

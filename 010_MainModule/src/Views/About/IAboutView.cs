@@ -1,0 +1,6 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace MainModule.Views.About
+{
+    public interface IAboutView : IView { }
+}

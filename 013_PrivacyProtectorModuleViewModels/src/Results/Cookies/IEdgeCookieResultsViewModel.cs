@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace PrivacyProtectorModule.ViewModels.Results.Cookies
+{
+    public interface IEdgeCookieResultsViewModel : IViewModel
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace PrivacyProtectorModule.Views.Results.History
+{
+    public interface IBrowserHistoryResultsView : IView
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace PrivacyProtectorModule.Views.Results.ScanResults
+{
+    public interface IPrivacyProtectorInternetExplorerScanResultsView : IView
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace PrivacyProtectorModule.Views.Settings
+{
+    public interface IPrivacyProtectorSettingsContentView : IView
+    {
+    }
+}

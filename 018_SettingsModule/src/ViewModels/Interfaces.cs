@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace SettingsModule.ViewModels
+{
+    public interface ISettingsContentViewModel : IViewModel { }
+
+    public interface IGeneralSettingsViewModel : IViewModel { }
+}

@@ -9,6 +9,9 @@ using Prism.Events;
 using Prism.Mef;
 using Prism.Regions;
 
+// The parts share one registry, one HOME and one API address per run: tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>Composes the built parts the way the bootstrapper does: one MEF container over the named part

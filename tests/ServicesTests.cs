@@ -74,14 +74,25 @@ namespace Tests
         public void ProcessIsFoundAndClosed()
         {
             var processes = Get<IProcessService>();
-            using (var sleeper = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false }))
+            // A shell under its own name that, like a program without a window, ignores the polite close (Mono's
+            // CloseMainWindow sends SIGTERM), so the service has to kill it.
+            var name = "sleeper" + new Random().Next(100000, 999999);
+            var program = Path.Combine(Parts.TempFolder(), name);
+            File.Copy("/bin/sh", program);
+            Process.Start("chmod", "+x " + program).WaitForExit();
+            var script = "-c \"trap '' TERM; while true; do sleep 1; done\"";
+            using (var sleeper = Process.Start(new ProcessStartInfo(program, script) { UseShellExecute = false }))
             {
-                System.Threading.Thread.Sleep(500);
-                Assert.True(processes.ProcessExists("sleep"));
-                Assert.True(processes.CloseProcess("sleep"));
+                for (var i = 0; i < 50 && !processes.ProcessExists(name); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+
+                Assert.True(processes.ProcessExists(name));
+                Assert.True(processes.CloseProcess(name));
                 Assert.True(sleeper.WaitForExit(5000));
-                Assert.False(processes.ProcessExists("sleep"));
-                Assert.False(processes.CloseProcess("sleep"));
+                Assert.False(processes.ProcessExists(name));
+                Assert.False(processes.CloseProcess(name));
             }
         }
 

@@ -68,10 +68,11 @@ namespace ApiService
         /// </summary>
         [ImportingConstructor]
         public ApiService(ILoggingService loggingService,
-            IOperatingEnvironmentService operatingEnvironmentService)
+            IOperatingEnvironmentService operatingEnvironmentService, ISettingsService settingsService)
         {
             this.logger = loggingService.CreateLogger<ApiService>();
             this.environmentService = operatingEnvironmentService;
+            this.ApiBaseAddress = settingsService.GetSettingsForType<ApiSettings>().ApiBaseAddress;
 
             this.LoadMachineId();
             this.LoadUnsentTelemetry();
@@ -435,7 +436,7 @@ namespace ApiService
             {
                 try
                 {
-                    var resultTask = HttpClient.GetAsync("TrackingCookie", token);
+                    var resultTask = HttpClient.GetAsync($"TrackingCookie?sourceVersion={sourceDbVersion}", token);
                     resultTask.Wait(token);
 
                     var response = resultTask.Result;

@@ -74,7 +74,7 @@ namespace BrandingSupportService
 
                 var registryView = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
                 using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
-                using (var subkey = hkcu.OpenSubKey(@"SOFTWARE\SeltaTra\SeltaTra", true))
+                using (var subkey = hkcu.CreateSubKey(@"SOFTWARE\SeltaTra\SeltaTra"))
                 {
                     subkey?.SetValue("PurchaseUrl", purchaseUrl);
                 }

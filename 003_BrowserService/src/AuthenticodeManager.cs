@@ -6,7 +6,6 @@
  */
 using System;
 using System.Text;
-using SeltaTra.Helpers;
 using System.Security.Cryptography.X509Certificates;
 using BrowserService.Adapters;
 using System.IO;

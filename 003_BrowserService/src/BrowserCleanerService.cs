@@ -47,7 +47,7 @@ namespace BrowserService
                         case BrowserType.Chrome:
                             result.FoundItems.AddRange(ChromeBrowserService.GetCachedContent(callback, cancellationToken));
                             break;
-                        case BrowserType.Edge:
+                        case BrowserType.InternetExplorer:
                             result.FoundItems.AddRange(InternetExplorerBrowserService.GetCachedContent(callback, cancellationToken));
                             break;
                         case BrowserType.MicrosoftEdge:
@@ -83,7 +83,7 @@ namespace BrowserService
                         case BrowserType.Chrome:
                             result.FoundItems.AddRange(ChromeBrowserService.GetCookies(callback, cancellationToken));
                             break;
-                        case BrowserType.Edge:
+                        case BrowserType.InternetExplorer:
                             result.FoundItems.AddRange(InternetExplorerBrowserService.GetCookies(callback, cancellationToken));
                             break;
                         case BrowserType.MicrosoftEdge:
@@ -121,7 +121,7 @@ namespace BrowserService
                         case BrowserType.Chrome:
                             result.FoundItems.AddRange(ChromeBrowserService.GetHistory(callback, cancellationToken));
                             break;
-                        case BrowserType.Edge:
+                        case BrowserType.InternetExplorer:
                             result.FoundItems.AddRange(InternetExplorerBrowserService.GetHistory(callback, cancellationToken));
                             break;
                         case BrowserType.MicrosoftEdge:
@@ -157,11 +157,10 @@ namespace BrowserService
                         case BrowserType.Chrome:
                             foreach (var extension in ChromeBrowserService.GetExtensions(callback, cancellationToken))
                             {
-                                callback(extension);
                                 result.FoundItems.Add(extension);
                             }
                             break;
-                        case BrowserType.Edge:
+                        case BrowserType.InternetExplorer:
                             foreach (var extension in InternetExplorerBrowserService.GetExtensions(callback, cancellationToken))
                             {
                                 callback(extension);
@@ -237,6 +236,7 @@ namespace BrowserService
                 {
                     Logger.Error("Failed to delete IE Browser items.", ex);
                 }
+                result.FoundItems.AddRange(deletedItems);
 	            return result;
 	        });
 	    }

@@ -49,7 +49,7 @@ namespace DiskOptimizerService
                 process.ProgramExitEvent += (sender, args) => { exitCode = args.ExitCode; };
 
                 process.Start().WaitForExit();
-                return true;
+                return exitCode == 0;
             });
         }
 
@@ -98,7 +98,7 @@ namespace DiskOptimizerService
 
                 process.ConsoleOutputEvent += (sender, args) =>
                 {
-                    chkdiskOutput.Append(args.Text);
+                    chkdiskOutput.AppendLine(args.Text);
                     progress?.Report(args.Text);
                     if (token.IsCancellationRequested)
                     {
@@ -135,7 +135,7 @@ namespace DiskOptimizerService
                 case 2:
                     return fix ? DiskStatus.Fixed : DiskStatus.NoAbnormalities;
                 case 3:
-                    return DiskStatus.Fixed;
+                    return DiskStatus.Error;
                 default:
                     return DiskStatus.Error;
             }

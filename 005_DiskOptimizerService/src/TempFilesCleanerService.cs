@@ -36,7 +36,7 @@ namespace DiskOptimizerService
                 settings = new TempCleanerSettings() { ScanSystemFolders = false, SkipReadOnlyFiles = true, SkipSystemFiles = true };
                 settingsService.SaveSettingsForType(settings);
             }
-            assemblyFileName = Path.GetFileName(Assembly.GetEntryAssembly().Location);
+            assemblyFileName = Path.GetFileName(Assembly.GetEntryAssembly()?.Location);
             InitSearchPaths();
         }
 
@@ -156,6 +156,8 @@ namespace DiskOptimizerService
             try
             {
                 if (Path.GetFileName(filename) == assemblyFileName)
+                    return false;
+                if ((settings.SkipReadOnlyFiles && info.IsReadOnly) || (settings.SkipSystemFiles && info.Attributes.HasFlag(FileAttributes.System)))
                     return false;
 
                 var lastAccess = info.LastAccessTime;

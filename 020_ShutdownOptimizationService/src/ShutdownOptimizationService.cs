@@ -27,10 +27,6 @@ namespace ShutdownOptimizationService
     public class ShutdownOptimizationService : IShutdownOptimizationService, INotifyPropertyChanged
     {
         private bool _isOptimized;
-        /// <summary>
-        /// Entries are only ever added, never removed, so each scan appends to whatever earlier
-        /// scans left in the list.
-        /// </summary>
         private List<Optimizer.Infrastructure.Contracts.ScanResults.IRegistryScanResult> _results;
 
         public bool IsOptimized
@@ -83,6 +79,7 @@ namespace ShutdownOptimizationService
         /// </summary>
         private void GetResults(bool obj)
         {
+            Results.Clear();
             // AutoEndTasks CURRENT_USER\Control Panel\Desktop
             using (RegistryKey oKey = Registry.CurrentUser.OpenSubKey(@"Control Panel\Desktop"))
             {
@@ -283,12 +280,17 @@ namespace ShutdownOptimizationService
     }
 
     /// <summary>
-    /// WhenAvailable makes Prism initialize the module as soon as its catalog is loaded. Initialize
-    /// does nothing, so the service itself comes from the Export above.
+    /// WhenAvailable makes Prism initialize the module as soon as its catalog is loaded. Importing
+    /// the service creates it then, so its StartScanEvent subscription is in place before any scan.
     /// </summary>
     [ModuleExport(typeof(ShutdownOptimizationServiceModule), InitializationMode = InitializationMode.WhenAvailable)]
     public class ShutdownOptimizationServiceModule : IModule
     {
+        [ImportingConstructor]
+        public ShutdownOptimizationServiceModule(IShutdownOptimizationService shutdownOptimizationService)
+        {
+        }
+
         public void Initialize()
         {
         }

@@ -428,6 +428,7 @@ namespace ToolbarScannerModule.ViewModels
                                         TimeStamp = DateTime.Now,
                                         ScanStatus = ScanStatus.Skipped
                                     });
+                                    return;
                                 }
                         }
                     }
@@ -455,7 +456,8 @@ namespace ToolbarScannerModule.ViewModels
                 }
             }
 
-            await Task.Run(() => RunScanAsync());
+            if (!await Task.Run(() => RunScanAsync()))
+                return;
 
             eventAggregator.GetEvent<ScanProgressChangedEvent>()
                 .Publish(new Dictionary<string, int> { { "ToolbarScannerModule", 100 } });
@@ -479,6 +481,120 @@ namespace ToolbarScannerModule.ViewModels
                 string.Format("AdwareCleaner : {0}", ObjectsFoundCount), EventDataFlags.None);
             eventAggregator.GetEvent<ScanCompletedEvent>()
                 .Publish(new KeyValuePair<string, bool>("ToolbarScannerModule", true));
+        }
+
+        /// <summary>
+        /// The scan: updates the definitions and the tracking-cookie database, then runs the toolbar scan of each
+        /// browser, the registry and file-system scans the settings enable and the tracking-cookie check of each
+        /// browser, and puts what they find into the scanner service. Returns false when it was cancelled: CancelScan
+        /// has then published the end of the scan.
+        /// </summary>
+        private async Task<bool> RunScanAsync()
+        {
+            var token = CancellationTokenSource.Token;
+            var results = new List<IScanResult>();
+            var browsers = new[] { BrowserType.Chrome, BrowserType.Firefox, BrowserType.InternetExplorer };
+
+            await toolbarScannerService.UpdateDefinitionsAsync(new Progress<string>(s => logger.Info(s)), token);
+            eventAggregator.GetEvent<ScanProgressChangedEvent>()
+                .Publish(new Dictionary<string, int> { { "ToolbarScannerModule", 10 } });
+
+            foreach (var browser in browsers)
+            {
+                if (Cancelled(results))
+                    return false;
+                AddResults(results, await toolbarScannerService.ScanForToolbarsAsync(item =>
+                {
+                    UpdateUiString((item as BrowserExtensionItem)?.Location);
+                    return ValidateExtension(item as BrowserExtensionItem);
+                }, browser, token));
+            }
+            eventAggregator.GetEvent<ScanProgressChangedEvent>()
+                .Publish(new Dictionary<string, int> { { "ToolbarScannerModule", 30 } });
+
+            if (Settings.RegistryScanEnabled)
+            {
+                foreach (var hive in new[] { Registry.CurrentUser, Registry.LocalMachine })
+                {
+                    if (Cancelled(results))
+                        return false;
+                    using (var key = hive.OpenSubKey("Software"))
+                    {
+                        if (key != null)
+                            AddResults(results, toolbarScannerService.ScanRegistryKey((keyName, valueName, data, kind) =>
+                            {
+                                if (valueName == null)
+                                    UpdateUiString(keyName);
+                                return true;
+                            }, null, 2, key, RegistryView.Default, token));
+                    }
+                }
+            }
+            eventAggregator.GetEvent<ScanProgressChangedEvent>()
+                .Publish(new Dictionary<string, int> { { "ToolbarScannerModule", 50 } });
+
+            if (Settings.FileSystemScanEnabled)
+            {
+                var folders = Settings.FullScanMode
+                    ? new[] { Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.Windows)) }
+                    : new[] { Environment.SpecialFolder.ProgramFiles, Environment.SpecialFolder.ProgramFilesX86,
+                        Environment.SpecialFolder.ApplicationData, Environment.SpecialFolder.LocalApplicationData }
+                        .Select(Environment.GetFolderPath).ToArray();
+                foreach (var folder in folders.Where(Directory.Exists).Distinct())
+                {
+                    if (Cancelled(results))
+                        return false;
+                    AddResults(results, await toolbarScannerService.ScanFilesystemAsync(file =>
+                    {
+                        UpdateUiString(file);
+                        return ValidateFile(file);
+                    }, null, folder, true, token));
+                }
+            }
+            eventAggregator.GetEvent<ScanProgressChangedEvent>()
+                .Publish(new Dictionary<string, int> { { "ToolbarScannerModule", 80 } });
+
+            try
+            {
+                await trackingCookieService.UpdateToLatestDb(token);
+                await trackingCookieService.ReadDatabase(token);
+                foreach (var browser in browsers)
+                {
+                    if (Cancelled(results))
+                        return false;
+                    var cookies = await browserCleanerService.GetCookiesForBrowser(item =>
+                    {
+                        UpdateUiString((item as BrowserCookieItem)?.Url);
+                        return item is BrowserCookieItem cookie && trackingCookieService.IsTrackingCookie(cookie).Item1;
+                    }, browser, token);
+                    AddResults(results, cookies.FoundItems);
+                }
+            }
+            catch (Exception e)
+            {
+                logger.Error("Adware Cleaner: tracking cookie check failed", e);
+            }
+
+            if (Cancelled(results))
+                return false;
+            scannerService.ToolbarRemoverScanResults.AddRange(results);
+            return true;
+        }
+
+        private bool Cancelled(List<IScanResult> results)
+        {
+            if (!this.CancellationTokenSource.IsCancellationRequested)
+                return false;
+            CancelScan(results);
+            return true;
+        }
+
+        private void AddResults(List<IScanResult> results, IEnumerable<IScanResult> found)
+        {
+            var count = results.Count;
+            results.AddRange(found);
+            ObjectsFoundCount += results.Count - count;
+            scannerService.TotalIssuesFound += results.Count - count;
         }
 
         private void CancelScan(List<IScanResult> results)

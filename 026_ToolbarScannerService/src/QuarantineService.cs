@@ -558,16 +558,24 @@ namespace ToolbarScannerService
             switch (hive.ToLower())
             {
                 case "hklm":
+                case "hkey_local_machine":
                     returnHive = RegistryHive.LocalMachine;
                     break;
                 case "hkcu":
+                case "hkey_current_user":
                     returnHive = RegistryHive.CurrentUser;
                     break;
                 case "hkcr":
+                case "hkey_classes_root":
                     returnHive = RegistryHive.ClassesRoot;
                     break;
                 case "hku":
+                case "hkey_users":
                     returnHive = RegistryHive.Users;
+                    break;
+                case "hkcc":
+                case "hkey_current_config":
+                    returnHive = RegistryHive.CurrentConfig;
                     break;
                 default:
                     returnHive = RegistryHive.LocalMachine;

@@ -632,7 +632,7 @@ namespace ToolbarScannerService
                                         RepairAction = repairAction,
                                         Cancelled = false,
                                         IsSelected = true,
-                                        Type = ScanType.Filesystem
+                                        Type = ScanType.FileSystem
                                     };
                                     // Each expanded file reports the matched file's name to the
                                     // callback, not its own path.
@@ -658,7 +658,7 @@ namespace ToolbarScannerService
                                     RepairAction = repairAction,
                                     Cancelled = false,
                                     IsSelected = true,
-                                    Type = ScanType.Filesystem
+                                    Type = ScanType.FileSystem
                                 };
                                 if (detectionCallback != null)
                                     detectionCallback.Report(new Tuple<string, string>(fileName, element.ThreatName));
@@ -750,8 +750,9 @@ namespace ToolbarScannerService
         /// with the rules, returning results for those that match. Chrome add-ons and unpacked
         /// Firefox add-ons are folders whose files are scanned until the first hit. Packed Firefox
         /// add-ons are scanned as a file and then entry by entry as a zip. Internet Explorer
-        /// add-ons are scanned through their single location. callback is passed to the listing and
-        /// also called before each scan; its return value is ignored here.
+        /// add-ons are scanned as a file, or file by file when their location is a folder. callback
+        /// is passed to the listing and also called before each scan; its return value is ignored
+        /// here.
         /// </summary>
         public Task<IEnumerable<IScanResult>> ScanForToolbarsAsync(Func<BrowserItemBase, bool> callback, BrowserType browserType, CancellationToken cancellationToken)
         {
@@ -911,8 +912,8 @@ namespace ToolbarScannerService
                                         // The packed add-on file is first scanned as a whole; a
                                         // hit adds the add-on item itself to the results rather
                                         // than a built ScanResult.
-                                        var result = compiler.ScanFile(firefoxAddon.Location, ScanFlags.None, 10000);
-                                        if (result.IsMatch)
+                                        var packedResult = compiler.ScanFile(firefoxAddon.Location, ScanFlags.None, 10000);
+                                        if (packedResult.IsMatch)
                                         {
                                             results.Add(firefoxAddon);
                                         }
@@ -1015,7 +1016,12 @@ namespace ToolbarScannerService
                                             try
                                             {
                                                 callback(ieAddon);
-                                                var result = compiler.ScanFile(ieAddon.Location, ScanFlags.None, 10000);
+                                                // libyara cannot open a folder, so the add-on's files
+                                                // are scanned until the first one that matches.
+                                                var hit = this.fileSystemService.GetFilesRecursive(ieAddon.Location, null)
+                                                    .Select(fileName => Tuple.Create(fileName, compiler.ScanFile(fileName, ScanFlags.None, 10000)))
+                                                    .FirstOrDefault(scan => scan.Item2.IsMatch);
+                                                var result = hit != null ? hit.Item2 : new YaraScanResult();
                                                 if (result.IsMatch)
                                                 {
                                                     var threat = SafeGetMetadataValue(result.Rules[0], "ThreatName", "PUP.Generic");
@@ -1024,13 +1030,13 @@ namespace ToolbarScannerService
                                                     var repairAction = SafeGetMetadataValue(result.Rules[0], "RepairAction", "DefaultDeleteAction");
                                                     var removeRecursiveBool = Convert.ToBoolean(removeRecursive);
                                                     // A hit in this branch builds a full ScanResult with
-                                                    // a SHA-256 hash of the location, unlike the plain
+                                                    // a SHA-256 hash of the matching file, unlike the plain
                                                     // add-on item added above.
                                                     var arbitraryItem = new ObriNo.Business.Models.ScanResult()
                                                     {
                                                         Cancelled = false,
                                                         IsSelected = true,
-                                                        FileHash = this.fileSystemService.GetSha256HashAsString(ieAddon.Location),
+                                                        FileHash = this.fileSystemService.GetSha256HashAsString(hit.Item1),
                                                         TimeStamp = DateTime.Now,
                                                         RecursiveRepair = removeRecursiveBool,
                                                         Path = ieAddon.Location,
@@ -1096,6 +1102,11 @@ namespace ToolbarScannerService
                     // name, so renaming or moving the embedded file changes this string.
                     using (Stream resource = assembly.GetManifestResourceStream("ToolbarScannerService.Resources.default.def"))
                     {
+                        // Without the resource no file is created, so no empty file blocks later loads.
+                        if (resource == null)
+                        {
+                            throw new FileNotFoundException("The default definitions are not embedded.");
+                        }
                         using (FileStream file = System.IO.File.Create(@where))
                         {
                             resource.CopyTo(file);
@@ -1241,11 +1252,12 @@ namespace ToolbarScannerService
         }
 
         /// <summary>
-        /// Turns a registry result's path into a hive and subkey path, quarantines it and, for a
-        /// recursive repair, deletes the matched key with its whole subtree from its parent.
+        /// Turns a registry result's path into a hive and subkey path and quarantines the key, which
+        /// exports and removes it; if that did not happen, a recursive repair deletes the matched key
+        /// with its whole subtree from its parent.
         /// Example: "HKEY_CURRENT_USER\Software\Foo\Bar" with RecursiveRepair gives hive
         /// CurrentUser, opens "Software\Foo" for writing and removes the subtree "Bar". It returns
-        /// true only when that subtree deletion runs.
+        /// true when the quarantine removed the key or that subtree deletion runs.
         /// </summary>
         public bool DeleteRegistryItem(ObriNo.Business.Models.ScanResult itemToRepair)
         {
@@ -1296,9 +1308,12 @@ namespace ToolbarScannerService
                     return false;
             }
             // Quarantine runs before anything is opened or deleted, with the hive name, the view
-            // and the computed path, which for a recursive repair is the parent key; no value name
-            // or data is given.
-            quarantineService.QuarantineRegistryKey(root, itemToRepair.RegistryView, path, null, null);
+            // and the matched key itself (never its parent, whose whole tree it would remove); no
+            // value name or data is given. When it exported and removed the key, the repair is done.
+            if (quarantineService.QuarantineRegistryKey(root, itemToRepair.RegistryView, string.Join(@"\", parts.Skip(1)), null, null))
+            {
+                return true;
+            }
             try
             {
 
@@ -1355,7 +1370,14 @@ namespace ToolbarScannerService
             // The routines below need the concrete ScanResult fields set by this class's scans,
             // such as RecursiveRepair, RegistryView and InternalObject.
             var itemToRepair = item as ObriNo.Business.Models.ScanResult;
-            if (string.IsNullOrEmpty(itemToRepair.Path))
+            // A whole-file add-on match is returned as the add-on item itself; it is repaired
+            // through its location like the add-on results built as ScanResult.
+            var addon = item as BrowserExtensionItem;
+            if (itemToRepair == null && addon != null)
+            {
+                itemToRepair = new ObriNo.Business.Models.ScanResult { Path = addon.Location, Type = ScanType.Toolbar, InternalObject = addon };
+            }
+            if (string.IsNullOrEmpty(itemToRepair?.Path))
             {
                 throw new ArgumentNullException("Path", "Path must not be null.");
             }
@@ -1366,7 +1388,7 @@ namespace ToolbarScannerService
                 case ScanType.Registry:
                     return this.DeleteRegistryItem(itemToRepair);
 
-                case ScanType.Filesystem:
+                case ScanType.FileSystem:
                     return this.DeleteFilesystemItem(itemToRepair);
 
                 case ScanType.Toolbar:

@@ -23,7 +23,8 @@ namespace UpdaterService
             ILicensingService licenseService,
             IFileSystemService fileSysService,
             ILoggingService loggingService,
-            IOperatingEnvironmentService oseService
+            IOperatingEnvironmentService oseService,
+            IApiService apiService
             )
         {
             logger = loggingService.CreateLogger<UpdaterService>();
@@ -32,10 +33,7 @@ namespace UpdaterService
 
             filesystemService = fileSysService;
 
-            apiService = new ApiService.ApiService( loggingService, oseService )
-            {
-                ApiBaseAddress = "https://api.seltatra.com/api/"
-            };
+            this.apiService = apiService;
 
             // clean-up any leftover temp files...
             try

@@ -1,6 +1,7 @@
 // Stand-in for the program's API server: answers the requests 001 ApiService builds (Telemetry/Post, Update,
 // Definition, TrackingCookie, Installer, TechConnect, Subscription), each computed from the request and the files of
-// a data folder. Start: mono ApiServer.exe --prefix http://127.0.0.1:PORT/api/ --data <folder>
+// a data folder. Start: mono ApiServer.exe --prefix http://127.0.0.1:PORT/api/ --data <folder> [--parent PID]
+// (with --parent it ends once that process has ended, e.g. the test run that started it).
 // Data folder: telemetry.jsonl (written: one received event per line), update/ (newest program files, Modules/ below
 // it), definitions/*.def, trackingcookie.db, affiliates.json { id: {PurchaseUrl,...} },
 // subscriptions.json [ {EncryptedId} ] (known customers; every one answers unpaid).
@@ -28,6 +29,7 @@ namespace ApiServer
         private static int Main(string[] args)
         {
             string prefix = null;
+            int parent = 0;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 if (args[i] == "--prefix")
@@ -38,10 +40,14 @@ namespace ApiServer
                 {
                     dataFolder = Path.GetFullPath(args[i + 1]);
                 }
+                else if (args[i] == "--parent")
+                {
+                    parent = int.Parse(args[i + 1]);
+                }
             }
             if (prefix == null || dataFolder == null)
             {
-                Console.Error.WriteLine("usage: ApiServer.exe --prefix http://127.0.0.1:PORT/api/ --data <folder>");
+                Console.Error.WriteLine("usage: ApiServer.exe --prefix http://127.0.0.1:PORT/api/ --data <folder> [--parent PID]");
                 return 2;
             }
 
@@ -50,11 +56,38 @@ namespace ApiServer
             listener.Prefixes.Add(prefix);
             listener.Start();
             Console.WriteLine("Listening on " + prefix);
+            if (parent != 0)
+            {
+                new Thread(() => EndWithParent(parent)) { IsBackground = true }.Start();
+            }
             while (true)
             {
                 var context = listener.GetContext();
                 ThreadPool.QueueUserWorkItem(_ => Handle(context));
             }
+        }
+
+        private static void EndWithParent(int pid)
+        {
+            while (true)
+            {
+                try
+                {
+                    using (var process = Process.GetProcessById(pid))
+                    {
+                        if (process.HasExited)
+                        {
+                            break;
+                        }
+                    }
+                }
+                catch (ArgumentException)
+                {
+                    break;
+                }
+                Thread.Sleep(500);
+            }
+            Environment.Exit(0);
         }
 
         private static void Handle(HttpListenerContext context)

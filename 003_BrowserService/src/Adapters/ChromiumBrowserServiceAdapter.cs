@@ -333,11 +333,9 @@ namespace BrowserService.Adapters
 
                     if (Directory.Exists(path) && Directory.GetDirectories(path).Any())
                     {
-                        if (callback?.Invoke(ParseChromeExtensionDirectory(path)) == false)
-                            continue;
-
                         retVal.AddRange(
-                            Directory.GetDirectories(path).Select(ParseChromeExtensionDirectory));
+                            Directory.GetDirectories(path).Select(ParseChromeExtensionDirectory)
+                                .Where(extension => extension != null && callback?.Invoke(extension) != false));
                     }
                 }
                 catch (Exception e)

@@ -68,7 +68,7 @@ namespace BrowserService.Adapters
 
             foreach (var browserItem in items)
             {
-                if (browserItem.Browser != BrowserType.InternetExplorer)
+                if (browserItem.Browser != BrowserType.Edge)
                 {
                     continue;
                 }
@@ -94,7 +94,7 @@ namespace BrowserService.Adapters
 
         public override bool DeleteBrowserItem(BrowserItemBase itemToPurge)
         {
-            if (itemToPurge.Browser != BrowserType.InternetExplorer)
+            if (itemToPurge.Browser != BrowserType.Edge)
             {
                 return false;
             }
@@ -102,7 +102,7 @@ namespace BrowserService.Adapters
             var cookieItem = itemToPurge as BrowserCookieItem;
             if (cookieItem != null)
             {
-                EdgeCookieParser.RemoveItemFromCookieFile(cookieItem.ProfileName, cookieItem);
+                return EdgeCookieParser.RemoveItemFromCookieFile(cookieItem.ProfileName, cookieItem);
             }
 
             return false;

@@ -88,7 +88,7 @@ namespace BrowserService.Adapters
                 if (!File.Exists(cookieDb))
                 {
                     LogError("Failed to find file {0}", cookieDb);
-                    return null;
+                    continue;
                 }
 
                 using (var connection = ConnectToDatabaseFile(cookieDb))
@@ -108,7 +108,7 @@ namespace BrowserService.Adapters
                             while (reader.Read())
                             {
                                 var cookie = new MozCookie(reader, new[] { "value", "host", "expiry", "lastAccessed", "isHttpOnly", "appId", "inBrowserElement" });
-                                var item = new BrowserCookieItem { Browser = BrowserType.Firefox, ProfileName = cookieDb, Url = cookie.baseDomain, Name = cookie.name, ItemId = cookie.id.ToString(), Timestamp = new DateTime(1970, 1, 1).AddMilliseconds(cookie.creationTime), IsSelected = true };
+                                var item = new BrowserCookieItem { Browser = BrowserType.Firefox, ProfileName = cookieDb, Url = cookie.baseDomain, Name = cookie.name, ItemId = cookie.id.ToString(), Timestamp = new DateTime(1970, 1, 1).AddMilliseconds(cookie.creationTime / 1000d), IsSelected = true };
 
                                 if (callback == null || callback(item))
                                 {
@@ -171,7 +171,7 @@ namespace BrowserService.Adapters
                 if (!File.Exists(placesDb))
                 {
                     LogError("Failed to find file {0}", placesDb);
-                    return null;
+                    continue;
                 }
 
                 using (var connection = ConnectToDatabaseFile(placesDb))

@@ -16,6 +16,7 @@ namespace ObriNo.Business.Enums
         /// <summary>
         /// Сурьезный
         /// </summary>
-        Severe
+        Severe,
+        Unhealthy
     }
 }

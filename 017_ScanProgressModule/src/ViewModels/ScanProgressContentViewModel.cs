@@ -144,7 +144,7 @@ namespace ScanProgressModule.ViewModels
         }
 
         /// <summary>
-        /// Fraction of four scans, computed in ScanProgressChanged.
+        /// Percent of the three scans done (each reports 0 to 100), computed in ScanProgressChanged.
         /// </summary>
         private float progressPercent;
         public float ProgressPercent
@@ -270,6 +270,7 @@ namespace ScanProgressModule.ViewModels
         {
             ResultsFound = false;
             ScansCompleted = new List<string>();
+            scanProgressDictionary.Clear();
             ProgressPercent = 0;
             // Zeroing the backing field first makes the next setter see no change, so it does not
             // set ResultsFound back to true right after it was cleared.
@@ -297,9 +298,9 @@ namespace ScanProgressModule.ViewModels
                 //Update (or add) after each scan.
                 scanProgressDictionary[currentKey] = currentValue;
 
-                // The divisor stays 4 however many keys have reported: keys reporting 1, 1 and 0
-                // sum to 2, giving ProgressPercent 0.5.
-                int totalItems = 4;    //Number of scans
+                // The divisor is the number of scans however many keys have reported, so three
+                // scans at 100 give ProgressPercent 100.
+                int totalItems = 3;    //Number of scans
                 int totalItemsCompleted = scanProgressDictionary.Sum(keyValuePair => keyValuePair.Value);
                 ProgressPercent = (float)totalItemsCompleted / totalItems;
 

@@ -26,5 +26,8 @@ namespace ScanProgressModule.Views
             get { return (ScanProgressContentViewModel)DataContext; }
             set { DataContext = value; }
         }
+
+        // Navigation names the view by its ToString text, which must be the type name alone.
+        public override string ToString() => GetType().FullName;
     }
 }

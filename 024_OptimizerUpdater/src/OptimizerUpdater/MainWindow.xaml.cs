@@ -138,7 +138,7 @@ namespace OptimizerUpdater
                 }
                 catch(Exception e)
                 {
-                    logger.Warn("Process not running. Expected. OK.", e);
+                    logger.Warn("Process not running. Expected. OK. {0}", e);
                     return new Tuple<bool, string>(true, pidFile);
                 }
             });
@@ -224,7 +224,7 @@ namespace OptimizerUpdater
 
                     foreach (var file in patchManifest.ModuleFiles)
                     {
-                        var fullPath = CombineWithinDirectory(this.arguments.InstallRootDirectory, file.Key);
+                        var fullPath = CombineWithinDirectory(Path.Combine(this.arguments.InstallRootDirectory, "Modules"), file.Key);
                         Trace.WriteLine("Backing Up File " + file.Key);
                         if(File.Exists(fullPath))
                         {
@@ -345,11 +345,11 @@ namespace OptimizerUpdater
             this.logger.Debug("Starting Application {0}", procInto.Item2);
             if (!string.IsNullOrWhiteSpace(procInto.Item2))
             {
-                Process.Start(procInto.Item2, "/PatchStatus="+procInto.Item1);
+                Process.Start(procInto.Item2, "/PatchStatus="+schedulerResult);
             }
             else if (!string.IsNullOrEmpty(this.arguments.LaunchApp))
             {
-                Process.Start(System.IO.Path.Combine(this.arguments.InstallRootDirectory, this.arguments.LaunchApp), "/PatchStatus=" + procInto.Item1);
+                Process.Start(System.IO.Path.Combine(this.arguments.InstallRootDirectory, this.arguments.LaunchApp), "/PatchStatus=" + schedulerResult);
             }
             Environment.Exit(1);
         }

@@ -9,6 +9,7 @@ using Optimizer.Infrastructure.Contracts.Services;
 using Prism.Commands;
 using Prism.Events;
 using StartupModule.Views.Dialog;
+using IActivateDialogView = StartupModule.Views.Dialog.IActivateDialogView;
 
 namespace StartupModule.ViewModels.Dialog
 {
@@ -291,6 +292,7 @@ namespace StartupModule.ViewModels.Dialog
             apiService.EnqueueTelementryEvent(DateTime.UtcNow, 2, 2 << 7, "TryAgain", 0);
             this.NotActivated = true;
             this.ActivationFailed = false;
+            this.ActivationLimitReached = false;
             this.ActivationButtonVisible = true;
             this.Title = "Enter Activation Code";
         }

@@ -29,10 +29,9 @@ namespace StartupModule.Views.Dialog
 
         private void LicenseKeyTextBox_OnKeyDown(object sender, KeyEventArgs e)
         {
-            // Marking Back as handled stops the text box from deleting anything.
+            // Back is let through without regrouping, so that a character or a dash can be deleted.
             if (e.Key == Key.Back)
             {
-                e.Handled = true;
                 return;
             }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using ObriNo.Business.Models;
@@ -88,6 +89,17 @@ namespace SpeedBoosterModule.ViewModels.Results.FileSystem
             FileSystemHasErrors = false;
             ErrorDescription = "No errors have been found in your file system.";
             ToggleAdvancedCommand = new DelegateCommand(ToggleAdvanced);
+            ViewLoaded();
+            eventAggregator.GetEvent<ScanCompletedEvent>().Subscribe(ScanCompleted);
+        }
+
+        private void ScanCompleted(KeyValuePair<string, bool> obj)
+        {
+            if (obj.Key != "SpeedBoosterModule")
+                return;
+            FileSystemHasErrors = false;
+            ErrorDescription = "No errors have been found in your file system.";
+            CheckDiskOutput = null;
             ViewLoaded();
         }
 

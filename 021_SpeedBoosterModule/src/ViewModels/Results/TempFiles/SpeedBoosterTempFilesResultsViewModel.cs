@@ -81,8 +81,8 @@ namespace SpeedBoosterModule.ViewModels.Results.TempFiles
 
             // Event Registrations.
             eventAggregator.GetEvent<UpdateResultsEvent>().Subscribe(this.UpdateResults);
-            eventAggregator.GetEvent<IncrementCountEvent>().Subscribe(this.IncrementCount);
-            eventAggregator.GetEvent<DecrementCountEvent>().Subscribe(this.DecrementCount);
+            eventAggregator.GetEvent<IncrementCountEvent>().Subscribe(list => { if (list == "tempfiles") this.IncrementCount(); });
+            eventAggregator.GetEvent<DecrementCountEvent>().Subscribe(list => { if (list == "tempfiles") this.DecrementCount(); });
             eventAggregator.GetEvent<StartNewScanEvent>().Subscribe(this.StartNewScan);
         }
         #endregion

@@ -26,6 +26,10 @@ namespace Optimizer.Infrastructure.Contracts.Services
 
         object PrivacyProtectorInternetExplorerSettings { get; set; }
 
+        object SystemOptimizerSettings { get; set; }
+
+        TempFilesSearchResult TempFilesSearchResult { get; set; }
+
         /// <summary>
         /// Empties the results and reads the settings again.
         /// </summary>

@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace ScanProgressModule.ViewModels
+{
+    public interface IScanProgressContentViewModel : IViewModel
+    {
+    }
+}

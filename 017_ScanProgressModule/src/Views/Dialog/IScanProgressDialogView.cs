@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace ScanProgressModule.Views.Dialog
+{
+    public interface IScanProgressDialogView : IView
+    {
+    }
+}

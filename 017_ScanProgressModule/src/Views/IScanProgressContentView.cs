@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace ScanProgressModule.Views
+{
+    public interface IScanProgressContentView : IView
+    {
+    }
+}

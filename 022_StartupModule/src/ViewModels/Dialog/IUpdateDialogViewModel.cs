@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace StartupModule.ViewModels.Dialog
+{
+    public interface IUpdateDialogViewModel : IViewModel
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace StartupModule.Views.Dialog
+{
+    public interface IUpdateDialogView : IView
+    {
+    }
+}

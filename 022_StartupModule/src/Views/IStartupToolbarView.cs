@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace StartupModule.Views
+{
+    public interface IStartupToolbarView : IView
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using Prism.Events;
+
+namespace ToolbarScannerModule
+{
+    /// <summary>Payload: whether the quarantine dialog about to open deletes or restores.</summary>
+    internal class DeleteRestoreDialogEvent : PubSubEvent<DeleteRestoreDialogType> { }
+}

@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace ToolbarScannerModule.ViewModels.Dialog
+{
+    public interface IRestoreDialogViewModel : IViewModel
+    {
+    }
+}

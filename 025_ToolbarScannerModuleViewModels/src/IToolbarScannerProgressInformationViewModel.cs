@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace ToolbarScannerModule.ViewModels
+{
+    public interface IToolbarScannerProgressInformationViewModel : IViewModel
+    {
+    }
+}

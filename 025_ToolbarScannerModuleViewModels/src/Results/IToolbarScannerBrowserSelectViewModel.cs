@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace ToolbarScannerModule.ViewModels.Results
+{
+    public interface IToolbarScannerBrowserSelectViewModel : IViewModel
+    {
+    }
+}

@@ -1,0 +1,39 @@
+using System.ComponentModel.Composition;
+using System.Windows;
+using System.Windows.Controls;
+using Optimizer.Infrastructure;
+using Optimizer.Infrastructure.Contracts;
+using Prism.Events;
+
+namespace ToolbarScannerModule.Views.Results.Registry
+{
+    [Export(typeof(IToolbarScannerRegistryResultsView))]
+    [PartCreationPolicy(CreationPolicy.NonShared)]
+    public partial class ToolbarScannerRegistryResultsView : UserControl, IToolbarScannerRegistryResultsView
+    {
+        private readonly IEventAggregator eventAggregator;
+
+        [ImportingConstructor]
+        public ToolbarScannerRegistryResultsView(IEventAggregator eventAggregator)
+        {
+            this.eventAggregator = eventAggregator;
+            InitializeComponent();
+        }
+
+        public IViewModel ViewModel
+        {
+            get { return DataContext as IViewModel; }
+            set { DataContext = value; }
+        }
+
+        public override string ToString() => GetType().FullName;
+
+        private void ItemCheckBox_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (((CheckBox)sender).IsChecked == true)
+                eventAggregator.GetEvent<IncrementCountEvent>().Publish("registry");
+            else
+                eventAggregator.GetEvent<DecrementCountEvent>().Publish("registry");
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System.ComponentModel.Composition;
+using System.Windows.Controls;
+using Optimizer.Infrastructure.Contracts;
+using ToolbarScannerModule.ViewModels.Results.ScanResults;
+
+namespace ToolbarScannerModule.Views.Results.ScanResults
+{
+    [Export(typeof(IInternetExplorerScanResultsView))]
+    public partial class InternetExplorerScanResultsView : UserControl, IInternetExplorerScanResultsView
+    {
+        [ImportingConstructor]
+        public InternetExplorerScanResultsView()
+        {
+            InitializeComponent();
+        }
+
+        public IViewModel ViewModel
+        {
+            get { return DataContext as IViewModel; }
+            set { DataContext = value; }
+        }
+
+        private void ListBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (ListBox.SelectedItem != null)
+                ((InternetExplorerScanResultsViewModel)DataContext).SelectionChangedCommand.Execute(ListBox.SelectedItem);
+        }
+    }
+}

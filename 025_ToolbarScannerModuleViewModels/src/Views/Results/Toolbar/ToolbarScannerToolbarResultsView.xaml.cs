@@ -1,0 +1,38 @@
+using System.ComponentModel.Composition;
+using System.Windows;
+using System.Windows.Controls;
+using Optimizer.Infrastructure;
+using Optimizer.Infrastructure.Contracts;
+using Prism.Events;
+
+namespace ToolbarScannerModule.Views.Results.Toolbar
+{
+    [Export(typeof(IToolbarScannerToolbarResultsView))]
+    public partial class ToolbarScannerToolbarResultsView : UserControl, IToolbarScannerToolbarResultsView
+    {
+        private readonly IEventAggregator eventAggregator;
+
+        [ImportingConstructor]
+        public ToolbarScannerToolbarResultsView(IEventAggregator eventAggregator)
+        {
+            this.eventAggregator = eventAggregator;
+            InitializeComponent();
+        }
+
+        public IViewModel ViewModel
+        {
+            get { return DataContext as IViewModel; }
+            set { DataContext = value; }
+        }
+
+        public override string ToString() => GetType().FullName;
+
+        private void ItemCheckBox_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (((CheckBox)sender).IsChecked == true)
+                eventAggregator.GetEvent<IncrementCountEvent>().Publish("toolbar");
+            else
+                eventAggregator.GetEvent<DecrementCountEvent>().Publish("toolbar");
+        }
+    }
+}

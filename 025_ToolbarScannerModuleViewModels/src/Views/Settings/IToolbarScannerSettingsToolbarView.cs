@@ -1,0 +1,8 @@
+using Optimizer.Infrastructure.Contracts;
+
+namespace ToolbarScannerModule.Views.Settings
+{
+    public interface IToolbarScannerSettingsToolbarView : IView
+    {
+    }
+}

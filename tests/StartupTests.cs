@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Win32;
+using ObriNo.Infrastructure.Events;
+using Optimizer.Infrastructure;
+using Optimizer.Infrastructure.Contracts.Services;
+using Optimizer.Infrastructure.Utilities;
+using Prism.Events;
+using Prism.Mef.Modularity;
+using Prism.Modularity;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The start: licensing (009), the registry service module, the modules' dependency graph, the scan screen (017).</summary>
+    public class StartupTests
+    {
+        [Theory]
+        [InlineData("ABCDE-FGHIJ-KLMNO-PQRST")]
+        [InlineData("AAEAAQgBvjLE7Q9pWcU1bHn3vzOeAdmq2Hw4gT1N5bXlPZx0Qq8WbRdcSYV3aXNvbg==")]
+        [InlineData("<trial-license-code>")]
+        [InlineData("")]
+        public void ActivationIsRefusedForAnyKeyAndNothingIsSavedAsLicensed(string key)
+        {
+            var container = Parts.Compose("LicensingService", "LoggingService");
+            var published = new List<ActivationStatus>();
+            container.GetExportedValue<IEventAggregator>().GetEvent<ActivationStatusChangeEvent>().Subscribe(published.Add, true);
+            var licensing = container.GetExportedValue<ILicensingService>();
+
+            Assert.False(licensing.Activate(key, out var usedOnAnotherMachine));
+
+            Assert.False(usedOnAnotherMachine);
+            Assert.False(licensing.IsLicensed);
+            Assert.False(licensing.HasFeature(LicenseFeature.PrivacyProtector));
+            Assert.Empty(published);
+            using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default))
+            using (var product = hklm.OpenSubKey($@"SOFTWARE\{AssemblyHelpers.GetAssemblyCompanyName()}\{AssemblyHelpers.GetAssemblyProductName()}"))
+            {
+                Assert.Null(product?.GetValue("LicenseKey"));
+            }
+
+            // The next start loads what the first one saved: still no licence.
+            Assert.False(Parts.Compose("LicensingService", "LoggingService").GetExportedValue<ILicensingService>().IsLicensed);
+        }
+
+        /// <summary>
+        /// GetLastWriteTime itself cannot run here: Mono's RegistryKey.Handle throws NotImplementedException and there
+        /// is no advapi32, so this checks what 017 and 026 need of the part: the module and the service export.
+        /// </summary>
+        [Fact]
+        public void RegistryServiceModuleInitialisesAndExportsTheRegistryOperationsService()
+        {
+            var container = Parts.Compose("RegistryService");
+
+            var module = container.GetExports<IModule, IDictionary<string, object>>()
+                .Single(m => (string)m.Metadata["ModuleName"] == "RegistryServiceModule");
+            Assert.Equal(InitializationMode.WhenAvailable, module.Metadata["InitializationMode"]);
+            module.Value.Initialize();
+            Assert.NotNull(container.GetExportedValue<IRegistryOperationsService>());
+        }
+
+        /// <summary>
+        /// Reads the module classes of every part assembly in the program folder that Mono can load (WPF views
+        /// cannot load here, module classes can) and hands them to the module manager, which refuses a dependency
+        /// on a module that no part exports.
+        /// </summary>
+        [Fact]
+        public void EveryModuleDependencyNamesAModuleThatAPartExports()
+        {
+            var folder = Path.GetDirectoryName(typeof(Parts).Assembly.Location);
+            var moduleTypes = Directory.GetFiles(folder, "*.dll").Concat(Directory.GetFiles(folder, "*.exe"))
+                .SelectMany(LoadableTypes)
+                .Where(t => t.GetCustomAttributesData().Any(a => a.AttributeType == typeof(ModuleExportAttribute)))
+                .ToList();
+
+            var container = new CompositionContainer(new TypeCatalog(moduleTypes), CompositionOptions.DisableSilentRejection);
+            var exception = Record.Exception(() => new MefModuleManager(container));
+
+            Assert.Null(exception);
+            Assert.Contains(moduleTypes, t => t.Name == "ScanProgressModule");
+            Assert.Contains(moduleTypes, t => t.Name == "StartupModule");
+        }
+
+        /// <summary>
+        /// The scan screen's view model (017) is created with the parts it imports (its WPF view left out, the shell's
+        /// view model from the exe): three scans at 100 fill the bar, and "Scan Again" starts it from nothing.
+        /// </summary>
+        [Fact]
+        public void ScanProgressIsFullWhenTheThreeScansEndAndStartsAfreshOnScanAgain()
+        {
+            var container = Parts.Compose("LoggingService", "LicensingService", "ApiService", "BrandingSupportService",
+                "ScannerService", "ProcessService", "RegistryService", "OperatingSystemInformationServic", "SettingsService");
+            ((AggregateCatalog)container.Catalog).Catalogs.Add(new TypeCatalog(Type.GetType("Optimizer.ShellViewModel, Optimizer", true)));
+            var type = Type.GetType("ScanProgressModule.ViewModels.ScanProgressContentViewModel, ScanProgressModule", true);
+            var constructor = type.GetConstructors().Single();
+            var viewModel = constructor.Invoke(constructor.GetParameters()
+                .Select(p => p.Position == 0 ? null : container.GetExports(p.ParameterType, null, null).Single().Value).ToArray());
+            var events = container.GetExportedValue<IEventAggregator>().GetEvent<ScanProgressChangedEvent>();
+
+            foreach (var module in new[] { "SpeedBoosterModule", "ToolbarScannerModule", "PrivacyProtectorModule" })
+            {
+                events.Publish(new Dictionary<string, int> { { module, 100 } });
+            }
+
+            Assert.Equal(100f, type.GetProperty("ProgressPercent").GetValue(viewModel));
+            container.GetExportedValue<IEventAggregator>().GetEvent<StartNewScanEvent>().Publish(true);
+            events.Publish(new Dictionary<string, int> { { "SpeedBoosterModule", 30 } });
+            Assert.Equal(10f, type.GetProperty("ProgressPercent").GetValue(viewModel));
+            GC.KeepAlive(viewModel);
+        }
+
+        private static IEnumerable<Type> LoadableTypes(string file)
+        {
+            try
+            {
+                return Assembly.LoadFrom(file).GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
+            catch (BadImageFormatException)
+            {
+                return Enumerable.Empty<Type>();
+            }
+        }
+    }
+}

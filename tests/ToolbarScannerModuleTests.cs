@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using ObriNo.Business.Models;
+using Optimizer.Infrastructure;
+using Optimizer.Infrastructure.Contracts.Services;
+using Prism.Events;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The adware cleanup module (025). Its assembly is WPF: MEF cannot read it under Mono, and the progress card that
+    /// runs the scan holds WPF brushes, so it cannot be created here. The results card that cleans on "remove all"
+    /// has no WPF member: it is created with the parts it imports (its view left out).
+    /// </summary>
+    public class ToolbarScannerModuleTests
+    {
+        private readonly CompositionContainer container = Parts.Compose("ToolbarScannerService", "FileSystemService",
+            "LoggingService", "SettingsService", "ProcessService", "OperatingSystemInformationServic", "ApiService",
+            "BrowserService", "RegistryService", "ScannerService");
+
+        private object CreateCard()
+        {
+            var card = Type.GetType("ToolbarScannerModule.ViewModels.ToolbarScannerCardViewModel, ToolbarScannerModule", true);
+            var constructor = card.GetConstructors().Single();
+            return constructor.Invoke(constructor.GetParameters()
+                .Select(p => p.Position == 0 ? null : container.GetExports(p.ParameterType, null, null).Single().Value).ToArray());
+        }
+
+        private static ScanResult Extension(bool selected)
+        {
+            var folder = Parts.TempFolder();
+            File.WriteAllText(Path.Combine(folder, "content.js"), "var toolbar = 1;");
+            return new ScanResult
+            {
+                Path = folder, Type = ScanType.Toolbar, RecursiveRepair = true, IsSelected = selected,
+                ThreatName = "Test.Extension", InternalObject = new ChromeBrowserAddon { Browser = BrowserType.Chrome, Location = folder }
+            };
+        }
+
+        [Fact]
+        public async Task RemoveAll_RepairsTheSelectedFindingsAndReportsTheRemovalCompleted()
+        {
+            var events = container.GetExportedValue<IEventAggregator>();
+            var selected = Extension(true);
+            var unselected = Extension(false);
+            container.GetExportedValue<IScannerService>().ToolbarRemoverScanResults.AddRange(new[] { selected, unselected });
+            var completed = new TaskCompletionSource<string>();
+            var decrements = 0;
+            events.GetEvent<RemovalCompletedEvent>().Subscribe(module => completed.TrySetResult(module), true);
+            events.GetEvent<TotalObjectFoundCountDecrementEvent>().Subscribe(() => decrements++, true);
+            var card = CreateCard();
+            events.GetEvent<ScanCompletedEvent>().Publish(new KeyValuePair<string, bool>("ToolbarScannerModule", true));
+
+            events.GetEvent<RemoveAllEvent>().Publish();
+
+            Assert.Same(completed.Task, await Task.WhenAny(completed.Task, Task.Delay(TimeSpan.FromSeconds(60))));
+            Assert.Equal("ToolbarScannerModule", completed.Task.Result);
+            Assert.False(Directory.Exists(selected.Path));
+            Assert.True(Directory.Exists(unselected.Path));
+            Assert.Equal(2, decrements);
+            GC.KeepAlive(card);
+        }
+    }
+}

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using MainModule.Views.Dialog;
 using Optimizer.Infrastructure;
-using IActivateDialogView = MainModule.Views.Dialog.IActivateDialogView;
 using Prism.Commands;
 using Prism.Events;
 using Optimizer.Infrastructure.Contracts;

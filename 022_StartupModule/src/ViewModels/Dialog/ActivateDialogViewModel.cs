@@ -9,7 +9,6 @@ using Optimizer.Infrastructure.Contracts.Services;
 using Prism.Commands;
 using Prism.Events;
 using StartupModule.Views.Dialog;
-using IActivateDialogView = StartupModule.Views.Dialog.IActivateDialogView;
 
 namespace StartupModule.ViewModels.Dialog
 {

@@ -1,6 +1,0 @@
-namespace Optimizer.Infrastructure.Contracts
-{
-    public interface IActivateDialogView : IView
-    {
-    }
-}

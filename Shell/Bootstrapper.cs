@@ -33,6 +33,9 @@ namespace Optimizer
         {
             Application.Current.MainWindow = (Window)Shell;
             Application.Current.MainWindow.Show();
+
+            // Disposing the parts at exit lets them keep their state (the API service saves unsent telemetry).
+            Application.Current.Exit += (sender, e) => Container.Dispose();
         }
     }
 }

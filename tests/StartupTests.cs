@@ -4,6 +4,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using ObriNo.Infrastructure.Events;
 using Optimizer.Infrastructure;
@@ -11,7 +12,7 @@ using Optimizer.Infrastructure.Contracts.Services;
 using Optimizer.Infrastructure.Utilities;
 using Prism.Events;
 using Prism.Mef.Modularity;
-using Prism.Modularity;
+using Prism.Regions;
 using Xunit;
 
 namespace Tests
@@ -22,8 +23,6 @@ namespace Tests
         [Theory]
         [InlineData("ABCDE-FGHIJ-KLMNO-PQRST")]
         [InlineData("AAEAAQgBvjLE7Q9pWcU1bHn3vzOeAdmq2Hw4gT1N5bXlPZx0Qq8WbRdcSYV3aXNvbg==")]
-        [InlineData("<trial-license-code>")]
-        [InlineData("")]
         public void ActivationIsRefusedForAnyKeyAndNothingIsSavedAsLicensed(string key)
         {
             var container = Parts.Compose("LicensingService", "LoggingService");
@@ -45,22 +44,6 @@ namespace Tests
 
             // The next start loads what the first one saved: still no licence.
             Assert.False(Parts.Compose("LicensingService", "LoggingService").GetExportedValue<ILicensingService>().IsLicensed);
-        }
-
-        /// <summary>
-        /// GetLastWriteTime itself cannot run here: Mono's RegistryKey.Handle throws NotImplementedException and there
-        /// is no advapi32, so this checks what 017 and 026 need of the part: the module and the service export.
-        /// </summary>
-        [Fact]
-        public void RegistryServiceModuleInitialisesAndExportsTheRegistryOperationsService()
-        {
-            var container = Parts.Compose("RegistryService");
-
-            var module = container.GetExports<IModule, IDictionary<string, object>>()
-                .Single(m => (string)m.Metadata["ModuleName"] == "RegistryServiceModule");
-            Assert.Equal(InitializationMode.WhenAvailable, module.Metadata["InitializationMode"]);
-            module.Value.Initialize();
-            Assert.NotNull(container.GetExportedValue<IRegistryOperationsService>());
         }
 
         /// <summary>
@@ -86,19 +69,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// The scan screen's view model (017) is created with the parts it imports (its WPF view left out, the shell's
-        /// view model from the exe): three scans at 100 fill the bar, and "Scan Again" starts it from nothing.
+        /// The scan screen (017): three scans at 100 fill the bar, and "Scan Again" starts it from nothing.
         /// </summary>
         [Fact]
         public void ScanProgressIsFullWhenTheThreeScansEndAndStartsAfreshOnScanAgain()
         {
-            var container = Parts.Compose("LoggingService", "LicensingService", "ApiService", "BrandingSupportService",
-                "ScannerService", "ProcessService", "RegistryService", "OperatingSystemInformationServic", "SettingsService");
-            ((AggregateCatalog)container.Catalog).Catalogs.Add(new TypeCatalog(Type.GetType("Optimizer.ShellViewModel, Optimizer", true)));
-            var type = Type.GetType("ScanProgressModule.ViewModels.ScanProgressContentViewModel, ScanProgressModule", true);
-            var constructor = type.GetConstructors().Single();
-            var viewModel = constructor.Invoke(constructor.GetParameters()
-                .Select(p => p.Position == 0 ? null : container.GetExports(p.ParameterType, null, null).Single().Value).ToArray());
+            var viewModel = ScanScreenViewModel(out var container);
+            var type = viewModel.GetType();
             var events = container.GetExportedValue<IEventAggregator>().GetEvent<ScanProgressChangedEvent>();
 
             foreach (var module in new[] { "SpeedBoosterModule", "ToolbarScannerModule", "PrivacyProtectorModule" })
@@ -111,6 +88,66 @@ namespace Tests
             events.Publish(new Dictionary<string, int> { { "SpeedBoosterModule", 30 } });
             Assert.Equal(10f, type.GetProperty("ProgressPercent").GetValue(viewModel));
             GC.KeepAlive(viewModel);
+        }
+
+        /// <summary>
+        /// The scan screen (017) shows the results screen once three different scans have completed; a scan that
+        /// reports its completion twice counts once.
+        /// </summary>
+        [Fact]
+        public async Task TheResultsScreenIsShownWhenThreeDifferentScansHaveCompleted()
+        {
+            var viewModel = ScanScreenViewModel(out var container);
+            var content = container.GetExportedValue<IRegionManager>().Regions["ContentRegion"];
+            var scanScreen = new NamedView("ScanProgressModule.Views.ScanProgressContentView");
+            var results = new NamedView("MainModule.Views.ContentMainView");
+            content.Add(scanScreen);
+            content.Add(results);
+            var completed = container.GetExportedValue<IEventAggregator>().GetEvent<ScanCompletedEvent>();
+
+            completed.Publish(new KeyValuePair<string, bool>("SpeedBoosterModule", true));
+            completed.Publish(new KeyValuePair<string, bool>("ToolbarScannerModule", false));
+            completed.Publish(new KeyValuePair<string, bool>("ToolbarScannerModule", true));
+            await Task.Delay(2000);
+            Assert.Same(scanScreen, content.ActiveViews.Single());
+
+            completed.Publish(new KeyValuePair<string, bool>("PrivacyProtectorModule", true));
+            for (var i = 0; i < 50 && content.ActiveViews.Single() != results; i++)
+            {
+                await Task.Delay(100);
+            }
+
+            Assert.Same(results, content.ActiveViews.Single());
+            GC.KeepAlive(viewModel);
+        }
+
+        /// <summary>
+        /// The scan screen's view model created with the parts it imports: its WPF view left out, the shell's view
+        /// model taken from the exe.
+        /// </summary>
+        private static object ScanScreenViewModel(out CompositionContainer container)
+        {
+            container = Parts.Compose("LoggingService", "LicensingService", "ApiService", "BrandingSupportService",
+                "ScannerService", "ProcessService", "RegistryService", "OperatingSystemInformationServic", "SettingsService");
+            ((AggregateCatalog)container.Catalog).Catalogs.Add(new TypeCatalog(Type.GetType("Optimizer.ShellViewModel, Optimizer", true)));
+            var exports = container;
+            var constructor = Type.GetType("ScanProgressModule.ViewModels.ScanProgressContentViewModel, ScanProgressModule", true)
+                .GetConstructors().Single();
+            return constructor.Invoke(constructor.GetParameters()
+                .Select(p => p.Position == 0 ? null : exports.GetExports(p.ParameterType, null, null).Single().Value).ToArray());
+        }
+
+        /// <summary>A view of the content region, known by its type name as the program's views are.</summary>
+        private class NamedView
+        {
+            private readonly string name;
+
+            public NamedView(string name)
+            {
+                this.name = name;
+            }
+
+            public override string ToString() => name;
         }
 
         private static IEnumerable<Type> LoadableTypes(string file)

@@ -4,6 +4,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using ObriNo.Business.Models;
 using ObriNo.Business.Models.Settings;
@@ -18,15 +19,16 @@ namespace Tests
 {
     /// <summary>
     /// System cleanup: the temp files and disk check services (005), the SpeedBooster scan that starts the scan chain
-    /// (021; its scanner class loads under Mono, the rest of its assembly is WPF), the shutdown settings (020) and
-    /// the recycle bin (015), composed by MEF. chkdsk.exe and fsutil.exe are the stand-ins in stubs/WinTools, found
-    /// through %SystemRoot% as on Windows; the system drive is "/".
+    /// and its clean on "remove all" (021; its scanner and view models load under Mono, its views are WPF), the
+    /// shutdown settings (020) and the recycle bin (015), composed by MEF. chkdsk.exe and fsutil.exe are the
+    /// stand-ins in stubs/WinTools, found through %SystemRoot% as on Windows; the system drive is "/".
     /// </summary>
     public class SystemCleanupTests
     {
         private readonly CompositionContainer container = Parts.Compose(
             "LoggingService", "SettingsService", "ScannerService", "FileSystemService", "ProcessService",
-            "OperatingSystemInformationServic", "DiskOptimizerService", "ShutdownOptimizationService", "RecycleBinService");
+            "OperatingSystemInformationServic", "DiskOptimizerService", "ShutdownOptimizationService", "RecycleBinService",
+            "LicensingService", "ApiService");
 
         public SystemCleanupTests()
         {
@@ -186,6 +188,45 @@ namespace Tests
             Assert.Equal(1, scannerService.TotalIssuesFound);
             Assert.Equal(new[] { old }, scannerService.TempFilesSearchResult.Files.Keys);
             GC.KeepAlive(scanner);
+        }
+
+        /// <summary>
+        /// Creates a view model of the SpeedBooster module with the parts it imports, its WPF view left out; the
+        /// module's own view models it imports are given.
+        /// </summary>
+        private object CreateViewModel(string typeName, params object[] viewModels)
+        {
+            var constructor = Type.GetType(typeName + ", SpeedBoosterModule", true).GetConstructors().Single();
+            return constructor.Invoke(constructor.GetParameters().Select(p => p.Position == 0 ? null
+                : viewModels.FirstOrDefault(p.ParameterType.IsInstanceOfType) ?? container.GetExports(p.ParameterType, null, null).Single().Value).ToArray());
+        }
+
+        [Fact]
+        public async Task RemoveAllWithoutALicenceCleansNothingAndReportsTheSpeedBoosterRemovalCompleted()
+        {
+            var folder = Parts.TempFolder();
+            var old = TempFile(folder, "old.tmp", 100, 10);
+            TempFilesIn(folder);
+            var events = Get<IEventAggregator>();
+            var scanned = new ManualResetEventSlim();
+            var removed = new TaskCompletionSource<string>();
+            events.GetEvent<ScanCompletedEvent>().Subscribe(c => scanned.Set(), true);
+            events.GetEvent<RemovalCompletedEvent>().Subscribe(module => removed.TrySetResult(module), true);
+            var scanner = CreateScanner();
+            var card = CreateViewModel("SpeedBoosterModule.ViewModels.SpeedBoosterCardViewModel",
+                CreateViewModel("SpeedBoosterModule.ViewModels.Results.FileSystem.SpeedBoosterFileSystemResultsViewModel"));
+            events.GetEvent<StartScanEvent>().Publish(true);
+            Assert.True(scanned.Wait(TimeSpan.FromSeconds(30)));
+            Assert.True(Get<IScannerService>().SpeedBoosterScanResults.OfType<TempFileScanResult>().Single().IsSelected);
+
+            // The licence stand-in refuses every licence: the clean is skipped, and the module still reports done.
+            events.GetEvent<RemoveAllEvent>().Publish();
+
+            Assert.Same(removed.Task, await Task.WhenAny(removed.Task, Task.Delay(TimeSpan.FromSeconds(60))));
+            Assert.Equal("SpeedBoosterModule", removed.Task.Result);
+            Assert.True(File.Exists(old));
+            GC.KeepAlive(scanner);
+            GC.KeepAlive(card);
         }
 
         [Fact]

@@ -15,13 +15,14 @@ namespace Tests
     /// <summary>
     /// The adware cleanup module (025). Its assembly is WPF: MEF cannot read it under Mono, and the progress card that
     /// runs the scan holds WPF brushes, so it cannot be created here. The results card that cleans on "remove all"
-    /// has no WPF member: it is created with the parts it imports (its view left out).
+    /// has no WPF member: it is created with the parts it imports (its view left out). The clean is gated by the licence,
+    /// which the licence stand-in always refuses, so here "remove all" must leave the findings in place.
     /// </summary>
     public class ToolbarScannerModuleTests
     {
         private readonly CompositionContainer container = Parts.Compose("ToolbarScannerService", "FileSystemService",
             "LoggingService", "SettingsService", "ProcessService", "OperatingSystemInformationServic", "ApiService",
-            "BrowserService", "RegistryService", "ScannerService");
+            "BrowserService", "RegistryService", "ScannerService", "LicensingService");
 
         private object CreateCard()
         {
@@ -31,24 +32,23 @@ namespace Tests
                 .Select(p => p.Position == 0 ? null : container.GetExports(p.ParameterType, null, null).Single().Value).ToArray());
         }
 
-        private static ScanResult Extension(bool selected)
+        private static ScanResult Extension()
         {
             var folder = Parts.TempFolder();
             File.WriteAllText(Path.Combine(folder, "content.js"), "var toolbar = 1;");
             return new ScanResult
             {
-                Path = folder, Type = ScanType.Toolbar, RecursiveRepair = true, IsSelected = selected,
+                Path = folder, Type = ScanType.Toolbar, RecursiveRepair = true, IsSelected = true,
                 ThreatName = "Test.Extension", InternalObject = new ChromeBrowserAddon { Browser = BrowserType.Chrome, Location = folder }
             };
         }
 
         [Fact]
-        public async Task RemoveAll_RepairsTheSelectedFindingsAndReportsTheRemovalCompleted()
+        public async Task RemoveAll_WithoutALicence_RepairsNothingAndReportsTheRemovalCompleted()
         {
             var events = container.GetExportedValue<IEventAggregator>();
-            var selected = Extension(true);
-            var unselected = Extension(false);
-            container.GetExportedValue<IScannerService>().ToolbarRemoverScanResults.AddRange(new[] { selected, unselected });
+            var selected = Extension();
+            container.GetExportedValue<IScannerService>().ToolbarRemoverScanResults.Add(selected);
             var completed = new TaskCompletionSource<string>();
             var decrements = 0;
             events.GetEvent<RemovalCompletedEvent>().Subscribe(module => completed.TrySetResult(module), true);
@@ -60,9 +60,8 @@ namespace Tests
 
             Assert.Same(completed.Task, await Task.WhenAny(completed.Task, Task.Delay(TimeSpan.FromSeconds(60))));
             Assert.Equal("ToolbarScannerModule", completed.Task.Result);
-            Assert.False(Directory.Exists(selected.Path));
-            Assert.True(Directory.Exists(unselected.Path));
-            Assert.Equal(2, decrements);
+            Assert.True(Directory.Exists(selected.Path));
+            Assert.Equal(0, decrements);
             GC.KeepAlive(card);
         }
     }

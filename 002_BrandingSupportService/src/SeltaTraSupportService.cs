@@ -29,7 +29,7 @@ namespace BrandingSupportService
 
                 if (!PurchaseUrlExists())
                 {
-                    var purchaseUrl = GetInitialPurchaseUrl(AffiliateId);
+                    var purchaseUrl = Task.Run(() => GetInitialPurchaseUrl(AffiliateId));
                     SavePurchaseUrl(purchaseUrl.Result);
                     PurchaseUrl = purchaseUrl.Result;
                 }

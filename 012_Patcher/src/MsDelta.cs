@@ -21,10 +21,9 @@ namespace Patcher
             DeltaApplyFlagAllowPa19 = 0x00000001
         }
 
-        /// <summary>ALG_ID of the signature hash.</summary>
+        /// <summary>ALG_ID of the signature hash (Patcher passes 0 for none and 0x20, msdelta's 32-bit CRC).</summary>
         public enum HashAlgorithmId : uint
         {
-            CalgSha256 = 0x0000800C
         }
 
         /// <summary>DELTA_INPUT.</summary>

@@ -18,7 +18,8 @@ namespace ToolbarScannerModule.ViewModels
 {
     /// <summary>
     /// The adware cleanup card of the results screen: shows what the scan found, opens its details and settings, and
-    /// cleans on "remove all": the selected findings are repaired into quarantine, selected tracking cookies deleted.
+    /// cleans on "remove all" when licensed: the selected findings are repaired into quarantine, selected tracking
+    /// cookies deleted.
     /// </summary>
     [Export(typeof(IToolbarScannerCardViewModel))]
     public class ToolbarScannerCardViewModel : ViewModelBase, IToolbarScannerCardViewModel
@@ -29,6 +30,7 @@ namespace ToolbarScannerModule.ViewModels
         private readonly IToolbarScannerService toolbarScannerService;
         private readonly IBrowserCleanerService browserCleanerService;
         private readonly ISettingsService settingsService;
+        private readonly ILicensingService licensingService;
         private readonly ILogger logger;
         private int objectsFoundCount;
         private string description;
@@ -78,7 +80,7 @@ namespace ToolbarScannerModule.ViewModels
         public ToolbarScannerCardViewModel(IToolbarScannerCardView view, IRegionManager regionManager,
             IEventAggregator eventAggregator, IScannerService scannerService, IToolbarScannerService toolbarScannerService,
             IBrowserCleanerService browserCleanerService, ISettingsService settingsService,
-            ILoggingService loggingService, IApiService apiService) : base(view, loggingService, apiService)
+            ILicensingService licensingService, ILoggingService loggingService, IApiService apiService) : base(view, loggingService, apiService)
         {
             this.regionManager = regionManager;
             this.eventAggregator = eventAggregator;
@@ -86,6 +88,7 @@ namespace ToolbarScannerModule.ViewModels
             this.toolbarScannerService = toolbarScannerService;
             this.browserCleanerService = browserCleanerService;
             this.settingsService = settingsService;
+            this.licensingService = licensingService;
             logger = loggingService.CreateLogger<ToolbarScannerCardViewModel>();
 
             ShowDetailsCommand = new DelegateCommand(ShowDetails);
@@ -121,6 +124,12 @@ namespace ToolbarScannerModule.ViewModels
 
         private async void RemoveAll()
         {
+            if (!licensingService.IsLicensed)
+            {
+                eventAggregator.GetEvent<RemovalCompletedEvent>().Publish("ToolbarScannerModule");
+                return;
+            }
+
             var results = scannerService.ToolbarRemoverScanResults.Where(r => !(r is SkippedScan)).ToList();
             Description = "Cleaning...";
             DetailsButtonVisible = false;

@@ -256,12 +256,11 @@ namespace ApiServer
             return BitConverter.ToInt64(header, 4);
         }
 
-        // TrackingCookie[?sourceVersion=]: trackingcookie.db (JSON with a "Version") when newer than the client's
-        // version; without a version the database is always served.
+        // TrackingCookie?sourceVersion=: trackingcookie.db (JSON with a "Version") when newer than the client's version.
         private static Reply TrackingCookie(string sourceVersion)
         {
-            long clientVersion = long.MinValue;
-            if (sourceVersion != null && !long.TryParse(sourceVersion, out clientVersion))
+            long clientVersion;
+            if (!long.TryParse(sourceVersion, out clientVersion))
             {
                 return Text(400, "sourceVersion is not a number.");
             }

@@ -1,7 +1,7 @@
 // Stand-in for MaterialDesignThemes.Wpf.DialogHost (MaterialDesignThemes, not served here): a ContentControl that
 // shows DialogContent over its content while IsOpen. DialogHost.Show(content, identifier) opens the loaded host
 // whose Identifier matches and completes with the parameter the dialog is closed with (CloseDialogCommand's
-// CommandParameter, or DialogSession.Close(parameter)); null when IsOpen is set to false from outside.
+// CommandParameter); null when IsOpen is set to false from outside.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,36 +18,13 @@ namespace MaterialDesignThemes.Wpf
 
     public class DialogOpenedEventArgs : EventArgs
     {
-        public DialogOpenedEventArgs(DialogSession session)
-        {
-            Session = session;
-        }
-
-        public DialogSession Session { get; }
     }
 
     public class DialogClosingEventArgs : EventArgs
     {
-        public DialogClosingEventArgs(DialogSession session, object parameter)
-        {
-            Session = session;
-            Parameter = parameter;
-        }
-
-        public DialogSession Session { get; }
-
-        public object Parameter { get; }
-
-        internal bool IsCancelled { get; private set; }
-
-        /// <summary>Keeps the dialog open.</summary>
-        public void Cancel()
-        {
-            IsCancelled = true;
-        }
     }
 
-    public class DialogSession
+    internal class DialogSession
     {
         private readonly DialogHost owner;
 
@@ -143,18 +120,14 @@ namespace MaterialDesignThemes.Wpf
             host.closingHandler = closingEventHandler;
             host.DialogContent = content;
             host.SetCurrentValue(IsOpenProperty, true);
-            openedEventHandler?.Invoke(host, new DialogOpenedEventArgs(host.session));
+            openedEventHandler?.Invoke(host, new DialogOpenedEventArgs());
             return host.result.Task;
         }
 
         internal void Close(object parameter)
         {
-            var args = new DialogClosingEventArgs(session, parameter);
-            closingHandler?.Invoke(this, args);
-            if (!args.IsCancelled)
-            {
-                End(parameter);
-            }
+            closingHandler?.Invoke(this, new DialogClosingEventArgs());
+            End(parameter);
         }
 
         private void End(object parameter)

@@ -8,11 +8,6 @@ namespace Prism.Commands
     {
         public event EventHandler CanExecuteChanged;
 
-        public void RaiseCanExecuteChanged()
-        {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
-        }
-
         bool ICommand.CanExecute(object parameter)
         {
             return CanExecuteCore(parameter);

@@ -60,22 +60,6 @@ namespace Prism.Events
             }
         }
 
-        public virtual void Unsubscribe(SubscriptionToken token)
-        {
-            lock (subscriptions)
-            {
-                subscriptions.RemoveAll(s => s.Token == token);
-            }
-        }
-
-        public virtual bool Contains(SubscriptionToken token)
-        {
-            lock (subscriptions)
-            {
-                return subscriptions.Any(s => s.Token == token);
-            }
-        }
-
         private sealed class Subscription
         {
             private readonly Delegate strongAction;

@@ -54,10 +54,6 @@ namespace Prism.Regions
     public interface IRegionCollection : IEnumerable<IRegion>
     {
         IRegion this[string regionName] { get; }
-
-        bool ContainsRegionWithName(string regionName);
-
-        void Add(IRegion region);
     }
 
     public interface IRegion
@@ -75,8 +71,6 @@ namespace Prism.Regions
         IRegionManager Add(object view);
 
         IRegionManager Add(object view, string viewName, bool createRegionManagerScope);
-
-        void Remove(object view);
 
         void Activate(object view);
 

@@ -64,28 +64,6 @@ namespace Prism.Regions
             }
         }
 
-        public bool ContainsRegionWithName(string regionName)
-        {
-            lock (regions)
-            {
-                return regions.ContainsKey(regionName);
-            }
-        }
-
-        public void Add(IRegion region)
-        {
-            lock (regions)
-            {
-                if (regions.ContainsKey(region.Name))
-                {
-                    throw new ArgumentException("A region named '" + region.Name + "' is already registered.", nameof(region));
-                }
-
-                region.RegionManager = regionManager;
-                regions.Add(region.Name, region);
-            }
-        }
-
         public IEnumerator<IRegion> GetEnumerator()
         {
             lock (regions)
@@ -201,15 +179,6 @@ namespace Prism.Regions
             }
 
             return manager;
-        }
-
-        public void Remove(object view)
-        {
-            activeViews.Remove(view);
-            if (!views.Remove(view))
-            {
-                throw new ArgumentException("The view is not in region '" + Name + "'.", nameof(view));
-            }
         }
 
         public void Activate(object view)

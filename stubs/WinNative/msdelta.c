@@ -2,8 +2,8 @@
    A plain delta format of its own: a header with the source's size and SHA-256, the lengths of the part the
    source and target share at the start and at the end, then the target bytes between them. Applying checks the
    source against the header, so a delta applied to the wrong file fails (ERROR_INVALID_DATA).
-   Signatures: CALG_SHA_256 (0x800C) of the file, or for id 32 msdelta's own 32-bit CRC (here CRC-32, 4 bytes, low
-   byte first); another algorithm id fails with ERROR_INVALID_PARAMETER.
+   Signatures: id 32, msdelta's own 32-bit CRC (here CRC-32, 4 bytes, low byte first); another algorithm id fails
+   with ERROR_INVALID_PARAMETER.
    File types, flags, options, the target time and the target hash algorithm of CreateDeltaW are not used. */
 #include <errno.h>
 #include <stdio.h>
@@ -11,7 +11,6 @@
 #include <string.h>
 #include "winnative.h"
 
-#define CALG_SHA_256 0x800C
 #define DELTA_CRC32 32
 
 typedef struct { const void *lpStart; size_t uSize; int Editable; } DELTA_INPUT;
@@ -158,32 +157,25 @@ int ApplyDeltaW(int64_t ApplyFlags, const uint16_t *lpSourceName, const uint16_t
 
 int GetDeltaSignatureW(int64_t FileTypeSet, uint32_t HashAlgId, const uint16_t *lpSourceName, DELTA_HASH *lpHash)
 {
-    size_t len;
+    size_t len, i;
     unsigned char *data;
+    uint32_t crc = 0xFFFFFFFF;
+    int b;
 
-    if ((HashAlgId != CALG_SHA_256 && HashAlgId != DELTA_CRC32) || !lpHash) {
+    if (HashAlgId != DELTA_CRC32 || !lpHash) {
         errno = ERROR_INVALID_PARAMETER;
         return 0;
     }
     data = read_w(lpSourceName, &len);
     if (!data)
         return 0;
-    if (HashAlgId == DELTA_CRC32) {
-        uint32_t crc = 0xFFFFFFFF;
-        size_t i;
-        int b;
-
-        for (i = 0; i < len; i++)
-            for (crc ^= data[i], b = 0; b < 8; b++)
-                crc = (crc >> 1) ^ (0xEDB88320 & -(crc & 1));
-        crc = ~crc;
-        for (i = 0; i < 4; i++)
-            lpHash->HashValue[i] = (unsigned char)(crc >> (8 * i));
-        lpHash->HashSize = 4;
-    } else {
-        sha256(data, len, lpHash->HashValue);
-        lpHash->HashSize = 32;
-    }
+    for (i = 0; i < len; i++)
+        for (crc ^= data[i], b = 0; b < 8; b++)
+            crc = (crc >> 1) ^ (0xEDB88320 & -(crc & 1));
+    crc = ~crc;
+    for (i = 0; i < 4; i++)
+        lpHash->HashValue[i] = (unsigned char)(crc >> (8 * i));
+    lpHash->HashSize = 4;
     free(data);
     return 1;
 }

@@ -136,7 +136,7 @@ namespace SettingsModule.ViewModels
 			this.settingsService = settingsService;
 			Settings = settingsService.GetSettingsForType<ObriNoSettings>();
 			eventAggregator.GetEvent<SaveSettingsEvent>().Subscribe(SaveSettings, true);
-			eventAggregator.GetEvent<RestoreDefaultSettingsEvent>().Subscribe(() => Settings = settingsService.GetSettingsForType<ObriNoSettings>());
+			eventAggregator.GetEvent<RestoreDefaultSettingsEvent>().Subscribe(() => Settings = this.settingsService.GetSettingsForType<ObriNoSettings>());
 			RestoreDefaultSettingsCommand = new DelegateCommand(RestoreDefaultSettings);
 			ToggleScheduledTaskScanEnabledCommand = new DelegateCommand(ToggleScheduledTaskScanEnabled);
 			ScheduledTaskEnabled = operatingEnvironmentService.IsScheduledTaskEnabled();

@@ -24,7 +24,6 @@ namespace SpeedBoosterModule.ViewModels
         private readonly IScannerService scannerService;
         private string objectBeingScanned;
         private int objectsFoundCount;
-        private bool scanCompleted;
         private int borderThickness;
 
         public string ObjectBeingScanned
@@ -46,17 +45,6 @@ namespace SpeedBoosterModule.ViewModels
                 if (objectsFoundCount == value) return;
                 objectsFoundCount = value;
                 OnPropertyChanged(nameof(ObjectsFoundCount));
-            }
-        }
-
-        public bool ScanCompleted
-        {
-            get { return scanCompleted; }
-            set
-            {
-                if (scanCompleted == value) return;
-                scanCompleted = value;
-                OnPropertyChanged(nameof(ScanCompleted));
             }
         }
 
@@ -105,15 +93,12 @@ namespace SpeedBoosterModule.ViewModels
             {
                 ObjectBeingScanned = "Scan Complete.";
             }
-
-            ScanCompleted = true;
         }
 
         private void StartNewScan(bool obj)
         {
             ObjectBeingScanned = "Waiting...";
             ObjectsFoundCount = 0;
-            ScanCompleted = false;
         }
 
         private void ProgressInformationViewChanged(string obj)

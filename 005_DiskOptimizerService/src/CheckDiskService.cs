@@ -135,7 +135,6 @@ namespace DiskOptimizerService
                 case 2:
                     return fix ? DiskStatus.Fixed : DiskStatus.NoAbnormalities;
                 case 3:
-                    return DiskStatus.Error;
                 default:
                     return DiskStatus.Error;
             }

@@ -150,13 +150,9 @@ namespace ToolbarScannerModule.ViewModels
                 }
             }
 
-            foreach (var item in results)
+            for (; ObjectsFoundCount > 0; ObjectsFoundCount--)
             {
-                if (ObjectsFoundCount > 0)
-                {
-                    ObjectsFoundCount--;
-                    eventAggregator.GetEvent<TotalObjectFoundCountDecrementEvent>().Publish();
-                }
+                eventAggregator.GetEvent<TotalObjectFoundCountDecrementEvent>().Publish();
             }
 
             Description = "All Clean";

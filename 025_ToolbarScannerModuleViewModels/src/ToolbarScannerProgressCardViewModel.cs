@@ -456,7 +456,9 @@ namespace ToolbarScannerModule.ViewModels
                 }
             }
 
-            if (!await Task.Run(() => RunScanAsync()))
+            await Task.Run(() => RunScanAsync());
+            // A cancelled scan has already reported its end.
+            if (ScanCompleted)
                 return;
 
             eventAggregator.GetEvent<ScanProgressChangedEvent>()
@@ -486,10 +488,10 @@ namespace ToolbarScannerModule.ViewModels
         /// <summary>
         /// The scan: updates the definitions and the tracking-cookie database, then runs the toolbar scan of each
         /// browser, the registry and file-system scans the settings enable and the tracking-cookie check of each
-        /// browser, and puts what they find into the scanner service. Returns false when it was cancelled: CancelScan
-        /// has then published the end of the scan.
+        /// browser, and puts what they find into the scanner service. When it is cancelled, CancelScan publishes the end of
+        /// the scan.
         /// </summary>
-        private async Task<bool> RunScanAsync()
+        private async Task RunScanAsync()
         {
             var token = CancellationTokenSource.Token;
             var results = new List<IScanResult>();
@@ -502,7 +504,7 @@ namespace ToolbarScannerModule.ViewModels
             foreach (var browser in browsers)
             {
                 if (Cancelled(results))
-                    return false;
+                    return;
                 AddResults(results, await toolbarScannerService.ScanForToolbarsAsync(item =>
                 {
                     UpdateUiString((item as BrowserExtensionItem)?.Location);
@@ -517,7 +519,7 @@ namespace ToolbarScannerModule.ViewModels
                 foreach (var hive in new[] { Registry.CurrentUser, Registry.LocalMachine })
                 {
                     if (Cancelled(results))
-                        return false;
+                        return;
                     using (var key = hive.OpenSubKey("Software"))
                     {
                         if (key != null)
@@ -543,7 +545,7 @@ namespace ToolbarScannerModule.ViewModels
                 foreach (var folder in folders.Where(Directory.Exists).Distinct())
                 {
                     if (Cancelled(results))
-                        return false;
+                        return;
                     AddResults(results, await toolbarScannerService.ScanFilesystemAsync(file =>
                     {
                         UpdateUiString(file);
@@ -561,7 +563,7 @@ namespace ToolbarScannerModule.ViewModels
                 foreach (var browser in browsers)
                 {
                     if (Cancelled(results))
-                        return false;
+                        return;
                     var cookies = await browserCleanerService.GetCookiesForBrowser(item =>
                     {
                         UpdateUiString((item as BrowserCookieItem)?.Url);
@@ -576,9 +578,8 @@ namespace ToolbarScannerModule.ViewModels
             }
 
             if (Cancelled(results))
-                return false;
+                return;
             scannerService.ToolbarRemoverScanResults.AddRange(results);
-            return true;
         }
 
         private bool Cancelled(List<IScanResult> results)

@@ -23,7 +23,6 @@ namespace UpdaterService
             ILicensingService licenseService,
             IFileSystemService fileSysService,
             ILoggingService loggingService,
-            IOperatingEnvironmentService oseService,
             IApiService apiService
             )
         {

@@ -1,7 +1,6 @@
 // Stand-in for Prism 6's Prism.Events (Prism is not served): the event aggregator and the pub/sub events this program uses.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Prism.Events
 {
@@ -54,9 +53,18 @@ namespace Prism.Events
         {
             lock (subscriptions)
             {
-                var actions = subscriptions.Select(s => s.GetAction()).ToList();
-                subscriptions.RemoveAll(s => s.GetAction() == null);
-                return actions.Where(a => a != null).ToList();
+                var actions = new List<Delegate>();
+                subscriptions.RemoveAll(s =>
+                {
+                    var action = s.GetAction();
+                    if (action != null)
+                    {
+                        actions.Add(action);
+                    }
+
+                    return action == null;
+                });
+                return actions;
             }
         }
 

@@ -21,13 +21,11 @@ namespace BrowserService.Adapters
         private const string HistoryEntryPrefix = "visited:";
         private const string BrowserHelperObjectsKey = @"Software\Microsoft\Windows\CurrentVersion\Explorer\Browser Helper Objects";
         private const string ToolbarKey = @"Software\Microsoft\Internet Explorer\Toolbar";
-        private readonly IFileSystemService fileSystemService;
 
         public InternetExplorerServiceAdapter(LogDebugMessage debugMessageHandler, LogErrorMessage errorMessageHandler,
             LogExceptionMessage exceptionMessageHandler, IFileSystemService fileSystemService)
             : base(debugMessageHandler, errorMessageHandler, exceptionMessageHandler)
         {
-            this.fileSystemService = fileSystemService;
         }
 
         public override IList<BrowserCookieItem> GetCookies(Func<BrowserItemBase, bool> callback, CancellationToken cancellationToken)

@@ -1,8 +1,6 @@
-using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Controls;
-using Optimizer.Infrastructure;
 using Optimizer.Infrastructure.Contracts;
 using Optimizer.Infrastructure.Contracts.Services;
 using Prism.Events;
@@ -37,17 +35,7 @@ namespace PrivacyProtectorModule.Views.Results.History
         private void ItemCheckBox_Click(object sender, RoutedEventArgs e)
         {
             var checkBox = (CheckBox)sender;
-            var count = new KeyValuePair<BrowserType, string>(((BrowserItemBase)checkBox.DataContext).Browser, "history");
-            if (checkBox.IsChecked == true)
-            {
-                eventAggregator.GetEvent<PrivacyProtectorIncrementCountEvent>().Publish(count);
-                eventAggregator.GetEvent<IncrementScanResultTotalEvent>().Publish();
-            }
-            else
-            {
-                eventAggregator.GetEvent<PrivacyProtectorDecrementCountEvent>().Publish(count);
-                eventAggregator.GetEvent<DecrementScanResultTotalEvent>().Publish();
-            }
+            BrowserResultSelection.Publish(eventAggregator, checkBox.IsChecked == true, ((BrowserItemBase)checkBox.DataContext).Browser, "history");
         }
     }
 }

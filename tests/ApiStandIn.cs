@@ -1,9 +1,13 @@
 using System;
+using System.ComponentModel.Composition.Hosting;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Optimizer.Infrastructure.Contracts.Services;
+using SeltaTra.Infrastructure.Models.Api;
 using Xunit;
 
 namespace Tests
@@ -33,6 +37,28 @@ namespace Tests
         public string LocalAppData { get; }
 
         public string BaseAddress => $"http://127.0.0.1:{Port}/api/";
+
+        /// <summary>The named parts with the ApiService and the services it imports, the ApiSettings setting pointing
+        /// at this stand-in.</summary>
+        public CompositionContainer Compose(params string[] parts)
+        {
+            var container = Parts.Compose(new[] { "LoggingService", "OperatingSystemInformationServic", "SettingsService", "ApiService" }
+                .Concat(parts).ToArray());
+            container.GetExportedValue<ISettingsService>().SaveSettingsForType(new ApiSettings { ApiBaseAddress = BaseAddress });
+            return container;
+        }
+
+        /// <summary>The named folder under the data folder, emptied.</summary>
+        public string EmptyFolder(string name)
+        {
+            var folder = Path.Combine(DataFolder, name);
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
 
         public void Start()
         {

@@ -10,7 +10,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using ObriNo.Infrastructure.Contracts.Services;
 using Optimizer.Infrastructure.Contracts.Services;
-using SeltaTra.Infrastructure.Models.Api;
 using Xunit;
 
 namespace Tests
@@ -21,10 +20,9 @@ namespace Tests
     /// Explorer's cookies, history and cache are WinINet's, which exists only on Windows: here they come back empty;
     /// its extensions are read from the registry.
     /// </summary>
-    [Collection("Chrome user data")]
     public class BrowserServiceTests
     {
-        private static readonly string ChromeUserData = Path.Combine(
+        internal static readonly string ChromeUserData = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Google", "Chrome", "User Data");
 
         private static readonly string FirefoxRoot = Path.Combine(
@@ -301,14 +299,7 @@ namespace Tests
         [Fact]
         public async Task InternetExplorer_ListsItsRegisteredExtensions_AndWithoutWinInetNoCacheItems()
         {
-            var classId = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
-            using (Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Browser Helper Objects\" + classId))
-            using (var classKey = Registry.CurrentUser.CreateSubKey(@"Software\Classes\CLSID\" + classId))
-            using (var server = classKey.CreateSubKey("InprocServer32"))
-            {
-                classKey.SetValue(null, "Test Helper");
-                server.SetValue(null, "/opt/test/helper.dll");
-            }
+            var classId = AddHelperObject("/opt/test/helper.dll");
             var cleaner = Cleaner();
 
             var extension = (await cleaner.GetExtensionsForBrowser(item => true, BrowserType.InternetExplorer, CancellationToken.None))
@@ -393,7 +384,7 @@ namespace Tests
             return profile;
         }
 
-        private static void AddToLocalState(string profileName)
+        internal static void AddToLocalState(string profileName)
         {
             Directory.CreateDirectory(ChromeUserData);
             var file = Path.Combine(ChromeUserData, "Local State");
@@ -404,6 +395,21 @@ namespace Tests
                 localState["profile"]["info_cache"] = new JObject();
             localState["profile"]["info_cache"][profileName] = new JObject { ["name"] = profileName };
             File.WriteAllText(file, localState.ToString());
+        }
+
+        /// <summary>Registers an Internet Explorer browser helper object named "Test Helper" whose server is the given
+        /// file or folder; gives back its class id.</summary>
+        internal static string AddHelperObject(string location)
+        {
+            var classId = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+            using (Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Browser Helper Objects\" + classId))
+            using (var classKey = Registry.CurrentUser.CreateSubKey(@"Software\Classes\CLSID\" + classId))
+            using (var server = classKey.CreateSubKey("InprocServer32"))
+            {
+                classKey.SetValue(null, "Test Helper");
+                server.SetValue(null, location);
+            }
+            return classId;
         }
 
         /// <summary>A Firefox profile listed in profiles.ini: two cookies, three places (one bookmarked) with four
@@ -513,10 +519,7 @@ namespace Tests
         {
             File.WriteAllText(Path.Combine(server.DataFolder, "trackingcookie.db"),
                 "{\"Version\":20190101,\"Dataset\":[{\"Url\":\"updated.example\",\"Regex\":false,\"Enabled\":true}]}");
-            var container = Parts.Compose("BrowserService", "FileSystemService", "LoggingService", "SettingsService",
-                "ApiService", "OperatingSystemInformationServic");
-            container.GetExportedValue<ISettingsService>().SaveSettingsForType(new ApiSettings { ApiBaseAddress = server.BaseAddress });
-            var service = container.GetExportedValue<ITrackingCookieService>();
+            var service = server.Compose("BrowserService", "FileSystemService").GetExportedValue<ITrackingCookieService>();
             ((BrowserService.TrackingCookieService)service).DbFilePath = Path.Combine(Parts.TempFolder(), "trackingcookie.db");
 
             await service.UpdateToLatestDb(CancellationToken.None);

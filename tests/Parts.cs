@@ -22,7 +22,7 @@ namespace Tests
         {
             var folder = Path.GetDirectoryName(typeof(Parts).Assembly.Location);
             var catalog = new AggregateCatalog(assemblyNames.Select(name =>
-                new AssemblyCatalog(Assembly.LoadFrom(Path.Combine(folder, name + (name.EndsWith(".exe") ? "" : ".dll"))))));
+                new AssemblyCatalog(Assembly.LoadFrom(Path.Combine(folder, name + ".dll")))));
             var container = new CompositionContainer(catalog,
                 CompositionOptions.DisableSilentRejection | CompositionOptions.IsThreadSafe);
             container.ComposeExportedValue<IEventAggregator>(new EventAggregator());
@@ -30,6 +30,17 @@ namespace Tests
             var locator = new MefServiceLocatorAdapter(container);
             ServiceLocator.SetLocatorProvider(() => locator);
             return container;
+        }
+
+        /// <summary>
+        /// Creates the view model of the assembly-qualified type name with the parts it imports, its WPF view (the first
+        /// constructor parameter) left out; imports that one of the given objects fits are given that object.
+        /// </summary>
+        public static object ViewModel(CompositionContainer container, string typeName, params object[] given)
+        {
+            var constructor = Type.GetType(typeName, true).GetConstructors().Single();
+            return constructor.Invoke(constructor.GetParameters().Select(p => p.Position == 0 ? null
+                : given.FirstOrDefault(p.ParameterType.IsInstanceOfType) ?? container.GetExports(p.ParameterType, null, null).Single().Value).ToArray());
         }
 
         /// <summary>A new empty folder under the system temp folder.</summary>

@@ -11,7 +11,6 @@ using ObriNo.Business;
 using ObriNo.Business.Models.Settings;
 using ObriNo.Business.Models.Tables;
 using Optimizer.Infrastructure;
-using Optimizer.Infrastructure.Contracts.ScanResults;
 using Optimizer.Infrastructure.Contracts.Services;
 using Prism.Events;
 using Xunit;

@@ -130,11 +130,7 @@ namespace Tests
             container = Parts.Compose("LoggingService", "LicensingService", "ApiService", "BrandingSupportService",
                 "ScannerService", "ProcessService", "RegistryService", "OperatingSystemInformationServic", "SettingsService");
             ((AggregateCatalog)container.Catalog).Catalogs.Add(new TypeCatalog(Type.GetType("Optimizer.ShellViewModel, Optimizer", true)));
-            var exports = container;
-            var constructor = Type.GetType("ScanProgressModule.ViewModels.ScanProgressContentViewModel, ScanProgressModule", true)
-                .GetConstructors().Single();
-            return constructor.Invoke(constructor.GetParameters()
-                .Select(p => p.Position == 0 ? null : exports.GetExports(p.ParameterType, null, null).Single().Value).ToArray());
+            return Parts.ViewModel(container, "ScanProgressModule.ViewModels.ScanProgressContentViewModel, ScanProgressModule");
         }
 
         /// <summary>A view of the content region, known by its type name as the program's views are.</summary>

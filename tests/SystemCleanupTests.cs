@@ -10,7 +10,6 @@ using ObriNo.Business.Models;
 using ObriNo.Business.Models.Settings;
 using Optimizer.Infrastructure;
 using Optimizer.Infrastructure.Contracts;
-using Optimizer.Infrastructure.Contracts.ScanResults;
 using Optimizer.Infrastructure.Contracts.Services;
 using Prism.Events;
 using Xunit;
@@ -190,17 +189,6 @@ namespace Tests
             GC.KeepAlive(scanner);
         }
 
-        /// <summary>
-        /// Creates a view model of the SpeedBooster module with the parts it imports, its WPF view left out; the
-        /// module's own view models it imports are given.
-        /// </summary>
-        private object CreateViewModel(string typeName, params object[] viewModels)
-        {
-            var constructor = Type.GetType(typeName + ", SpeedBoosterModule", true).GetConstructors().Single();
-            return constructor.Invoke(constructor.GetParameters().Select(p => p.Position == 0 ? null
-                : viewModels.FirstOrDefault(p.ParameterType.IsInstanceOfType) ?? container.GetExports(p.ParameterType, null, null).Single().Value).ToArray());
-        }
-
         [Fact]
         public async Task RemoveAllWithoutALicenceCleansNothingAndReportsTheSpeedBoosterRemovalCompleted()
         {
@@ -213,8 +201,9 @@ namespace Tests
             events.GetEvent<ScanCompletedEvent>().Subscribe(c => scanned.Set(), true);
             events.GetEvent<RemovalCompletedEvent>().Subscribe(module => removed.TrySetResult(module), true);
             var scanner = CreateScanner();
-            var card = CreateViewModel("SpeedBoosterModule.ViewModels.SpeedBoosterCardViewModel",
-                CreateViewModel("SpeedBoosterModule.ViewModels.Results.FileSystem.SpeedBoosterFileSystemResultsViewModel"));
+            // The module's own view model that the card imports is given.
+            var card = Parts.ViewModel(container, "SpeedBoosterModule.ViewModels.SpeedBoosterCardViewModel, SpeedBoosterModule",
+                Parts.ViewModel(container, "SpeedBoosterModule.ViewModels.Results.FileSystem.SpeedBoosterFileSystemResultsViewModel, SpeedBoosterModule"));
             events.GetEvent<StartScanEvent>().Publish(true);
             Assert.True(scanned.Wait(TimeSpan.FromSeconds(30)));
             Assert.True(Get<IScannerService>().SpeedBoosterScanResults.OfType<TempFileScanResult>().Single().IsSelected);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using ObriNo.Business.Models;
 using Optimizer.Infrastructure;
@@ -23,14 +22,6 @@ namespace Tests
         private readonly CompositionContainer container = Parts.Compose("ToolbarScannerService", "FileSystemService",
             "LoggingService", "SettingsService", "ProcessService", "OperatingSystemInformationServic", "ApiService",
             "BrowserService", "RegistryService", "ScannerService", "LicensingService");
-
-        private object CreateCard()
-        {
-            var card = Type.GetType("ToolbarScannerModule.ViewModels.ToolbarScannerCardViewModel, ToolbarScannerModule", true);
-            var constructor = card.GetConstructors().Single();
-            return constructor.Invoke(constructor.GetParameters()
-                .Select(p => p.Position == 0 ? null : container.GetExports(p.ParameterType, null, null).Single().Value).ToArray());
-        }
 
         private static ScanResult Extension()
         {
@@ -53,7 +44,7 @@ namespace Tests
             var decrements = 0;
             events.GetEvent<RemovalCompletedEvent>().Subscribe(module => completed.TrySetResult(module), true);
             events.GetEvent<TotalObjectFoundCountDecrementEvent>().Subscribe(() => decrements++, true);
-            var card = CreateCard();
+            var card = Parts.ViewModel(container, "ToolbarScannerModule.ViewModels.ToolbarScannerCardViewModel, ToolbarScannerModule");
             events.GetEvent<ScanCompletedEvent>().Publish(new KeyValuePair<string, bool>("ToolbarScannerModule", true));
 
             events.GetEvent<RemoveAllEvent>().Publish();

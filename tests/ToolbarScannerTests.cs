@@ -5,7 +5,6 @@ using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,7 +13,6 @@ using ObriNo.Business.Models;
 using ObriNo.Infrastructure.Contracts.Services;
 using Optimizer.Infrastructure.Contracts.Services;
 using Optimizer.Infrastructure.Utilities;
-using SeltaTra.Infrastructure.Models.Api;
 using Xunit;
 
 namespace Tests
@@ -25,7 +23,6 @@ namespace Tests
     /// registry match throws before its result is built), File.GetAccessControl (QuarantineFile stops before
     /// storing anything) and reg.exe (a small stand-in on PATH exports a key here).
     /// </summary>
-    [Collection("Chrome user data")]
     public class ToolbarScannerTests
     {
         internal const string FileMarker = "TOOLBAR-SCANNER-TEST-FILE-MARKER";
@@ -94,12 +91,10 @@ rule Test_Extension
         public async Task ScanForToolbars_FindsTheChromeExtensionMatchingARule_AndRepairRemovesIt()
         {
             var profile = "Toolbar Scanner Tests " + Guid.NewGuid().ToString("N");
-            var userData = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "Google", "Chrome", "User Data");
-            var extensions = Path.Combine(userData, profile, "Extensions");
+            var extensions = Path.Combine(BrowserServiceTests.ChromeUserData, profile, "Extensions");
             var bad = AddChromeExtension(extensions, "badextension", "var marker = '" + ExtensionMarker + "';");
             var good = AddChromeExtension(extensions, "goodextension", "var nothing = 0;");
-            AddChromeProfile(userData, profile);
+            BrowserServiceTests.AddToLocalState(profile);
             var scanner = Scanner();
 
             var results = (await scanner.ScanForToolbarsAsync(item => true, BrowserType.Chrome, CancellationToken.None))
@@ -127,21 +122,6 @@ rule Test_Extension
             return folder;
         }
 
-        /// <summary>Adds the profile to Local State's info_cache, keeping the profiles already listed there.</summary>
-        private static void AddChromeProfile(string userData, string profile)
-        {
-            var localStateFile = Path.Combine(userData, "Local State");
-            var localState = File.Exists(localStateFile)
-                ? Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(localStateFile))
-                : new Newtonsoft.Json.Linq.JObject();
-            if (localState["profile"] == null)
-                localState["profile"] = new Newtonsoft.Json.Linq.JObject();
-            if (localState["profile"]["info_cache"] == null)
-                localState["profile"]["info_cache"] = new Newtonsoft.Json.Linq.JObject();
-            localState["profile"]["info_cache"][profile] = new Newtonsoft.Json.Linq.JObject();
-            File.WriteAllText(localStateFile, localState.ToString());
-        }
-
         [Fact]
         public async Task ScanForToolbars_FindsInternetExplorerAddOnsInAFolderOrAFile_AndRepairsBoth()
         {
@@ -152,22 +132,15 @@ rule Test_Extension
             File.WriteAllText(Path.Combine(folderAddOn, "readme.txt"), "nothing to see");
             var fileAddOn = Path.Combine(Parts.TempFolder(), "helper.dll");
             File.WriteAllText(fileAddOn, FileMarker);
-            foreach (var location in new[] { folderAddOn, fileAddOn })
-            {
-                var classId = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
-                Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\Browser Helper Objects\" + classId).Close();
-                using (var server = Registry.CurrentUser.CreateSubKey(@"Software\Classes\CLSID\" + classId + @"\InprocServer32"))
-                    server.SetValue(null, location);
-            }
+            BrowserServiceTests.AddHelperObject(folderAddOn);
+            BrowserServiceTests.AddHelperObject(fileAddOn);
             var scanner = Scanner();
 
             var results = (await scanner.ScanForToolbarsAsync(item => true, BrowserType.InternetExplorer, CancellationToken.None)).ToList();
 
             var folderResult = Assert.Single(results.OfType<ScanResult>(), r => r.Path == folderAddOn);
             Assert.Equal("Test.Extension", folderResult.ThreatName);
-            using (var sha = SHA256.Create())
-                Assert.Equal(BitConverter.ToString(sha.ComputeHash(File.ReadAllBytes(matchingFile))).Replace("-", string.Empty),
-                    folderResult.FileHash);
+            Assert.Equal(UpdateAndTelemetryTests.Sha256(File.ReadAllBytes(matchingFile)), folderResult.FileHash);
             // A whole-file match is given back as the add-on item itself.
             var fileResult = Assert.Single(results.OfType<InternetExplorerBrowserAddon>(), a => a.Location == fileAddOn);
 
@@ -256,9 +229,7 @@ rule Test_Extension
             var content = new byte[] { 77, 90, 144, 0, 113, 117, 97, 114, 97, 110, 116, 105, 110, 101, 100, 0, 255, 13, 10 };
             var encrypted = "7c5384634e108ef73f637077f0f833d240a879";
             var quarantine = Compose().GetExportedValue<IQuarantineService>();
-            string hash;
-            using (var sha = SHA256.Create())
-                hash = BitConverter.ToString(sha.ComputeHash(content)).Replace("-", string.Empty);
+            var hash = UpdateAndTelemetryTests.Sha256(content);
             var quarantined = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                 AssemblyHelpers.GetAssemblyCompanyName(), AssemblyHelpers.GetAssemblyProductName(), "Quarantine",
                 hash + ".quarantined");
@@ -336,28 +307,17 @@ rule Test_Extension
         /// <summary>A scanner whose definitions file does not exist yet, as on a first run.</summary>
         private IToolbarScannerService FirstRunScanner(out string definitions)
         {
-            var container = Parts.Compose("ToolbarScannerService", "FileSystemService", "LoggingService", "SettingsService",
-                "ProcessService", "OperatingSystemInformationServic", "ApiService", "BrowserService", "RegistryService");
-            container.GetExportedValue<ISettingsService>().SaveSettingsForType(new ApiSettings { ApiBaseAddress = server.BaseAddress });
-            var scanner = container.GetExportedValue<IToolbarScannerService>();
+            var scanner = server.Compose("ToolbarScannerService", "FileSystemService", "ProcessService", "BrowserService",
+                "RegistryService").GetExportedValue<IToolbarScannerService>();
             definitions = Path.Combine(Parts.TempFolder(), "antimalware.def");
             scanner.SetDefinitionFile(definitions);
             return scanner;
         }
 
-        private string ServerDefinitions()
-        {
-            var folder = Path.Combine(server.DataFolder, "definitions");
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         [Fact]
         public async Task FirstRun_InstallsTheEmbeddedDefaultsThatFindTheTestFile()
         {
-            ServerDefinitions();
+            server.EmptyFolder("definitions");
             var scanner = FirstRunScanner(out var definitions);
             var root = Parts.TempFolder();
             var testFile = Path.Combine(root, "eicar.com");
@@ -375,7 +335,7 @@ rule Test_Extension
         [Fact]
         public async Task NewerDefinitionsOnTheServer_ReplaceTheLocalFile()
         {
-            var newer = Path.Combine(ServerDefinitions(), "newer.def");
+            var newer = Path.Combine(server.EmptyFolder("definitions"), "newer.def");
             DefinitionFile.Write(newer, ToolbarScannerTests.Rules);
             var scanner = FirstRunScanner(out var definitions);
             var root = Parts.TempFolder();

@@ -1,10 +1,8 @@
 using System;
 using System.Collections;
 using System.ComponentModel.Composition;
-using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Ionic.Zip;
@@ -12,7 +10,7 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Optimizer.Infrastructure.Contracts.Services;
-using SeltaTra.Infrastructure.Models.Api;
+using Optimizer.Infrastructure.Utilities;
 using Xunit;
 
 namespace Tests
@@ -33,30 +31,11 @@ namespace Tests
             this.server = server;
         }
 
-        private CompositionContainer Compose(params string[] parts)
-        {
-            var container = Parts.Compose(new[] { "LoggingService", "OperatingSystemInformationServic", "SettingsService", "ApiService" }
-                .Concat(parts).ToArray());
-            container.GetExportedValue<ISettingsService>().SaveSettingsForType(new ApiSettings { ApiBaseAddress = server.BaseAddress });
-            return container;
-        }
-
         private JObject[] Received(string eventData)
         {
             var log = Path.Combine(server.DataFolder, "telemetry.jsonl");
             return (File.Exists(log) ? File.ReadAllLines(log) : new string[0])
                 .Select(JObject.Parse).Where(e => ((string)e["EventData"]).StartsWith(eventData)).ToArray();
-        }
-
-        private string UpdateFolder(bool clear = true)
-        {
-            var folder = Path.Combine(server.DataFolder, "update");
-            if (clear && Directory.Exists(folder))
-            {
-                Directory.Delete(folder, true);
-            }
-            Directory.CreateDirectory(Path.Combine(folder, "Modules"));
-            return folder;
         }
 
         private static string Installed(string name)
@@ -67,7 +46,7 @@ namespace Tests
         [Fact]
         public void Telemetry_QueuedEventsAreSentAndReceived()
         {
-            var container = Compose();
+            var container = server.Compose();
             var api = container.GetExportedValue<IApiService>();
             var data = "sent-" + Guid.NewGuid();
 
@@ -94,7 +73,7 @@ namespace Tests
             server.Stop();
             try
             {
-                using (var first = Compose())
+                using (var first = server.Compose())
                 {
                     var api = first.GetExportedValue<IApiService>();
                     api.EnqueueTelementryEvent(EventType.App, EventSubType.Exception, data);
@@ -109,7 +88,7 @@ namespace Tests
                 f => f.EndsWith("eventlog.bin"));
             Assert.Empty(Received(data));
 
-            var second = Compose().GetExportedValue<IApiService>();
+            var second = server.Compose().GetExportedValue<IApiService>();
 
             Assert.True(second.SendTelemetryEventsNowAsync(CancellationToken.None).Result);
             Assert.Single(Received(data));
@@ -118,9 +97,9 @@ namespace Tests
         [Fact]
         public void Update_FoundWhenAFileDiffers_NotFoundWhenNoneDoes()
         {
-            var update = UpdateFolder();
+            var update = server.EmptyFolder("update");
             File.Copy(Installed("Newtonsoft.Json.dll"), Path.Combine(update, "newtonsoft.json.dll"));
-            var updater = Compose("FileSystemService", "LicensingService", "UpdaterService").GetExportedValue<IUpdaterService>();
+            var updater = server.Compose("FileSystemService", "LicensingService", "UpdaterService").GetExportedValue<IUpdaterService>();
 
             Assert.False(updater.ProgramUpdatesAreAvailibleAsync(CancellationToken.None).Result);
 
@@ -132,14 +111,14 @@ namespace Tests
         [Fact]
         public void Update_PackageIsDownloadedWithTheManifestAndFilesTheUpdaterReads()
         {
-            var update = UpdateFolder();
+            var update = server.EmptyFolder("update");
             File.Copy(Installed("Newtonsoft.Json.dll"), Path.Combine(update, "Newtonsoft.Json.dll"));
             var core = Encoding.UTF8.GetBytes("a newer log4net");
             File.WriteAllBytes(Path.Combine(update, "log4net.dll"), core);
             var module = Encoding.UTF8.GetBytes("a new module");
             Directory.CreateDirectory(Path.Combine(update, "Modules", "Extra"));
             File.WriteAllBytes(Path.Combine(update, "Modules", "Extra", "Extra.Module.dll"), module);
-            var updater = Compose("FileSystemService", "LicensingService", "UpdaterService").GetExportedValue<IUpdaterService>();
+            var updater = server.Compose("FileSystemService", "LicensingService", "UpdaterService").GetExportedValue<IUpdaterService>();
 
             var package = updater.DownloadUpdatePackage(CancellationToken.None).Result;
 
@@ -147,10 +126,8 @@ namespace Tests
             // Read as 024 MainWindow.ApplyPatch reads it.
             using (var zip = ZipFile.Read(package))
             {
-                var manifestEntry = zip.Entries.Single(x => x.FileName == "manifest.json");
-                var stream = new MemoryStream();
-                manifestEntry.Extract(stream);
-                var manifest = JsonConvert.DeserializeObject<AppManifest>(Encoding.UTF8.GetString(stream.ToArray()));
+                var manifest = JsonConvert.DeserializeObject<AppManifest>(
+                    Encoding.UTF8.GetString(Extract(zip.Entries.Single(x => x.FileName == "manifest.json"))));
 
                 Assert.Equal(new[] { "log4net.dll" }, manifest.CoreFiles.Keys);
                 Assert.Equal(new[] { "extra/extra.module.dll" }, manifest.ModuleFiles.Keys);
@@ -166,7 +143,7 @@ namespace Tests
         {
             var db = "{\"Version\":7,\"Dataset\":[{\"Name\":\"tracker\",\"Url\":\"tracker.example\",\"Enabled\":true,\"Regex\":false}]}";
             File.WriteAllText(Path.Combine(server.DataFolder, "trackingcookie.db"), db);
-            var api = Compose().GetExportedValue<IApiService>();
+            var api = server.Compose().GetExportedValue<IApiService>();
 
             using (var stream = api.CheckForTrackingCookieDbUpdate("6", CancellationToken.None).Result)
             {
@@ -181,7 +158,7 @@ namespace Tests
         {
             Registry.LocalMachine.DeleteSubKeyTree(PurchaseKey, false);
 
-            var branding = Compose("LicensingService", "BrandingSupportService").GetExportedValue<IBrandingSupportService>();
+            var branding = server.Compose("LicensingService", "BrandingSupportService").GetExportedValue<IBrandingSupportService>();
 
             Assert.Equal("https://safecart.com/seltatra/:prod-1pc", branding.PurchaseUrl);
             using (var key = Registry.LocalMachine.OpenSubKey(PurchaseKey))
@@ -196,7 +173,7 @@ namespace Tests
             Registry.LocalMachine.DeleteSubKeyTree(PurchaseKey, false);
             File.WriteAllText(Path.Combine(server.DataFolder, "affiliates.json"),
                 "{\"aff-42\":{\"PurchaseUrl\":\"https://shop.example/buy?aff=42\"}}");
-            var container = Compose("BrandingSupportService");
+            var container = server.Compose("BrandingSupportService");
             container.ComposeExportedValue<ILicensingService>(new NoLicenceWithAffiliate("aff-42"));
 
             var branding = container.GetExportedValue<IBrandingSupportService>();
@@ -215,12 +192,9 @@ namespace Tests
             return stream.ToArray();
         }
 
-        private static string Sha256(byte[] data)
+        internal static string Sha256(byte[] data)
         {
-            using (var sha = SHA256.Create())
-            {
-                return BitConverter.ToString(sha.ComputeHash(data)).Replace("-", string.Empty);
-            }
+            return BitConverter.ToString(Hasher.Sha256(data)).Replace("-", string.Empty);
         }
 
         /// <summary>

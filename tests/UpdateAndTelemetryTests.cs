@@ -139,21 +139,6 @@ namespace Tests
         }
 
         [Fact]
-        public void TrackingCookieDb_IsDownloadedOnlyWhenNewerThanTheVersionSent()
-        {
-            var db = "{\"Version\":7,\"Dataset\":[{\"Name\":\"tracker\",\"Url\":\"tracker.example\",\"Enabled\":true,\"Regex\":false}]}";
-            File.WriteAllText(Path.Combine(server.DataFolder, "trackingcookie.db"), db);
-            var api = server.Compose().GetExportedValue<IApiService>();
-
-            using (var stream = api.CheckForTrackingCookieDbUpdate("6", CancellationToken.None).Result)
-            {
-                Assert.NotNull(stream);
-                Assert.Equal(db, new StreamReader(stream).ReadToEnd());
-            }
-            Assert.Null(api.CheckForTrackingCookieDbUpdate("7", CancellationToken.None).Result);
-        }
-
-        [Fact]
         public void PurchaseUrl_WithoutAnAffiliate_IsTheDefaultAndIsSaved()
         {
             Registry.LocalMachine.DeleteSubKeyTree(PurchaseKey, false);

@@ -304,6 +304,9 @@ namespace ToolbarScannerService
                 return false;
             }
 
+            //The file is back in place: remove its database entry and quarantined copy
+            DeleteFile(fileHash);
+
             return true;
         }
 

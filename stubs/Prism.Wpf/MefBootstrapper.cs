@@ -1,7 +1,7 @@
 // Stand-in for Prism 6's Prism.Mef.MefBootstrapper (Prism is not served). Run builds the MEF container over the
-// catalog that ConfigureAggregateCatalog fills, exports the IEventAggregator, the IRegionManager and the
-// IModuleManager into it, sets ServiceLocator.Current to the container, creates and initialises the shell, then
-// initialises the modules in dependency order.
+// catalog that ConfigureAggregateCatalog fills, exports the IEventAggregator and the IRegionManager into it, sets
+// ServiceLocator.Current to the container, creates and initialises the shell, then initialises the modules in
+// dependency order.
 extern alias PrismCore;
 
 using System.ComponentModel.Composition;
@@ -11,7 +11,6 @@ using Microsoft.Practices.ServiceLocation;
 using PrismCore::Prism.Events;
 using PrismCore::Prism.Mef;
 using PrismCore::Prism.Mef.Modularity;
-using PrismCore::Prism.Modularity;
 using PrismCore::Prism.Regions;
 
 namespace Prism.Mef
@@ -34,7 +33,6 @@ namespace Prism.Mef
             Container.ComposeExportedValue<IEventAggregator>(new EventAggregator());
             Container.ComposeExportedValue<IRegionManager>(new PrismCore::Prism.Regions.RegionManager());
             var moduleManager = new MefModuleManager(Container);
-            Container.ComposeExportedValue<IModuleManager>(moduleManager);
 
             var locator = new MefServiceLocatorAdapter(Container);
             ServiceLocator.SetLocatorProvider(() => locator);

@@ -1,7 +1,7 @@
 // Stand-in for Prism 6's module manager (Prism.Modularity and Prism.Mef.Modularity; Prism is not served): finds the
 // [ModuleExport] parts in a MEF container and initialises them, every module after the modules its
-// [ModuleDependency] attributes name: WhenAvailable modules at Run, OnDemand modules when LoadModule asks for them
-// (or when a module being initialised depends on them).
+// [ModuleDependency] attributes name: WhenAvailable modules at Run, OnDemand modules when a module being initialised
+// depends on them.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
@@ -9,13 +9,6 @@ using System.Linq;
 
 namespace Prism.Modularity
 {
-    public interface IModuleManager
-    {
-        void Run();
-
-        void LoadModule(string moduleName);
-    }
-
     public class ModularityException : Exception
     {
         public ModularityException(string moduleName, string message, Exception innerException = null)
@@ -33,7 +26,7 @@ namespace Prism.Mef.Modularity
     using System.Reflection;
     using Prism.Modularity;
 
-    public class MefModuleManager : IModuleManager
+    public class MefModuleManager
     {
         private readonly Dictionary<string, ModuleEntry> modules = new Dictionary<string, ModuleEntry>();
 
@@ -75,16 +68,6 @@ namespace Prism.Mef.Modularity
             {
                 Load(entry, new Stack<string>());
             }
-        }
-
-        public void LoadModule(string moduleName)
-        {
-            if (!modules.TryGetValue(moduleName, out var entry))
-            {
-                throw new ModularityException(moduleName, "No part exports module '" + moduleName + "'.");
-            }
-
-            Load(entry, new Stack<string>());
         }
 
         private void Load(ModuleEntry entry, Stack<string> loading)

@@ -1,10 +1,9 @@
-/* Stands in for kernel32.dll's INI profile functions GetPrivateProfileStringA and WritePrivateProfileStringA
-   (003 BrowserService IniFileParser, which declares them without a CharSet: ANSI names, UTF-8 strings under Mono).
+/* Stands in for kernel32.dll's INI profile function GetPrivateProfileStringA
+   (003 BrowserService IniFileParser, which declares it without a CharSet: the ANSI name, UTF-8 strings under Mono).
    Plain INI files: [section] headers, key=value lines, names compared without case, values trimmed and
    unquoted, the default when a key is missing, double-NUL lists of section names (section NULL) or of a
    section's keys (key NULL), and the Windows buffer rules for truncation and the returned count. */
 #include <errno.h>
-#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
@@ -112,76 +111,4 @@ int GetPrivateProfileStringA(const char *section, const char *key, const char *d
     buf[used] = 0;
     free(text);
     return used;
-}
-
-/* Writes key=value into section (created if missing); a NULL value deletes the key, a NULL key the section. */
-int64_t WritePrivateProfileStringA(const char *section, const char *key, const char *value, const char *file)
-{
-    size_t len = 0, pos = 0, sec_at = (size_t)-1, sec_last = (size_t)-1, key_at = (size_t)-1, sec_end = 0;
-    char *text;
-    int found = 0;
-    span name, val;
-    FILE *f;
-
-    if (!section) {                      /* all NULL asks Windows to flush its cache: nothing is cached here */
-        errno = ERROR_INVALID_PARAMETER;
-        return 0;
-    }
-    text = wn_read_file(file, &len);
-    if (!text) {
-        if (!key || !value)
-            return 1;                    /* nothing to delete */
-        text = calloc(1, 1);
-    }
-
-    /* Find the first matching section: where it starts and ends, its last entry, and the key's line. */
-    while (pos < len) {
-        const char *line = text + pos, *end = memchr(line, '\n', len - pos);
-        size_t start = pos, n = end ? (size_t)(end - line) : len - pos;
-        int kind = parse_line(line, n, &name, &val);
-
-        pos += end ? n + 1 : n;
-        if (kind == 1) {
-            if (found)
-                break;
-            found = same(name, section);
-            sec_at = start;
-        }
-        if (found) {
-            sec_end = pos;
-            if (kind)
-                sec_last = pos;
-            if (kind == 2 && key && key_at == (size_t)-1 && same(name, key))
-                key_at = start;
-        }
-    }
-
-    f = fopen(file, "wb");
-    if (!f) {
-        free(text);
-        errno = ERROR_WRITE_FAULT;
-        return 0;
-    }
-    if (!found) {
-        fwrite(text, 1, len, f);
-        if (key && value)
-            fprintf(f, "%s[%s]\r\n%s=%s\r\n", len && text[len - 1] != '\n' ? "\r\n" : "", section, key, value);
-    } else if (!key) {
-        fwrite(text, 1, sec_at, f);
-        fwrite(text + sec_end, 1, len - sec_end, f);
-    } else if (key_at != (size_t)-1) {
-        const char *end = memchr(text + key_at, '\n', len - key_at);
-        size_t after = end ? (size_t)(end + 1 - text) : len;
-        fwrite(text, 1, key_at, f);
-        if (value)
-            fprintf(f, "%s=%s\r\n", key, value);
-        fwrite(text + after, 1, len - after, f);
-    } else {
-        fwrite(text, 1, sec_last, f);
-        if (value)
-            fprintf(f, "%s%s=%s\r\n", text[sec_last - 1] != '\n' ? "\r\n" : "", key, value);
-        fwrite(text + sec_last, 1, len - sec_last, f);
-    }
-    free(text);
-    return fclose(f) == 0;
 }

@@ -445,6 +445,7 @@ namespace MainModule.ViewModels
                     if (arg1 == "activate")
                     {
                         var arg3 = arg2.Trim('"');
+                        Application.Current.Dispatcher.Invoke(() => ActivateDialog(arg3));
                     }
 
                     return;
@@ -626,6 +627,12 @@ namespace MainModule.ViewModels
 
                 regionManager.RequestNavigate("ContentRegion", new Uri(view.ToString(), UriKind.Relative));
             }
+        }
+
+        private void ActivateDialog(string productKey)
+        {
+            ServiceLocator.Current.GetInstance<IActivateDialogViewModel>().ProductKey = productKey;
+            ActivateDialog();
         }
 
         private async void ActivateDialog()

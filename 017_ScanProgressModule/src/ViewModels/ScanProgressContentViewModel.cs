@@ -1,7 +1,7 @@
 /*
  * Drives the scan progress screen through Prism events. Navigating to the view calls StartScans,
  * which may show a dialog and close running browsers, then publishes StartScanEvent. Scanners
- * report back by events: ScanProgressChangedEvent updates the progress fraction,
+ * report back by events: ScanProgressChangedEvent updates the progress percent of the three scans,
  * ObjectFoundCountIncrementEvent sets the item count, and ScanCompletedEvent records each finished
  * scan. A stopwatch shared by StartScans and ScanCompleted times the scans for telemetry. After
  * three distinct scans complete, the view model navigates the ContentRegion to the main module
@@ -109,7 +109,7 @@ namespace ScanProgressModule.ViewModels
         }
 
         /// <summary>
-        /// Latest progress value per scan key; the progress fraction is the sum of these values.
+        /// Latest progress percent per scan key; ProgressPercent is their sum over the three scans.
         /// </summary>
         private Dictionary<string, int> scanProgressDictionary = new Dictionary<string, int>();
 

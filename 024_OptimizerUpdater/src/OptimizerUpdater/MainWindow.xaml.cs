@@ -167,6 +167,8 @@ namespace OptimizerUpdater
                     }
                     else
                     {
+                        //A file in a folder new to this install: create the folder, as ApplyPatch does, before probing
+                        Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
                         using (File.Open(fullPath, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None))
                         {
                             this.logger.Debug($"{Path.GetFileName(fullPath)}: File Create OK!");

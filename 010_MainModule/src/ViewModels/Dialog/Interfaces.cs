@@ -2,7 +2,10 @@ using Optimizer.Infrastructure.Contracts;
 
 namespace MainModule.ViewModels.Dialog
 {
-    public interface IActivateDialogViewModel : IViewModel { }
+    public interface IActivateDialogViewModel : IViewModel
+    {
+        string ProductKey { get; set; }
+    }
 
     public interface IPostCleanupDialogViewModel : IViewModel
     {

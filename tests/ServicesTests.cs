@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Linq.Expressions;
+using System.Reflection;
 using log4net;
 using log4net.Core;
 using log4net.Repository.Hierarchy;
@@ -157,14 +160,36 @@ namespace Tests
             Assert.True(storage.Insert(new Whitelist { Section = section, Value = "example.org", Enabled = false }));
 
             var again = Parts.Compose("LoggingService", "DataStorageService").GetExportedValue<ILocalDataStorageService>();
-            // The service reads the compared section as a constant, as a literal in the caller's code gives it.
-            var row = Expression.Parameter(typeof(Whitelist), "w");
-            var bySection = Expression.Lambda<Func<Whitelist, bool>>(
-                Expression.Equal(Expression.Property(row, "Section"), Expression.Constant(section)), row);
-            var found = again.FindMatchingEntities(bySection).ToList();
+            var found = again.FindMatchingEntities<Whitelist>(w => w.Section == section).ToList();
             Assert.Equal(new[] { "example.com:True", "example.org:False" },
                 found.Select(w => w.Value + ":" + w.Enabled).OrderBy(s => s));
             Assert.Contains(again.GetAll<Whitelist>(), w => w.Section == section && w.Value == "example.org");
+            Assert.Throws<ArgumentOutOfRangeException>(() => again.FindMatchingEntities<Numbered>(n => n.Section == section));
+        }
+
+        /// <summary>A row type whose key the database numbers.</summary>
+        public class Numbered
+        {
+            [Key, DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+            public int Id { get; set; }
+            public string Section { get; set; }
+        }
+
+        [Fact]
+        public void TableWithADatabaseNumberedKeyIsCreatedAndTakesRows()
+        {
+            var storage = Get<ILocalDataStorageService>();
+            // The database file is shared by all runs: the table is made anew each time (the service only creates).
+            var connection = (IDbConnection)storage.GetType().GetField("connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+            using (var drop = connection.CreateCommand())
+            {
+                drop.CommandText = "DROP TABLE IF EXISTS Numbered;";
+                drop.ExecuteNonQuery();
+            }
+
+            var createTable = storage.GetType().GetMethod("CreateTable", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True((bool)createTable.MakeGenericMethod(typeof(Numbered)).Invoke(storage, null));
+            Assert.True(storage.Insert(new Numbered { Section = "a" }));
         }
 
         [Fact]

@@ -118,6 +118,18 @@ namespace Tests
         }
 
         [Fact]
+        public void TempFilesAreStillFoundWhenASearchFolderCannotBeListed()
+        {
+            var folder = Parts.TempFolder();
+            var old = TempFile(folder, "old.tmp", 10, 10);
+            var service = TempFilesIn(folder);
+            // Tests run as root, whom no folder denies: a search folder removed since the start cannot be listed either.
+            service.DirectorySearchPaths.Insert(0, Path.Combine(folder, "removed"));
+
+            Assert.Equal(new[] { old }, service.FindTempFiles(null, CancellationToken.None, true).Result.Files.Keys);
+        }
+
+        [Fact]
         public void DiskCheckReportsTheDriveStateFromChkdsksExitCode()
         {
             var disks = Get<IDiskDiagnosticsService>();

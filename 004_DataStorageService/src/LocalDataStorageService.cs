@@ -174,13 +174,13 @@ namespace DataStorageService
                 string t = GetColumnType(member);
 
                 if (HasAutoIncrementColumn(member)) {
-                   t += " AUTOINCREMENT";
+                   t += " PRIMARY KEY AUTOINCREMENT";
                 }
 
                 columns.Add(member.Name, t);
 
-                // set primary key
-                if (HasPrimaryKeyColumn(member))
+                // set primary key, unless the column already is one
+                if (HasPrimaryKeyColumn(member) && !HasAutoIncrementColumn(member))
                 {
                     primaryKey = member.Name;
                 }
@@ -349,11 +349,12 @@ namespace DataStorageService
             using (var cmd = connection.CreateCommand())
             {
                 cmd.CommandText = string.Format("SELECT * FROM '{0}'", tableName);
-                var reader = cmd.ExecuteReader();
-
-                while (reader.Read())
+                using (var reader = cmd.ExecuteReader())
                 {
-                    yield return (TEntity)Activator.CreateInstance(typeof(TEntity), reader);
+                    while (reader.Read())
+                    {
+                        yield return (TEntity)Activator.CreateInstance(typeof(TEntity), reader);
+                    }
                 }
             }
         }
@@ -365,12 +366,12 @@ namespace DataStorageService
             var binaryExpression = (BinaryExpression)predicate.Body;
 
             var param = binaryExpression.Left.ToString().Replace(lambdaParam.Name + ".", string.Empty);
-            if (param != "Section")
+            if (param != "Section" || typeof(TEntity) != typeof(Whitelist))
             {
-                throw new ArgumentOutOfRangeException("predicate", "Can Only compare Section in this build.");
+                throw new ArgumentOutOfRangeException("predicate", "Can Only compare Whitelist Section in this build.");
             }
 
-            return this.GetEntriesFromWhitelist(binaryExpression.Right.ToString().Trim('"')).ToList() as IEnumerable<TEntity>;
+            return this.GetEntriesFromWhitelist((string)Expression.Lambda(binaryExpression.Right).Compile().DynamicInvoke()).ToList() as IEnumerable<TEntity>;
         }
 
         public IEnumerable<Whitelist> GetEntriesFromWhitelist(string sectionName)
@@ -382,13 +383,14 @@ namespace DataStorageService
                                                 typeof(Whitelist).Name);
                 cmd.Parameters.AddWithValue("@Section", sectionName);
                 cmd.Prepare();
-                var reader = cmd.ExecuteReader();
-
-                while (reader.Read())
+                using (var reader = cmd.ExecuteReader())
                 {
-                    var whitelist = new Whitelist(reader);
-                    logger.Debug("Reading row... {0}", whitelist.Section);
-                    yield return whitelist;
+                    while (reader.Read())
+                    {
+                        var whitelist = new Whitelist(reader);
+                        logger.Debug("Reading row... {0}", whitelist.Section);
+                        yield return whitelist;
+                    }
                 }
             }
         }

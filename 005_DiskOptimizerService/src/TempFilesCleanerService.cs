@@ -48,10 +48,17 @@ namespace DiskOptimizerService
                 foreach (var path in DirectorySearchPaths)
                 {
                     if (token.IsCancellationRequested) return results;
-                    var dirEntries = ScanDirectory(path, foundFileCallback, getSizeOnDisk, token);
-                    foreach (var entry in dirEntries)
+                    try
                     {
-                        results.Files.Add(entry.Key, entry.Value);
+                        var dirEntries = ScanDirectory(path, foundFileCallback, getSizeOnDisk, token);
+                        foreach (var entry in dirEntries)
+                        {
+                            results.Files.Add(entry.Key, entry.Value);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.Error("Failed to scan directory for temp files.", ex);
                     }
                 }
                 return results;

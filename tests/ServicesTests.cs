@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
-using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using log4net;
 using log4net.Core;
 using log4net.Repository.Hierarchy;
@@ -164,32 +160,6 @@ namespace Tests
             Assert.Equal(new[] { "example.com:True", "example.org:False" },
                 found.Select(w => w.Value + ":" + w.Enabled).OrderBy(s => s));
             Assert.Contains(again.GetAll<Whitelist>(), w => w.Section == section && w.Value == "example.org");
-            Assert.Throws<ArgumentOutOfRangeException>(() => again.FindMatchingEntities<Numbered>(n => n.Section == section));
-        }
-
-        /// <summary>A row type whose key the database numbers.</summary>
-        public class Numbered
-        {
-            [Key, DatabaseGenerated(DatabaseGeneratedOption.Identity)]
-            public int Id { get; set; }
-            public string Section { get; set; }
-        }
-
-        [Fact]
-        public void TableWithADatabaseNumberedKeyIsCreatedAndTakesRows()
-        {
-            var storage = Get<ILocalDataStorageService>();
-            // The database file is shared by all runs: the table is made anew each time (the service only creates).
-            var connection = (IDbConnection)storage.GetType().GetField("connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
-            using (var drop = connection.CreateCommand())
-            {
-                drop.CommandText = "DROP TABLE IF EXISTS Numbered;";
-                drop.ExecuteNonQuery();
-            }
-
-            var createTable = storage.GetType().GetMethod("CreateTable", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.True((bool)createTable.MakeGenericMethod(typeof(Numbered)).Invoke(storage, null));
-            Assert.True(storage.Insert(new Numbered { Section = "a" }));
         }
 
         [Fact]

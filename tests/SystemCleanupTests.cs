@@ -10,6 +10,7 @@ using ObriNo.Business.Models;
 using ObriNo.Business.Models.Settings;
 using Optimizer.Infrastructure;
 using Optimizer.Infrastructure.Contracts;
+using Optimizer.Infrastructure.Contracts.ScanResults;
 using Optimizer.Infrastructure.Contracts.Services;
 using Prism.Events;
 using Xunit;
@@ -248,6 +249,27 @@ namespace Tests
             {
                 settings.SaveSettingsForType(settings.GetDefaultSettingsForType<SystemOptimizerSettings>());
             }
+        }
+
+        [Fact]
+        public void TempFilesTotalSpaceFollowsTheSelection()
+        {
+            Get<IScannerService>().SpeedBoosterScanResults = new List<IScanResult>
+            {
+                new TempFileScanResult { FileName = "a.tmp", Path = "/a.tmp", FileSize = 3 * 1048576, IsSelected = true },
+                new TempFileScanResult { FileName = "b.tmp", Path = "/b.tmp", FileSize = 1048576, IsSelected = true },
+            };
+            var viewModel = (ViewModelBase)Parts.ViewModel(container, "SpeedBoosterModule.ViewModels.Results.TempFiles.SpeedBoosterTempFilesResultsViewModel, SpeedBoosterModule");
+            var type = viewModel.GetType();
+            viewModel.OnNavigatedTo(null);
+            Assert.StartsWith("Total Space Used: 4.00 MB", (string)type.GetProperty("TotalSpaceUsedString").GetValue(viewModel));
+
+            // The list's check box clears the larger file's selection, then the list reports one item fewer.
+            var larger = ((System.Collections.IList)type.GetProperty("ScanResults").GetValue(viewModel))[0];
+            larger.GetType().GetProperty("IsSelected").SetValue(larger, false);
+            Get<IEventAggregator>().GetEvent<DecrementCountEvent>().Publish("tempfiles");
+
+            Assert.StartsWith("Total Space Used: 1.00 MB", (string)type.GetProperty("TotalSpaceUsedString").GetValue(viewModel));
         }
 
         [Fact]

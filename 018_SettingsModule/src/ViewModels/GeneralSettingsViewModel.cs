@@ -174,6 +174,7 @@ namespace SettingsModule.ViewModels
 		private void ToggleScheduledTaskScanEnabled()
 		{
 			ScheduledTaskEnabled = operatingEnvironmentService.ToggleScheduledTaskEnabled();
+			TextOpacity = ScheduledTaskEnabled ? 0.86 : 0.56;
 		}
 
 		private void GetScheduledTask()

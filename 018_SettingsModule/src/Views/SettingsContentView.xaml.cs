@@ -1,6 +1,6 @@
 /*
  * Hosts the settings content in a WPF list box and keeps its view model as the data context. Every
- * left mouse press on a list item goes to one handler that selects the third entry.
+ * left mouse press on a list item goes to one handler that selects the pressed item.
  */
 using System.ComponentModel.Composition;
 using System.Windows.Controls;
@@ -32,8 +32,7 @@ namespace SettingsModule.Views
 
         private void EventSetter_OnHandler(object sender, MouseButtonEventArgs e)
         {
-            // Index 2 is the third entry, chosen no matter which item was pressed.
-            ListBox.SelectedIndex = 2;
+            ListBox.SelectedItem = sender;
         }
 
         private void ListBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)

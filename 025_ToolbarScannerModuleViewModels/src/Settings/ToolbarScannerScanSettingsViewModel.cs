@@ -264,6 +264,7 @@ namespace ToolbarScannerModule.ViewModels.Settings
         private void RestoreDefaultSettings()
         {
             Settings = settingsService.GetDefaultSettingsForType<ToolbarScannerSettings>();
+            DeleteIntervalIndex = Settings.DeleteInterval;
             settingsService.SaveSettingsForType(Settings);
         }
 

@@ -97,6 +97,7 @@ namespace SpeedBoosterModule.ViewModels.Results.TempFiles
         {
             this.totalObjectsCount--;
             this.UpdateItemsFoundString();
+            this.totalSpaceUsed = this.scannerService.SpeedBoosterScanResults.OfType<TempFileScanResult>().Where(x => this.ScanResults.Any(p => p.IsSelected && p.FileName == x.FileName && p.Path == x.Path)).Sum(x => x.FileSize);
             this.UpdateTotalSpaceUsed();
         }
 
@@ -104,6 +105,7 @@ namespace SpeedBoosterModule.ViewModels.Results.TempFiles
         {
             this.totalObjectsCount++;
             this.UpdateItemsFoundString();
+            this.totalSpaceUsed = this.scannerService.SpeedBoosterScanResults.OfType<TempFileScanResult>().Where(x => this.ScanResults.Any(p => p.IsSelected && p.FileName == x.FileName && p.Path == x.Path)).Sum(x => x.FileSize);
             this.UpdateTotalSpaceUsed();
         }
 

@@ -1,6 +1,7 @@
 /*
  * Hosts the settings content in a WPF list box and keeps its view model as the data context. Every
- * left mouse press on a list item goes to one handler that selects the pressed item.
+ * left mouse press on a list item first parks the selection on the separator (the third entry), so that the click
+ * that follows always selects the pressed item anew.
  */
 using System.ComponentModel.Composition;
 using System.Windows.Controls;
@@ -32,7 +33,9 @@ namespace SettingsModule.Views
 
         private void EventSetter_OnHandler(object sender, MouseButtonEventArgs e)
         {
-            ListBox.SelectedItem = sender;
+            // Index 2 is the separator: the press parks the selection there, so the item's own click then selects the
+            // pressed item and raises SelectionChanged, even when that item was selected already.
+            ListBox.SelectedIndex = 2;
         }
 
         private void ListBox_OnSelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -161,6 +161,8 @@ namespace Tests
             var row = Expression.Parameter(typeof(Whitelist), "w");
             var bySection = Expression.Lambda<Func<Whitelist, bool>>(
                 Expression.Equal(Expression.Property(row, "Section"), Expression.Constant(section)), row);
+            // The metadata rows read first name a Value column at another position than the whitelist's.
+            Assert.All(again.GetAll<Metadata>(), m => Assert.NotEmpty(m.Value));
             var found = again.FindMatchingEntities(bySection).ToList();
             Assert.Equal(new[] { "example.com:True", "example.org:False" },
                 found.Select(w => w.Value + ":" + w.Enabled).OrderBy(s => s));

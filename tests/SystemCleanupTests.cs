@@ -295,6 +295,19 @@ namespace Tests
         }
 
         [Fact]
+        public void RegistryKeyResultIsRecordedForAKeyUnderItsHiveAndForTheHive()
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey("Software"))
+            {
+                var result = new RegistryKeyScanResult(key);
+                Assert.Equal(new[] { "CurrentUser", "Software", "Software", "" },
+                    new[] { result.Hive.ToString(), result.Key, result.Name, result.Parent }, StringComparer.OrdinalIgnoreCase);
+            }
+            var hive = new RegistryKeyScanResult(Registry.CurrentUser);
+            Assert.Equal(new[] { "CurrentUser", "" }, new[] { hive.Hive.ToString(), hive.Key });
+        }
+
+        [Fact]
         public void RecycleBinIsCountedAndEmptied()
         {
             var data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");

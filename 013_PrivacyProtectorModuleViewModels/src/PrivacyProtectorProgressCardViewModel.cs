@@ -297,6 +297,8 @@ namespace PrivacyProtectorModule.ViewModels
             ObjectsScannedCountString = "0";
             ObjectsFoundCount = 0;
             ScanCompleted = false;
+            ThreatLevelPackIconKind = "CheckCircle";
+            ThreatLevelPackIconColor = Application.Current.Resources["PrimaryHueMidBrush"] as SolidColorBrush;
             CancellationTokenSource = new CancellationTokenSource();
             eventAggregator.GetEvent<ScanProgressChangedEvent>()
                    .Publish(new Dictionary<string, int>
@@ -746,7 +748,7 @@ namespace PrivacyProtectorModule.ViewModels
                 eventAggregator.GetEvent<ScanProgressChangedEvent>()
                    .Publish(new Dictionary<string, int>
                    {
-                        { nameof(PrivacyProtectorModule), 50 }
+                        { nameof(PrivacyProtectorModule), 55 }
                    });
                 try
                 {
@@ -882,7 +884,7 @@ namespace PrivacyProtectorModule.ViewModels
                 eventAggregator.GetEvent<ScanProgressChangedEvent>()
                    .Publish(new Dictionary<string, int>
                    {
-                        { nameof(PrivacyProtectorModule), 75 }
+                        { nameof(PrivacyProtectorModule), 88 }
                    });
                 try
                 {

@@ -164,21 +164,20 @@ namespace ObriNo.Business.Models
             Name = Key.Substring(lastSlashIndex + 1);
             // The Parent length is the total length minus the root and its separator, minus the
             // leaf, minus the separator before the leaf: 37 - 18 - 3 - 1 = 15 in that example. A
-            // name with fewer than two backslashes makes this length negative, and Substring
-            // throws ArgumentOutOfRangeException.
-            Parent = Key.Substring(firstSidIndex + 1, Key.Length - Key.Substring(0, firstSidIndex + 1).Length - Key.Substring(lastSlashIndex + 1).Length - 1);
-            var root = Key.Substring(0, firstSidIndex);
+            // key directly under its hive, or the hive itself, has an empty Parent.
+            Parent = lastSlashIndex > firstSidIndex ? Key.Substring(firstSidIndex + 1, Key.Length - Key.Substring(0, firstSidIndex + 1).Length - Key.Substring(lastSlashIndex + 1).Length - 1) : string.Empty;
+            var root = firstSidIndex < 0 ? Key : Key.Substring(0, firstSidIndex);
             Hive = ParseHiveFolderName(root);
             // Key is overwritten to drop the root and its separator, which leaves a path relative
-            // to Hive, as OpenKey needs.
-            Key = Key.Substring(root.Length + 1);
+            // to Hive, as OpenKey needs; for the hive itself that path is empty.
+            Key = firstSidIndex < 0 ? string.Empty : Key.Substring(root.Length + 1);
             View = key.View;
             Value = valueName;
 
-            // Data keeps the value's ToString text rather than the original object; a null
-            // valueData leaves Data null.
+            // Data keeps the value's ToString text rather than the original object, except for
+            // binary and multi-string data, which keep their array; a null valueData leaves Data null.
             if (valueData != null)
-                Data = valueData.ToString();
+                Data = valueData is Array ? valueData : valueData.ToString();
         }
 
         /// <summary>

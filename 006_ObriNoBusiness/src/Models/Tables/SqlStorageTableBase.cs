@@ -1,8 +1,8 @@
 /*
  * Fills the public instance properties of a derived row type from an IDataRecord by matching each
  * property name to a column name. It converts string, int, short, long and bool columns and leaves
- * properties of any other type untouched. Column ordinals are cached in a static dictionary shared
- * by every derived type and every reader. The list of properties to skip belongs to each instance
+ * properties of any other type untouched. Column ordinals are cached in a static dictionary keyed
+ * by derived type and property name. The list of properties to skip belongs to each instance
  * and grows when a column is missing.
  */
 using System;
@@ -40,8 +40,8 @@ namespace ObriNo.Business.Models.Tables
         }
 
         /// <summary>
-        /// Keyed by property name only, so once a name is resolved its ordinal is reused for every
-        /// later row of any type; queries must put same-named columns at the same position.
+        /// Keyed by row type and property name, so once a name is resolved its ordinal is reused for
+        /// every later row of that type; its queries must put its columns at the same position.
         /// </summary>
         private static IDictionary<string, int> ColumnDictionary { get; set; }
         /// <summary>
@@ -62,15 +62,16 @@ namespace ObriNo.Business.Models.Tables
                         continue;
 
                     int order;
+                    var columnKey = GetType().FullName + "." + prop.Name;
 
-                    if (ColumnDictionary.ContainsKey(prop.Name))
-                        order = ColumnDictionary[prop.Name];
+                    if (ColumnDictionary.ContainsKey(columnKey))
+                        order = ColumnDictionary[columnKey];
                     else
                     {
                         // A missing column makes GetOrdinal throw IndexOutOfRangeException, caught
                         // below so the property is skipped for the rest of this instance.
                         order = row.GetOrdinal(prop.Name);
-                        ColumnDictionary.Add(new KeyValuePair<string, int>(prop.Name, order));
+                        ColumnDictionary.Add(new KeyValuePair<string, int>(columnKey, order));
                     }
 
                     if (prop.PropertyType == typeof (string))

@@ -236,6 +236,12 @@ namespace MainModule.ViewModels.Settings
 
                     // Windows API call
                     var ret = Native.SRSetRestorePointW(ref restorePointInfo, out var returnState);
+                    if (ret)
+                    {
+                        restorePointInfo.dwEventType = Native.EndSystemChange;
+                        restorePointInfo.llSequenceNumber = returnState.llSequenceNumber;
+                        ret = Native.SRSetRestorePointW(ref restorePointInfo, out returnState);
+                    }
 
                     // If failed
                     if (!ret)
@@ -310,6 +316,7 @@ namespace MainModule.ViewModels.Settings
 
                 if (result == null || Convert.ToInt32(result["returnValue"]) != 0)
                 {
+                    mainSnackbarMessageQueue.MessageQueue.Enqueue("Restore Operation Failed", "OK", () => { });
                     return;
                 }
 

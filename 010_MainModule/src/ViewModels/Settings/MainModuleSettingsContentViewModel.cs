@@ -199,7 +199,7 @@ namespace MainModule.ViewModels.Settings
 
         private void RestoreDefaultSettings()
         {
-            settingsService.SaveSettingsForType(settingsService.GetSettingsForType<PrivacyProtectorSettings>());
+            settingsService.SaveSettingsForType(settingsService.GetDefaultSettingsForType<PrivacyProtectorSettings>());
 
             settingsService.SaveSettingsForType(settingsService.GetDefaultSettingsForType<PrivacyProtectorChromeSettings>());
             settingsService.SaveSettingsForType(settingsService.GetDefaultSettingsForType<PrivacyProtectorEdgeSettings>());

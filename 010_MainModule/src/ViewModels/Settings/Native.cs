@@ -10,6 +10,9 @@ namespace MainModule.ViewModels.Settings
         /// <summary>BEGIN_SYSTEM_CHANGE: a system change begins and the restore point is created.</summary>
         public const int BeginSystemChange = 100;
 
+        /// <summary>END_SYSTEM_CHANGE: the system change with the returned sequence number is complete.</summary>
+        public const int EndSystemChange = 101;
+
         /// <summary>Restore point types (dwRestorePtType).</summary>
         public enum RestoreType
         {

@@ -156,6 +156,8 @@ namespace Tests
             Assert.True(storage.Insert(new Whitelist { Section = section, Value = "example.org", Enabled = false }));
 
             var again = Parts.Compose("LoggingService", "DataStorageService").GetExportedValue<ILocalDataStorageService>();
+            // The metadata rows read first name a Value column at another position than the whitelist's.
+            Assert.All(again.GetAll<Metadata>(), m => Assert.NotEmpty(m.Value));
             var found = again.FindMatchingEntities<Whitelist>(w => w.Section == section).ToList();
             Assert.Equal(new[] { "example.com:True", "example.org:False" },
                 found.Select(w => w.Value + ":" + w.Enabled).OrderBy(s => s));

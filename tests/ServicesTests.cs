@@ -69,29 +69,47 @@ namespace Tests
             Assert.Contains("debug without arguments", text);
         }
 
+        /// <summary>A shell under its own name in its own folder, running until the service sees it; onTerm is
+        /// what it does on the polite close (Mono's CloseMainWindow sends SIGTERM).</summary>
+        private Process Shell(string onTerm, out string name, out string folder)
+        {
+            name = "sleeper" + new Random().Next(100000, 999999);
+            folder = Parts.TempFolder();
+            var program = Path.Combine(folder, name);
+            File.Copy("/bin/sh", program);
+            Process.Start("chmod", "+x " + program).WaitForExit();
+            var script = $"-c \"trap '{onTerm}' TERM; while true; do sleep 1; done\"";
+            var shell = Process.Start(new ProcessStartInfo(program, script) { UseShellExecute = false, WorkingDirectory = folder });
+            for (var i = 0; i < 50 && !Get<IProcessService>().ProcessExists(name); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            return shell;
+        }
+
         [Fact]
         public void ProcessIsFoundAndClosed()
         {
             var processes = Get<IProcessService>();
-            // A shell under its own name that, like a program without a window, ignores the polite close (Mono's
-            // CloseMainWindow sends SIGTERM), so the service has to kill it.
-            var name = "sleeper" + new Random().Next(100000, 999999);
-            var program = Path.Combine(Parts.TempFolder(), name);
-            File.Copy("/bin/sh", program);
-            Process.Start("chmod", "+x " + program).WaitForExit();
-            var script = "-c \"trap '' TERM; while true; do sleep 1; done\"";
-            using (var sleeper = Process.Start(new ProcessStartInfo(program, script) { UseShellExecute = false }))
+            // Like a program without a window, the shell ignores the polite close, so the service has to kill it.
+            using (var sleeper = Shell("", out var name, out _))
             {
-                for (var i = 0; i < 50 && !processes.ProcessExists(name); i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
-
                 Assert.True(processes.ProcessExists(name));
                 Assert.True(processes.CloseProcess(name));
                 Assert.True(sleeper.WaitForExit(5000));
                 Assert.False(processes.ProcessExists(name));
                 Assert.False(processes.CloseProcess(name));
+            }
+        }
+
+        [Fact]
+        public void ProcessIsGivenTimeToCloseWhenAsked()
+        {
+            // Like a program that saves its work when asked to close.
+            using (Shell("sleep 1; touch saved; exit 0", out var name, out var folder))
+            {
+                Assert.True(Get<IProcessService>().CloseProcess(name));
+                Assert.True(File.Exists(Path.Combine(folder, "saved")));
             }
         }
 

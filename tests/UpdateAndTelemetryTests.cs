@@ -139,6 +139,25 @@ namespace Tests
         }
 
         [Fact]
+        public void Update_HandOverFailsWhenTheUpdaterCopyCannotBeReplaced()
+        {
+            // A write-protected copy from an earlier update (root ignores file modes, not the immutable flag).
+            var copy = Installed("_SeltaTraUpdater.exe");
+            File.WriteAllText(copy, "an earlier copy");
+            System.Diagnostics.Process.Start("chattr", $"+i \"{copy}\"").WaitForExit();
+            try
+            {
+                var updater = server.Compose("FileSystemService", "LicensingService", "UpdaterService").GetExportedValue<IUpdaterService>();
+                Assert.False(updater.ApplyDownloadedPackageUpdate("update.zip"));
+            }
+            finally
+            {
+                System.Diagnostics.Process.Start("chattr", $"-i \"{copy}\"").WaitForExit();
+                File.Delete(copy);
+            }
+        }
+
+        [Fact]
         public void PurchaseUrl_WithoutAnAffiliate_IsTheDefaultAndIsSaved()
         {
             Registry.LocalMachine.DeleteSubKeyTree(PurchaseKey, false);

@@ -261,6 +261,7 @@ namespace ApiService
                     if (!response.IsSuccessStatusCode)
                     {
                         this.logger.Error($"Server returned error code during tech connect create session: {response.StatusCode}");
+                        response.Dispose();
                         return null;
                     }
 
@@ -346,6 +347,7 @@ namespace ApiService
 
                     var response = await HttpClient.SendAsync(requestMsg,
                         HttpCompletionOption.ResponseHeadersRead, token);
+                    response.Dispose();
 
                     if (!response.IsSuccessStatusCode)
                     {

@@ -90,13 +90,15 @@ namespace FileSystemService
                 }
 
                 var accessRules = acl.GetAccessRules(true, true, typeof(SecurityIdentifier));
+                var identity = WindowsIdentity.GetCurrent();
 
                 var isDenied = false;
                 var isAllowed = false;
 
                 foreach (FileSystemAccessRule accessRule in accessRules)
                 {
-                    if ((accessRule.FileSystemRights & FileSystemRights.Delete) == FileSystemRights.Delete)
+                    if ((accessRule.FileSystemRights & FileSystemRights.Delete) == FileSystemRights.Delete
+                        && (accessRule.IdentityReference == identity.User || identity.Groups.Contains(accessRule.IdentityReference)))
                     {
                         switch (accessRule.AccessControlType)
                         {

@@ -50,8 +50,7 @@ namespace ProcessService
                     {
                         // send the close message to the process window.
                         logger.Info(string.Format("Closing process: {0} with PID: {1}", process.ProcessName, process.Id));
-                        process.CloseMainWindow();
-                        if (!process.HasExited)
+                        if (!process.CloseMainWindow() || !process.WaitForExit(5000))
                         {
                             logger.Info("CloseMainWindow did not close the process. Killing.");
                             process.Kill();

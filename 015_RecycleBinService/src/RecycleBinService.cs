@@ -88,8 +88,13 @@ namespace RecycleBinService
         {
             return Task.Run(() =>
             {
-                int res = Native.SHEmptyRecycleBin(IntPtr.Zero, null, Native.RecycleFlag.SHERB_NOCONFIRMATION | Native.RecycleFlag.SHERB_NOPROGRESSUI | Native.RecycleFlag.SHERB_NOSOUND);
-                return res == 0;
+                var emptied = true;
+                foreach (string drive in drives)
+                {
+                    int res = Native.SHEmptyRecycleBin(IntPtr.Zero, drive, Native.RecycleFlag.SHERB_NOCONFIRMATION | Native.RecycleFlag.SHERB_NOPROGRESSUI | Native.RecycleFlag.SHERB_NOSOUND);
+                    emptied &= res == 0;
+                }
+                return emptied;
             });
         }
     }

@@ -54,7 +54,7 @@ namespace UpdaterService
             return Task.Run(async () =>
             {
                 var manifest = BuildManifest(AppDomain.CurrentDomain.BaseDirectory, 0, licensingService.ProfileName);
-                return await apiService.CheckForUpdatesAsync(manifest, CancellationToken.None);
+                return await apiService.CheckForUpdatesAsync(manifest, cancellationToken);
             });
         }
 
@@ -69,6 +69,7 @@ namespace UpdaterService
 
                       var tempFile = Path.GetTempFileName();
 
+                      using (updatePckStream)
                       using (var fs = File.Open(tempFile, FileMode.Truncate, FileAccess.ReadWrite, FileShare.None))
                       {
                           updatePckStream.Seek(0, SeekOrigin.Begin);
@@ -169,7 +170,7 @@ namespace UpdaterService
 
                 logger.Debug("Copied Updater app to {0}", updatepath);
             }
-            catch (IOException e)
+            catch (Exception e)
             {
                 logger.Error("Failed to copy updater app.", e);
                 return false;
@@ -193,9 +194,10 @@ namespace UpdaterService
 
 
                 // start the updater...
-                var proc = Process.Start(start);
-
-                return proc != null;
+                using (var proc = Process.Start(start))
+                {
+                    return proc != null;
+                }
             }
             catch (Exception e)
             {

@@ -242,6 +242,11 @@ namespace OptimizerUpdater
                     }
 
                     zip.Save(path);
+
+                    foreach (var file in toZip)
+                    {
+                        file.Value.Dispose();
+                    }
                 }
 
                 return path;

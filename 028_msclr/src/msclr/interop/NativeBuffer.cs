@@ -19,6 +19,7 @@ namespace msclr.interop
 		private unsafe void FreeBuffer()
 		{
 			NativeMethods.FreeMemory((void*)_ptr);
+			_ptr = null;
 		}
 
 		protected virtual void Dispose(bool disposing)

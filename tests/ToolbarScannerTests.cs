@@ -220,6 +220,41 @@ rule Test_Extension
         }
 
         [Fact]
+        public void Repair_OfAValueMatch_DeletesOnlyThatValue()
+        {
+            var path = @"Software\ToolbarScannerTests\" + Guid.NewGuid().ToString("N");
+            string found;
+            using (var key = Registry.CurrentUser.CreateSubKey(path))
+            {
+                key.SetValue("Updater", "bad.exe");
+                key.SetValue("Keep", "good.exe");
+                found = key.Name;
+            }
+            var result = new ScanResult { Path = found, ValueName = "Updater", Type = ScanType.Registry, RegistryView = RegistryView.Default };
+
+            Assert.True(Scanner().Repair(result, CancellationToken.None));
+
+            Assert.Equal(new[] { "Keep" }, Registry.CurrentUser.OpenSubKey(path).GetValueNames());
+        }
+
+        [Fact]
+        public void Repair_OfAFile_ClosesItsProgramStartedAfterTheScannerWasBuilt()
+        {
+            var scanner = Scanner();
+            var program = Path.Combine(Parts.TempFolder(), "qlock" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".exe");
+            File.Copy("/bin/sleep", program);
+            Process.Start("chmod", "+x \"" + program + "\"").WaitForExit();
+            using (var running = Process.Start(new ProcessStartInfo(program, "60") { UseShellExecute = false }))
+            {
+                scanner.Repair(new ScanResult { Path = program, Type = ScanType.FileSystem }, CancellationToken.None);
+
+                var exited = running.WaitForExit(5000);
+                if (!exited) running.Kill();
+                Assert.True(exited);
+            }
+        }
+
+        [Fact]
         public void QuarantinedFile_IsListedRestoredByteForByteAndDeleted()
         {
             // QuarantineFile cannot run under Mono (File.GetAccessControl is not supported), so this test puts a

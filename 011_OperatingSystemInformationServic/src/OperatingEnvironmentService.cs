@@ -76,7 +76,7 @@ namespace OperatingSystemInformationService
                                 }
                                 else
                                 {
-                                    installedBrowser.Name = browserKeys.GetValue(null).ToString();
+                                    installedBrowser.Name = browserKeys.GetValue(null, string.Empty).ToString();
                                 }
                             }
                             
@@ -229,7 +229,7 @@ namespace OperatingSystemInformationService
                 logger.Error("Failed to get task status.", e);
             }
 
-            return true;
+            return false;
         }
 
         public bool ToggleScheduledTaskEnabled()
@@ -257,7 +257,7 @@ namespace OperatingSystemInformationService
                 logger.Error("Failed to toggle task.", e);
             }
 
-            return true;
+            return false;
         }
 
         public DateTime? GetScheduledTask()

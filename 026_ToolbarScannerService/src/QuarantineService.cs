@@ -29,7 +29,7 @@ namespace ToolbarScannerService
         private readonly IFileSystemService fileSystemService;
         private readonly ILogger logger;
 
-        private readonly Process[] processNames;
+        private Process[] processNames;
         [ImportingConstructor]
         public QuarantineService(ILoggingService loggingService, IProcessService processService, IFileSystemService fileSystemService)
         {
@@ -55,8 +55,6 @@ namespace ToolbarScannerService
             }
 
             InitializeSQLiteDatabase();
-
-            processNames = Process.GetProcesses();
         }
 
         /// <summary>
@@ -293,6 +291,7 @@ namespace ToolbarScannerService
                     restoreResult.TimeStamp = ((long)reader["TimeStamp"]).FromUnixTime();
                 }
             }
+            connection.Close();
 
             if (!MoveFileToOriginalLocation(restoreResult))
             {
@@ -341,6 +340,7 @@ namespace ToolbarScannerService
                 cmd.Parameters.AddWithValue("@fileHash", fileHash);
                 success = cmd.ExecuteNonQuery() > 0;
             }
+            connection.Close();
 
             return success;
         }
@@ -634,6 +634,7 @@ namespace ToolbarScannerService
                 return;
             }
 
+            processNames = Process.GetProcesses();
             if (file.EndsWith(".dll"))
             {
                 logger.Debug($"dll file detected");

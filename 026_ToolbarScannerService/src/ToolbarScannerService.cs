@@ -493,6 +493,7 @@ namespace ToolbarScannerService
                                 // own compiler and rule load, and its results are appended after
                                 // this key's own.
                                 scanResults.AddRange(ScanRegistryKey(validateCallback, detectionCallback, maxDepth - 1, subKey, view, token));
+                                subKey.Close();
                             }
                             else
                             {
@@ -517,8 +518,11 @@ namespace ToolbarScannerService
                 logger.Error("Failed to scan registry.", ex);
             }
             // Frees the native compiler built at the top of this call before the gathered results
-            // are returned.
-            compiler.Dispose();
+            // are returned, early returns included.
+            finally
+            {
+                compiler.Dispose();
+            }
             return scanResults;
         }
 
@@ -709,7 +713,10 @@ namespace ToolbarScannerService
                 // already collected.
                 logger.Error("Failed to complete filesystem scan.", ex);
             }
-            compiler.Dispose();
+            finally
+            {
+                compiler.Dispose();
+            }
             return results;
         }
 
@@ -1254,10 +1261,12 @@ namespace ToolbarScannerService
         /// <summary>
         /// Turns a registry result's path into a hive and subkey path and quarantines the key, which
         /// exports and removes it; if that did not happen, a recursive repair deletes the matched key
-        /// with its whole subtree from its parent.
+        /// with its whole subtree from its parent. A value-name match without RecursiveRepair is not
+        /// quarantined: only that value is deleted from the key.
         /// Example: "HKEY_CURRENT_USER\Software\Foo\Bar" with RecursiveRepair gives hive
         /// CurrentUser, opens "Software\Foo" for writing and removes the subtree "Bar". It returns
-        /// true when the quarantine removed the key or that subtree deletion runs.
+        /// true when the quarantine removed the key, that subtree deletion runs or the value is
+        /// deleted.
         /// </summary>
         public bool DeleteRegistryItem(ObriNo.Business.Models.ScanResult itemToRepair)
         {
@@ -1310,7 +1319,9 @@ namespace ToolbarScannerService
             // Quarantine runs before anything is opened or deleted, with the hive name, the view
             // and the matched key itself (never its parent, whose whole tree it would remove); no
             // value name or data is given. When it exported and removed the key, the repair is done.
-            if (quarantineService.QuarantineRegistryKey(root, itemToRepair.RegistryView, string.Join(@"\", parts.Skip(1)), null, null))
+            // A value-name match without RecursiveRepair skips it, since it would remove the whole key.
+            var valueName = itemToRepair.RecursiveRepair ? null : itemToRepair.ValueName;
+            if (valueName == null && quarantineService.QuarantineRegistryKey(root, itemToRepair.RegistryView, string.Join(@"\", parts.Skip(1)), null, null))
             {
                 return true;
             }
@@ -1342,6 +1353,12 @@ namespace ToolbarScannerService
                         }
                         // Removes the key and everything under it.
                         rootKey.DeleteSubKeyTree(target);
+                        return true;
+                    }
+                    if (valueName != null)
+                    {
+                        // Removes only the matched value from the matched key itself.
+                        rootKey.DeleteValue(valueName);
                         return true;
                     }
                 }

@@ -108,11 +108,13 @@ namespace Tests
             var cache = (await cleaner.GetCachedContentForBrowser(null, BrowserType.Chrome, CancellationToken.None))
                 .FoundItems.Cast<BrowserCacheItem>().Single(c => c.Path == Path.Combine(profile, "Cache", "index"));
             var deleting = new List<BrowserItemBase>();
+            var open = SQLiteConnection.OpenCount - SQLiteConnection.CloseCount;
 
             var failed = await cleaner.DeleteItemsAsync(new List<BrowserItemBase> { cookie, visit, cache },
                 item => { deleting.Add(item); return true; }, CancellationToken.None);
 
             Assert.Empty(failed.FoundItems);
+            Assert.True(SQLiteConnection.OpenCount - SQLiteConnection.CloseCount <= open); // each connection it opened is closed
             Assert.Equal(3, deleting.Count);
             var cookies = Path.Combine(profile, "Cookies");
             Assert.Equal(new[] { "shop.example" }, Column(cookies, "SELECT host_key FROM cookies"));
@@ -193,6 +195,19 @@ namespace Tests
         // ---- Firefox ------------------------------------------------------------------------------------------
 
         [Fact]
+        public async Task Firefox_AnAddonWithoutCreatorOrDescription_IsListed()
+        {
+            var addon = Directory.CreateDirectory(Path.Combine(FirefoxProfile(), "extensions", "plain@example")).FullName;
+            File.WriteAllText(Path.Combine(addon, "install.rdf"),
+                "<?xml version=\"1.0\"?><RDF:RDF xmlns:RDF=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\" xmlns:em=\"http://www.mozilla.org/2004/em-rdf#\">" +
+                "<RDF:Description RDF:about=\"urn:mozilla:install-manifest\" em:id=\"plain@example\" em:name=\"Plain Addon\"/></RDF:RDF>");
+
+            var addons = (await Cleaner().GetExtensionsForBrowser(item => true, BrowserType.Firefox, CancellationToken.None)).FoundItems;
+
+            Assert.Equal("Plain Addon", Assert.Single(addons.Cast<FirefoxBrowserAddon>(), e => e.Location == addon).Name);
+        }
+
+        [Fact]
         public async Task Firefox_ListsCookiesHistoryAndCacheOfEachProfile()
         {
             var profile = FirefoxProfile();
@@ -209,9 +224,8 @@ namespace Tests
             Assert.Equal(new[] { "tracker", "session" }, cookies.Select(c => c.Name));
             Assert.All(cookies, c => Assert.Equal(BrowserType.Firefox, c.Browser));
             Assert.Equal(new DateTime(2023, 11, 14, 22, 13, 20, 123), cookies[0].Timestamp);
-            // One item per visit; the bookmarked place is left out.
-            Assert.Equal(new[] { "http://news.example/", "http://news.example/", "http://shop.example/" },
-                history.Select(h => h.Url).OrderBy(u => u));
+            // One item per visited place, however often visited; the bookmarked place is left out.
+            Assert.Equal(new[] { "http://news.example/", "http://shop.example/" }, history.Select(h => h.Url).OrderBy(u => u));
             var item = Assert.Single(cache);
             Assert.Equal(Path.Combine(FirefoxCache(profile), "index"), item.Path);
             Assert.Equal(3 + 10 + 20, item.ContentSize);
@@ -228,11 +242,13 @@ namespace Tests
                 .FoundItems.Cast<BrowserHistoryItem>().First(h => h.ProfileName.StartsWith(profile) && h.Url == "http://news.example/");
             var cache = (await cleaner.GetCachedContentForBrowser(null, BrowserType.Firefox, CancellationToken.None))
                 .FoundItems.Single(c => c.ProfileName == Path.GetFileName(profile));
+            var open = SQLiteConnection.OpenCount - SQLiteConnection.CloseCount;
 
             var failed = await cleaner.DeleteItemsAsync(new List<BrowserItemBase> { cookie, visit, cache }, item => true,
                 CancellationToken.None);
 
             Assert.Empty(failed.FoundItems);
+            Assert.True(SQLiteConnection.OpenCount - SQLiteConnection.CloseCount <= open); // each connection it opened is closed
             Assert.Equal(new[] { "session" }, Column(Path.Combine(profile, "cookies.sqlite"), "SELECT name FROM moz_cookies"));
             var places = Path.Combine(profile, "places.sqlite");
             Assert.Equal(new[] { "http://bookmarked.example/", "http://shop.example/" },
@@ -261,7 +277,7 @@ namespace Tests
             var cache = (await cleaner.GetCachedContentForBrowser(null, BrowserType.Firefox, CancellationToken.None)).FoundItems;
 
             Assert.Equal(2, cookies.Count(c => c.ProfileName.StartsWith(profile)));
-            Assert.Equal(3, history.Count(h => h.ProfileName.StartsWith(profile)));
+            Assert.Equal(2, history.Count(h => h.ProfileName.StartsWith(profile)));
             Assert.Single(cache, c => c.ProfileName == Path.GetFileName(profile));
             Assert.DoesNotContain(cookies.Concat(history), i => i.ProfileName.StartsWith(empty));
             Assert.DoesNotContain(cache, c => c.ProfileName == Path.GetFileName(empty));
@@ -346,6 +362,19 @@ namespace Tests
             var disabled = service.IsTrackingCookie(new BrowserCookieItem { Url = "disabled.example/" });
             Assert.False(disabled.Item1);
             Assert.Null(disabled.Item2);
+        }
+
+        [Fact]
+        public async Task TrackingCookies_AnUnreadableDatabase_TracksNoCookie()
+        {
+            var service = Compose().GetExportedValue<ITrackingCookieService>();
+            ((BrowserService.TrackingCookieService)service).DbFilePath = Path.Combine(Parts.TempFolder(), "trackingcookie.db");
+            File.WriteAllText(service.GetDatabasePath(), "");
+
+            Assert.Equal(0, await service.ReadDatabase(CancellationToken.None));
+
+            Assert.False(service.IsTrackingCookie(new BrowserCookieItem { Url = "ads.example/" }).Item1);
+            Assert.Empty(service.GetTrackingCookiesFromDb());
         }
 
         // ---- Made-up profiles ---------------------------------------------------------------------------------

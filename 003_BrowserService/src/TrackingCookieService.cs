@@ -35,7 +35,7 @@ namespace BrowserService
 
         public Tuple<bool, TrackingCookie> IsTrackingCookie(BrowserCookieItem cookie)
         {
-            foreach (TrackingCookie trackingCookie in database.Dataset)
+            foreach (TrackingCookie trackingCookie in database?.Dataset ?? new List<TrackingCookie>())
             {
                 if (!trackingCookie.Enabled) continue;
                 if (trackingCookie.Regex)
@@ -56,7 +56,7 @@ namespace BrowserService
 
         public IEnumerable<TrackingCookie> GetTrackingCookiesFromDb()
         {
-            return database.Dataset;
+            return database?.Dataset ?? new List<TrackingCookie>();
         }
 
         public async Task<long> UpdateToLatestDb(CancellationToken token)

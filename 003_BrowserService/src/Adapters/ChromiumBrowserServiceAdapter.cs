@@ -176,52 +176,60 @@ namespace BrowserService.Adapters
             var cookieConnections = new Dictionary<string, SQLiteConnection>();
             var historyConnections = new Dictionary<string, SQLiteConnection>();
 
-            // open connections to all browser databases
-            foreach (var item in items)
-                if (item.Browser == BrowserType.Chromium)
-                {
-                    if (item is BrowserCookieItem)
+            try
+            {
+                // open connections to all browser databases
+                foreach (var item in items)
+                    if (item.Browser == BrowserType.Chromium)
                     {
-                        if (!cookieConnections.ContainsKey(item.ProfileName))
-                            cookieConnections.Add(item.ProfileName,
-                                ConnectToDatabaseFile(Path.Combine(item.ProfileName, CookiesDatabaseFilename))
-                                    .OpenAndReturn());
+                        if (item is BrowserCookieItem)
+                        {
+                            if (!cookieConnections.ContainsKey(item.ProfileName))
+                                cookieConnections.Add(item.ProfileName,
+                                    ConnectToDatabaseFile(Path.Combine(item.ProfileName, CookiesDatabaseFilename))
+                                        .OpenAndReturn());
+                        }
+                        else if (item is BrowserHistoryItem)
+                        {
+                            if (!historyConnections.ContainsKey(item.ProfileName))
+                                historyConnections.Add(item.ProfileName,
+                                    ConnectToDatabaseFile(Path.Combine(item.ProfileName, HistoryDatabaseFilename))
+                                        .OpenAndReturn());
+                        }
                     }
-                    else if (item is BrowserHistoryItem)
+
+                foreach (var item in items)
+                    if (item.Browser == BrowserType.Chromium)
                     {
-                        if (!historyConnections.ContainsKey(item.ProfileName))
-                            historyConnections.Add(item.ProfileName,
-                                ConnectToDatabaseFile(Path.Combine(item.ProfileName, HistoryDatabaseFilename))
-                                    .OpenAndReturn());
-                    }
-                }
+                        if (cancellationToken.IsCancellationRequested)
+                            return failedDeletions;
 
-            foreach (var item in items)
-                if (item.Browser == BrowserType.Chromium)
-                {
-                    if (cancellationToken.IsCancellationRequested)
-                        return failedDeletions;
+                        if (callback?.Invoke(item) == false)
+                            return failedDeletions;
 
-                    if (callback?.Invoke(item) == false)
-                        return failedDeletions;
-
-                    if (item is BrowserCookieItem)
-                    {
-                        if (!DeleteCookieItem(item as BrowserCookieItem, cookieConnections[item.ProfileName]))
+                        if (item is BrowserCookieItem)
+                        {
+                            if (!DeleteCookieItem(item as BrowserCookieItem, cookieConnections[item.ProfileName]))
+                                failedDeletions.Add(item);
+                        }
+                        else if (item is BrowserHistoryItem)
+                        {
+                            if (!DeleteHistoryItem(item as BrowserHistoryItem, historyConnections[item.ProfileName]))
+                                failedDeletions.Add(item);
+                        }
+                        else if (!DeleteBrowserItem(item)) // fallback for non-cookie/history things (urls, cache, etc)
+                        {
                             failedDeletions.Add(item);
+                        }
                     }
-                    else if (item is BrowserHistoryItem)
-                    {
-                        if (!DeleteHistoryItem(item as BrowserHistoryItem, historyConnections[item.ProfileName]))
-                            failedDeletions.Add(item);
-                    }
-                    else if (!DeleteBrowserItem(item)) // fallback for non-cookie/history things (urls, cache, etc)
-                    {
-                        failedDeletions.Add(item);
-                    }
-                }
 
-            return failedDeletions;
+                return failedDeletions;
+            }
+            finally
+            {
+                foreach (var connection in cookieConnections.Values.Concat(historyConnections.Values))
+                    connection.Dispose();
+            }
         }
 
         public override bool DeleteBrowserItem(BrowserItemBase itemToPurge)
@@ -237,15 +245,13 @@ namespace BrowserService.Adapters
                 if (itemToPurge is BrowserCacheItem)
                     return DeleteCacheItem((BrowserCacheItem) itemToPurge);
                 if (itemToPurge is BrowserCookieItem)
-                    return DeleteCookieItem((BrowserCookieItem) itemToPurge,
-                        ConnectToDatabaseFile(Path.Combine(itemToPurge.ProfileName, CookiesDatabaseFilename))
-                            .OpenAndReturn()
-                    );
+                    using (var connection = ConnectToDatabaseFile(Path.Combine(itemToPurge.ProfileName, CookiesDatabaseFilename))
+                            .OpenAndReturn())
+                        return DeleteCookieItem((BrowserCookieItem) itemToPurge, connection);
                 if (itemToPurge is BrowserHistoryItem)
-                    return DeleteHistoryItem((BrowserHistoryItem) itemToPurge,
-                        ConnectToDatabaseFile(Path.Combine(itemToPurge.ProfileName, HistoryDatabaseFilename))
-                            .OpenAndReturn()
-                    );
+                    using (var connection = ConnectToDatabaseFile(Path.Combine(itemToPurge.ProfileName, HistoryDatabaseFilename))
+                            .OpenAndReturn())
+                        return DeleteHistoryItem((BrowserHistoryItem) itemToPurge, connection);
                 if (itemToPurge is BrowserExtensionItem)
                 {
                     LogError("Unable to delete browser extension. NOT IMPLEMENTED.");
@@ -607,13 +613,12 @@ namespace BrowserService.Adapters
                 command.Parameters.AddWithValue("@url_id", item.ItemId);
                 command.Prepare();
 
-                var result = command.ExecuteReader();
-
-                while (result.Read())
-                {
-                    var chromeRecord = new ChromiumSegments(result);
-                    segments.Add(chromeRecord);
-                }
+                using (var result = command.ExecuteReader())
+                    while (result.Read())
+                    {
+                        var chromeRecord = new ChromiumSegments(result);
+                        segments.Add(chromeRecord);
+                    }
             }
 
             // delete the segment_usage rows if there are any corresponding chrome segments

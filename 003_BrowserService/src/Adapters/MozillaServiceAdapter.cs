@@ -206,7 +206,7 @@ namespace BrowserService.Adapters
 
                     using (var cmd = connection.CreateCommand())
                     {
-                        cmd.CommandText = "SELECT place_id FROM moz_historyvisits;";
+                        cmd.CommandText = "SELECT DISTINCT place_id FROM moz_historyvisits;";
                         using (var reader = cmd.ExecuteReader())
                         {
                             while (reader.Read())
@@ -543,22 +543,22 @@ namespace BrowserService.Adapters
                 {
                     if (id == string.Empty)
                     {
-                        id = xmlNode.Attributes["em:id"].Value;
+                        id = xmlNode.Attributes["em:id"]?.Value ?? string.Empty;
                     }
 
                     if (creator == string.Empty)
                     {
-                        creator = xmlNode.Attributes["em:creator"].Value;
+                        creator = xmlNode.Attributes["em:creator"]?.Value ?? string.Empty;
                     }
 
                     if (description == string.Empty)
                     {
-                        description = xmlNode.Attributes["em:description"].Value;
+                        description = xmlNode.Attributes["em:description"]?.Value ?? string.Empty;
                     }
 
                     if (name == string.Empty)
                     {
-                        name = xmlNode.Attributes["em:name"].Value;
+                        name = xmlNode.Attributes["em:name"]?.Value ?? string.Empty;
                     }
                 }
 
@@ -588,71 +588,81 @@ namespace BrowserService.Adapters
 
             var cookieConnections = new Dictionary<string, SQLiteConnection>();
             var historyConnections = new Dictionary<string, SQLiteConnection>();
-            foreach (var itemToPurge in items)
+            try
             {
-                if (itemToPurge.Browser != BrowserType.Firefox)
+                foreach (var itemToPurge in items)
                 {
-                    continue;
-                }
-
-                if (itemToPurge is BrowserCookieItem)
-                {
-                    if (!cookieConnections.ContainsKey(itemToPurge.ProfileName))
+                    if (itemToPurge.Browser != BrowserType.Firefox)
                     {
-                        cookieConnections.Add(itemToPurge.ProfileName, ConnectToDatabaseFile(itemToPurge.ProfileName).OpenAndReturn());
+                        continue;
+                    }
+
+                    if (itemToPurge is BrowserCookieItem)
+                    {
+                        if (!cookieConnections.ContainsKey(itemToPurge.ProfileName))
+                        {
+                            cookieConnections.Add(itemToPurge.ProfileName, ConnectToDatabaseFile(itemToPurge.ProfileName).OpenAndReturn());
+                        }
+                    }
+                    else if (itemToPurge is BrowserHistoryItem && !historyConnections.ContainsKey(itemToPurge.ProfileName))
+                    {
+                        historyConnections.Add(itemToPurge.ProfileName, ConnectToDatabaseFile(itemToPurge.ProfileName).OpenAndReturn());
                     }
                 }
-                else if (itemToPurge is BrowserHistoryItem && !historyConnections.ContainsKey(itemToPurge.ProfileName))
+
+                foreach (var itemToPurge in items)
                 {
-                    historyConnections.Add(itemToPurge.ProfileName, ConnectToDatabaseFile(itemToPurge.ProfileName).OpenAndReturn());
+                    if (itemToPurge.Browser != BrowserType.Firefox)
+                    {
+                        continue;
+                    }
+
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        return failedItems;
+                    }
+
+                    if (callback != null && !callback(itemToPurge))
+                    {
+                        return failedItems;
+                    }
+
+                    if (itemToPurge is BrowserCacheItem)
+                    {
+                        if (!DeleteBrowserItem(itemToPurge))
+                        {
+                            failedItems.Add(itemToPurge);
+                        }
+                    }
+                    else if (itemToPurge is BrowserExtensionItem)
+                    {
+                        if (!DeleteBrowserItem(itemToPurge))
+                        {
+                            failedItems.Add(itemToPurge);
+                        }
+                    }
+                    else if (itemToPurge is BrowserCookieItem)
+                    {
+                        if (!DeleteCookieItem(itemToPurge as BrowserCookieItem, cookieConnections[itemToPurge.ProfileName]))
+                        {
+                            failedItems.Add(itemToPurge);
+                        }
+                    }
+                    else if (itemToPurge is BrowserHistoryItem && !DeleteHistoryItem(itemToPurge as BrowserHistoryItem, historyConnections[itemToPurge.ProfileName]))
+                    {
+                        failedItems.Add(itemToPurge);
+                    }
+                }
+
+                return failedItems;
+            }
+            finally
+            {
+                foreach (var connection in cookieConnections.Values.Concat(historyConnections.Values))
+                {
+                    connection.Dispose();
                 }
             }
-
-            foreach (var itemToPurge in items)
-            {
-                if (itemToPurge.Browser != BrowserType.Firefox)
-                {
-                    continue;
-                }
-
-                if (cancellationToken.IsCancellationRequested)
-                {
-                    return failedItems;
-                }
-
-                if (callback != null && !callback(itemToPurge))
-                {
-                    return failedItems;
-                }
-
-                if (itemToPurge is BrowserCacheItem)
-                {
-                    if (!DeleteBrowserItem(itemToPurge))
-                    {
-                        failedItems.Add(itemToPurge);
-                    }
-                }
-                else if (itemToPurge is BrowserExtensionItem)
-                {
-                    if (!DeleteBrowserItem(itemToPurge))
-                    {
-                        failedItems.Add(itemToPurge);
-                    }
-                }
-                else if (itemToPurge is BrowserCookieItem)
-                {
-                    if (!DeleteCookieItem(itemToPurge as BrowserCookieItem, cookieConnections[itemToPurge.ProfileName]))
-                    {
-                        failedItems.Add(itemToPurge);
-                    }
-                }
-                else if (itemToPurge is BrowserHistoryItem && !DeleteHistoryItem(itemToPurge as BrowserHistoryItem, historyConnections[itemToPurge.ProfileName]))
-                {
-                    failedItems.Add(itemToPurge);
-                }
-            }
-
-            return failedItems;
         }
 
         public override bool DeleteBrowserItem(BrowserItemBase itemToPurge)

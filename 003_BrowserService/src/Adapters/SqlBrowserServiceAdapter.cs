@@ -89,6 +89,7 @@ namespace BrowserService.Adapters
 
                 SQLiteCommand cmd = connection.CreateCommand();
                 cmd.CommandText = sql;
+                using (cmd)
                 using (SQLiteDataReader reader = cmd.ExecuteReader())
                 {
                     // Working on a copy leaves the caller's array untouched. Example: required

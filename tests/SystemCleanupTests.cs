@@ -276,10 +276,11 @@ namespace Tests
             viewModel.OnNavigatedTo(null);
             Assert.StartsWith("Total Space Used: 4.00 MB", (string)type.GetProperty("TotalSpaceUsedString").GetValue(viewModel));
 
-            // The list's check box clears the larger file's selection, then the list reports one item fewer.
+            // The list's check box clears the larger file's selection, then the view reports one item fewer and the change.
             var larger = ((System.Collections.IList)type.GetProperty("ScanResults").GetValue(viewModel))[0];
             larger.GetType().GetProperty("IsSelected").SetValue(larger, false);
             Get<IEventAggregator>().GetEvent<DecrementCountEvent>().Publish("tempfiles");
+            Get<IEventAggregator>().GetEvent<UpdateResultsEvent>().Publish();
 
             Assert.StartsWith("Total Space Used: 1.00 MB", (string)type.GetProperty("TotalSpaceUsedString").GetValue(viewModel));
         }

@@ -97,7 +97,6 @@ namespace SpeedBoosterModule.ViewModels.Results.TempFiles
         {
             this.totalObjectsCount--;
             this.UpdateItemsFoundString();
-            this.totalSpaceUsed = this.scannerService.SpeedBoosterScanResults.OfType<TempFileScanResult>().Where(x => this.ScanResults.Any(p => p.IsSelected && p.FileName == x.FileName && p.Path == x.Path)).Sum(x => x.FileSize);
             this.UpdateTotalSpaceUsed();
         }
 
@@ -105,7 +104,6 @@ namespace SpeedBoosterModule.ViewModels.Results.TempFiles
         {
             this.totalObjectsCount++;
             this.UpdateItemsFoundString();
-            this.totalSpaceUsed = this.scannerService.SpeedBoosterScanResults.OfType<TempFileScanResult>().Where(x => this.ScanResults.Any(p => p.IsSelected && p.FileName == x.FileName && p.Path == x.Path)).Sum(x => x.FileSize);
             this.UpdateTotalSpaceUsed();
         }
 
@@ -168,6 +166,9 @@ namespace SpeedBoosterModule.ViewModels.Results.TempFiles
                     }
                 }
             }
+
+            this.totalSpaceUsed = items.Where(x => x.IsSelected).Sum(x => x.FileSize);
+            this.UpdateTotalSpaceUsed();
         }
         #endregion
     }

@@ -257,7 +257,7 @@ namespace OperatingSystemInformationService
                 logger.Error("Failed to toggle task.", e);
             }
 
-            return false;
+            return IsScheduledTaskEnabled();
         }
 
         public DateTime? GetScheduledTask()

@@ -72,18 +72,20 @@ namespace ToolbarScannerService
                 connection.Open();
                 using (var cmd = new SQLiteCommand(sql, connection))
                 {
-                    var reader = cmd.ExecuteReader();
-                    while (reader.Read())
+                    using (var reader = cmd.ExecuteReader())
                     {
-                        scanResults.Add(new ScanResult
+                        while (reader.Read())
                         {
-                            IsSelected = true,
-                            Path = reader["FullPath"].ToString(),
-                            FileHash = reader["FileHash"].ToString(),
-                            ThreatName = "test",
-                            SeverityString = "Moderate",
-                            TimeStamp = ((long)reader["TimeStamp"]).FromUnixTime()
-                        });
+                            scanResults.Add(new ScanResult
+                            {
+                                IsSelected = true,
+                                Path = reader["FullPath"].ToString(),
+                                FileHash = reader["FileHash"].ToString(),
+                                ThreatName = "test",
+                                SeverityString = "Moderate",
+                                TimeStamp = ((long)reader["TimeStamp"]).FromUnixTime()
+                            });
+                        }
                     }
                 }
                 connection.Close();
@@ -208,10 +210,12 @@ namespace ToolbarScannerService
                 using (var cmd = new SQLiteCommand(sql, connection))
                 {
                     cmd.Parameters.AddWithValue("@fileHash", fileHash);
-                    var reader = cmd.ExecuteReader();
-                    while (reader.Read())
+                    using (var reader = cmd.ExecuteReader())
                     {
-                        fileHashList.Add(Convert.ToString(reader["FileHash"]));
+                        while (reader.Read())
+                        {
+                            fileHashList.Add(Convert.ToString(reader["FileHash"]));
+                        }
                     }
                 }
                 connection.Close();
@@ -282,13 +286,15 @@ namespace ToolbarScannerService
             using (var cmd = new SQLiteCommand(sql, connection))
             {
                 cmd.Parameters.AddWithValue("@fileHash", fileHash);
-                var reader = cmd.ExecuteReader();
-                while (reader.Read())
+                using (var reader = cmd.ExecuteReader())
                 {
-                    restoreResult.FileHash = fileHash;
-                    restoreResult.FilePath = Convert.ToString(reader["FullPath"]);
-                    restoreResult.SecurityDescriptor = Convert.ToString(reader["SecurityDescriptor"]);
-                    restoreResult.TimeStamp = ((long)reader["TimeStamp"]).FromUnixTime();
+                    while (reader.Read())
+                    {
+                        restoreResult.FileHash = fileHash;
+                        restoreResult.FilePath = Convert.ToString(reader["FullPath"]);
+                        restoreResult.SecurityDescriptor = Convert.ToString(reader["SecurityDescriptor"]);
+                        restoreResult.TimeStamp = ((long)reader["TimeStamp"]).FromUnixTime();
+                    }
                 }
             }
             connection.Close();

@@ -217,6 +217,9 @@ namespace MainModule.ViewModels.Settings
         private void ToggleScheduledTaskScanEnabled()
         {
             ScheduledTaskEnabled = operatingEnvironmentService.ToggleScheduledTaskEnabled();
+            TextOpacity = ScheduledTaskEnabled
+                ? 0.86
+                : 0.56;
         }
 
         private void GetScheduledTask()

@@ -107,9 +107,9 @@ namespace ToolbarScannerModule.ViewModels
             DetailsButtonVisible = false;
         }
 
-        private void ScanCompleted(KeyValuePair<string, bool> obj)
+        private void ScanCompleted(KeyValuePair<string, bool> completedScan)
         {
-            if (obj.Key != "ToolbarScannerModule")
+            if (completedScan.Key != "ToolbarScannerModule")
                 return;
 
             ObjectsFoundCount = scannerService.ToolbarRemoverScanResults.Count(r => !(r is SkippedScan));

@@ -302,9 +302,9 @@ namespace ToolbarScannerModule.ViewModels
             BorderThickness = 0;
         }
 
-        private void ProgressInformationViewChanged(string obj)
+        private void ProgressInformationViewChanged(string moduleName)
         {
-            if (obj == "ToolbarScannerModule")
+            if (moduleName == "ToolbarScannerModule")
             {
                 BorderThickness = 2;
             }
@@ -314,11 +314,11 @@ namespace ToolbarScannerModule.ViewModels
             }
         }
 
-        private async void StartScan(KeyValuePair<string, bool> obj)
+        private async void StartScan(KeyValuePair<string, bool> completedScan)
         {
-            if (obj.Key != "SpeedBoosterModule")
+            if (completedScan.Key != "SpeedBoosterModule")
                 return;
-            var enabled = obj.Value;
+            var enabled = completedScan.Value;
             var targetModule = "ToolbarScannerModule";
             var featureView =
                 this.regionManager.Regions["ScanProgressInformationRegion"].Views

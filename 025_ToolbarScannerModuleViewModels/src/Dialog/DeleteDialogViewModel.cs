@@ -57,13 +57,13 @@ namespace ToolbarScannerModule.ViewModels.Dialog
             DeleteRestoreStringLower = "test";
             eventAggregator.GetEvent<DeleteRestoreDialogEvent>().Subscribe(OpenDialog);
         }
-        private void OpenDialog(DeleteRestoreDialogType obj)
+        private void OpenDialog(DeleteRestoreDialogType dialogType)
         {
-            if(obj == DeleteRestoreDialogType.Delete)
+            if(dialogType == DeleteRestoreDialogType.Delete)
             {
                 DeleteRestoreString = "Delete";
             }
-            if (obj == DeleteRestoreDialogType.Restore)
+            if (dialogType == DeleteRestoreDialogType.Restore)
             {
                 DeleteRestoreString = "Restore";
             }

@@ -363,9 +363,9 @@ namespace ToolbarScannerModule.ViewModels.Results
             eventAggregator.GetEvent<StartNewScanEvent>().Subscribe(StartNewScan);
         }
 
-        private void ScanCompleted(KeyValuePair<string, bool> obj)
+        private void ScanCompleted(KeyValuePair<string, bool> completedScan)
         {
-            if (obj.Key == "ToolbarScannerModule")
+            if (completedScan.Key == "ToolbarScannerModule")
             {
                 ChromeFileSystemIssuesFound = scannerService.ToolbarRemoverScanResults.Count(x => x is ToolbarScannerFileSystemScanResult fileSystemScanResult &&
                     fileSystemScanResult.BrowserType == BrowserType.Chrome);

@@ -7,7 +7,6 @@ namespace ToolbarScannerModule.ViewModels.Results {
 	using System.Collections.Generic;
 	using System.ComponentModel.Composition;
 	using System.Linq;
-	using System.Runtime.CompilerServices;
 	using System.Windows;
 	using System.Windows.Controls;
 	using Microsoft.Practices.ServiceLocation;
@@ -34,7 +33,6 @@ namespace ToolbarScannerModule.ViewModels.Results {
 		private ListBoxItem previousListBoxItem;
 
 		public ListBoxItem SelectedItem {
-			[CompilerGenerated]
 			get {
 				return this.selectedItem;
 			}
@@ -48,7 +46,6 @@ namespace ToolbarScannerModule.ViewModels.Results {
 		}
 
 		public int SelectedIndex {
-			[CompilerGenerated]
 			get {
 				return this.selectedIndex;
 			}
@@ -62,7 +59,6 @@ namespace ToolbarScannerModule.ViewModels.Results {
 		}
 
 		public DelegateCommand GoBackCommand {
-			[CompilerGenerated]
 			get {
 				return this.goBackCommand;
 			}
@@ -76,7 +72,6 @@ namespace ToolbarScannerModule.ViewModels.Results {
 		}
 
 		public DelegateCommand<object> SelectionChangedCommand {
-			[CompilerGenerated]
 			get {
 				return this.selectionChangedCommand;
 			}
@@ -117,8 +112,8 @@ namespace ToolbarScannerModule.ViewModels.Results {
 			eventAggregator.GetEvent<ScanCompletedEvent>().Subscribe(ScanCompleted);
 		}
 
-		private void ScanCompleted(KeyValuePair<string, bool> obj) {
-			if(obj.Key == "ToolbarScannerModule") {
+		private void ScanCompleted(KeyValuePair<string, bool> completedScan) {
+			if(completedScan.Key == "ToolbarScannerModule") {
 				Application.Current.Dispatcher.Invoke(() => {
 					List<IView> views = new List<IView>();
 
@@ -142,13 +137,13 @@ namespace ToolbarScannerModule.ViewModels.Results {
 			this.regionManager.Regions["ContentRegion"].NavigationService.Journal.GoBack();
 		}
 
-		private void SelectionChanged(object obj) {
+		private void SelectionChanged(object item) {
 			if(this.cancelNextSelectionChanged) {
 				this.cancelNextSelectionChanged = false;
 				return;
 			}
 
-			TextBlock textBlock = (obj as ListBoxItem).FindVisualChildren<TextBlock>().FirstOrDefault();
+			TextBlock textBlock = (item as ListBoxItem).FindVisualChildren<TextBlock>().FirstOrDefault();
 
 			if(textBlock != null) {
 				switch(textBlock.Text) {
@@ -157,28 +152,28 @@ namespace ToolbarScannerModule.ViewModels.Results {
 						this.regionManager.Regions["ContentRegion"].NavigationService.Journal.GoBack();
 						break;
 					case "Files":
-						this.filesListBoxItem = obj as ListBoxItem;
+						this.filesListBoxItem = item as ListBoxItem;
 						IView fileSystemResults = ServiceLocator.Current.GetInstance<IFileSystemScanResultsViewModel>().View;
 						if(!this.regionManager.Regions["ToolbarScannerResultsRegion"].Views.Contains(fileSystemResults))
 							this.regionManager.Regions["ToolbarScannerResultsRegion"].Add(fileSystemResults);
 						this.regionManager.RequestNavigate("ToolbarScannerResultsRegion", new Uri(fileSystemResults.ToString(), UriKind.Relative));
 						break;
 					case "Registry Entries":
-						this.registryListBoxItem = obj as ListBoxItem;
+						this.registryListBoxItem = item as ListBoxItem;
 						IView registryResults = ServiceLocator.Current.GetInstance<IRegistryScanResultsViewModel>().View;
 						if(!this.regionManager.Regions["ToolbarScannerResultsRegion"].Views.Contains(registryResults))
 							this.regionManager.Regions["ToolbarScannerResultsRegion"].Add(registryResults);
 						this.regionManager.RequestNavigate("ToolbarScannerResultsRegion", new Uri(registryResults.ToString(), UriKind.Relative));
 						break;
 					case "Extensions":
-						this.registryListBoxItem = obj as ListBoxItem;
+						this.registryListBoxItem = item as ListBoxItem;
 						IView toolbarResults = ServiceLocator.Current.GetInstance<IToolbarScannerToolbarResultsViewModel>().View;
 						if(!this.regionManager.Regions["ToolbarScannerResultsRegion"].Views.Contains(toolbarResults))
 							this.regionManager.Regions["ToolbarScannerResultsRegion"].Add(toolbarResults);
 						this.regionManager.RequestNavigate("ToolbarScannerResultsRegion", new Uri(toolbarResults.ToString(), UriKind.Relative));
 						break;
 					case "Tracking Cookies":
-						this.registryListBoxItem = obj as ListBoxItem;
+						this.registryListBoxItem = item as ListBoxItem;
 						IView trackingCookieResults = ServiceLocator.Current.GetInstance<IToolbarScannerTrackingCookieViewModel>().View;
 						if(!this.regionManager.Regions["ToolbarScannerResultsRegion"].Views.Contains(trackingCookieResults))
 							this.regionManager.Regions["ToolbarScannerResultsRegion"].Add(trackingCookieResults);
@@ -186,7 +181,7 @@ namespace ToolbarScannerModule.ViewModels.Results {
 						break;
 				}
 
-				this.previousListBoxItem = obj as ListBoxItem;
+				this.previousListBoxItem = item as ListBoxItem;
 			}
 		}
 

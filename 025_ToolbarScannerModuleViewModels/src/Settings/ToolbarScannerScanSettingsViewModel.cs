@@ -245,9 +245,9 @@ namespace ToolbarScannerModule.ViewModels.Settings
             eventAggregator.GetEvent<RemovalCompletedEvent>().Subscribe(RemovalComplete);
         }
 
-        private void RemovalComplete(string obj)
+        private void RemovalComplete(string moduleName)
         {
-            if (obj == "ToolbarScannerModule")
+            if (moduleName == "ToolbarScannerModule")
             {
                 Update();
             }

@@ -82,9 +82,9 @@ namespace ToolbarScannerModule.ViewModels.Settings
             eventAggregator.GetEvent<UpdateToolbarScannerSettingsEvent>().Publish();
         }
 
-        private void ScanCompleted(System.Collections.Generic.KeyValuePair<string, bool> obj)
+        private void ScanCompleted(System.Collections.Generic.KeyValuePair<string, bool> completedScan)
         {
-            if (obj.Key == "ToolbarScannerModule")
+            if (completedScan.Key == "ToolbarScannerModule")
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -26,7 +25,6 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults {
 		private readonly IScannerService scannerService;
 
 		public string Title {
-			[CompilerGenerated]
 			get {
 				return this.title;
 			}
@@ -40,7 +38,6 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults {
 		}
 
 		public string Description {
-			[CompilerGenerated]
 			get {
 				return this.description;
 			}
@@ -54,7 +51,6 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults {
 		}
 
 		public DelegateCommand<object> SelectionChangedCommand {
-			[CompilerGenerated]
 			get {
 				return this.selectionChangedCommand;
 			}
@@ -102,15 +98,15 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults {
 			Description = "0 registry entries found";
 		}
 
-		private void SelectionChanged(object obj) {
-			if (obj == null) {
+		private void SelectionChanged(object item) {
+			if (item == null) {
 				return;
 			}
 
-			PackIcon textBlock = this.FindVisualChildren<PackIcon>(obj as ListBoxItem).FirstOrDefault();
+			PackIcon currentIcon = this.FindVisualChildren<PackIcon>(item as ListBoxItem).FirstOrDefault();
 
-			if (textBlock != null) {
-				switch (textBlock.Kind) {
+			if (currentIcon != null) {
+				switch (currentIcon.Kind) {
 					case PackIconKind.FileDocumentOutline:
 						IView chromeFileSystemResults = ServiceLocator.Current.GetInstance<IChromeFileSystemResultsViewModel>().View;
 						if (!this.regionManager.Regions["ToolbarScannerChromeResultsRegion"].Views.Contains(chromeFileSystemResults))
@@ -129,11 +125,11 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults {
 			}
 		}
     
-	    private IEnumerable<T> FindVisualChildren<T>(DependencyObject obj) where T : DependencyObject {
-		    for (var i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++) {
-			    var child = VisualTreeHelper.GetChild(obj, i);
-			    if (child != null && child is T child1) {
-				    yield return child1;
+	    private IEnumerable<T> FindVisualChildren<T>(DependencyObject parent) where T : DependencyObject {
+		    for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++) {
+			    var child = VisualTreeHelper.GetChild(parent, i);
+			    if (child != null && child is T typedChild) {
+				    yield return typedChild;
 			    }
 			    else {
 				    var childOfChildren = this.FindVisualChildren<T>(child);

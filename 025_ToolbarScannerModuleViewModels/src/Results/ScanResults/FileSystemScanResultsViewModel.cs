@@ -65,17 +65,17 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults
 
         #region Private Methods
 
-        private void DecrementCount(string obj)
+        private void DecrementCount(string scanType)
         {
-            if (obj == "filesystem" && ObjectsSelected > 0)
+            if (scanType == "filesystem" && ObjectsSelected > 0)
             {
                 ObjectsSelected = ObjectsSelected - 1;
             }
         }
 
-        private void IncrementCount(string obj)
+        private void IncrementCount(string scanType)
         {
-            if (obj == "filesystem")
+            if (scanType == "filesystem")
             {
                 ObjectsSelected = ObjectsSelected + 1;
             }

@@ -94,12 +94,12 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults
 
         private void ViewLoaded()
         {
-            var tmp = ServiceLocator.Current.GetInstance<IFirefoxFileSystemResultsViewModel>().View;
-            if (!regionManager.Regions["ToolbarScannerFirefoxResultsRegion"].Views.Contains(tmp))
+            var fileView = ServiceLocator.Current.GetInstance<IFirefoxFileSystemResultsViewModel>().View;
+            if (!regionManager.Regions["ToolbarScannerFirefoxResultsRegion"].Views.Contains(fileView))
             {
-                regionManager.Regions["ToolbarScannerFirefoxResultsRegion"].Add(tmp);
+                regionManager.Regions["ToolbarScannerFirefoxResultsRegion"].Add(fileView);
             }
-            regionManager.RequestNavigate("ToolbarScannerFirefoxResultsRegion", new Uri(tmp.ToString(), UriKind.Relative));
+            regionManager.RequestNavigate("ToolbarScannerFirefoxResultsRegion", new Uri(fileView.ToString(), UriKind.Relative));
 
             SetFileSystemFound();
         }
@@ -114,10 +114,10 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults
             Description = $"0 registry entries found";
         }
 
-        private void SelectionChanged(object obj)
+        private void SelectionChanged(object item)
         {
-            if (obj == null) return;
-            var currentIcon = FindVisualChildren<PackIcon>(obj as ListBoxItem).FirstOrDefault();
+            if (item == null) return;
+            var currentIcon = FindVisualChildren<PackIcon>(item as ListBoxItem).FirstOrDefault();
             switch (currentIcon?.Kind)
             {
                 case PackIconKind.Registry:
@@ -141,12 +141,12 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults
             }
         }
 
-        private IEnumerable<T> FindVisualChildren<T>(DependencyObject obj)
+        private IEnumerable<T> FindVisualChildren<T>(DependencyObject parent)
             where T : DependencyObject
         {
-            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
+            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
             {
-                var child = VisualTreeHelper.GetChild(obj, i);
+                var child = VisualTreeHelper.GetChild(parent, i);
                 if (child is T) { yield return (T)child; }
                 else
                 {

@@ -93,12 +93,12 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults
 
         private void ViewLoaded()
         {
-            var tmp = ServiceLocator.Current.GetInstance<IInternetExplorerFileSystemResultsViewModel>().View;
-            if (!regionManager.Regions["ToolbarScannerInternetExplorerResultsRegion"].Views.Contains(tmp))
+            var fileView = ServiceLocator.Current.GetInstance<IInternetExplorerFileSystemResultsViewModel>().View;
+            if (!regionManager.Regions["ToolbarScannerInternetExplorerResultsRegion"].Views.Contains(fileView))
             {
-                regionManager.Regions["ToolbarScannerInternetExplorerResultsRegion"].Add(tmp);
+                regionManager.Regions["ToolbarScannerInternetExplorerResultsRegion"].Add(fileView);
             }
-            regionManager.RequestNavigate("ToolbarScannerInternetExplorerResultsRegion", new Uri(tmp.ToString(), UriKind.Relative));
+            regionManager.RequestNavigate("ToolbarScannerInternetExplorerResultsRegion", new Uri(fileView.ToString(), UriKind.Relative));
 
             SetFileSystemFound();
         }
@@ -113,10 +113,10 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults
             Description = $"0 registry entries found";
         }
 
-        private void SelectionChanged(object obj)
+        private void SelectionChanged(object item)
         {
-            if (obj == null) return;
-            var currentIcon = FindVisualChildren<PackIcon>(obj as ListBoxItem).FirstOrDefault();
+            if (item == null) return;
+            var currentIcon = FindVisualChildren<PackIcon>(item as ListBoxItem).FirstOrDefault();
             switch (currentIcon?.Kind)
             {
                 case PackIconKind.Registry:
@@ -140,12 +140,12 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults
             }
         }
 
-        private IEnumerable<T> FindVisualChildren<T>(DependencyObject obj)
+        private IEnumerable<T> FindVisualChildren<T>(DependencyObject parent)
             where T : DependencyObject
         {
-            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
+            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
             {
-                var child = VisualTreeHelper.GetChild(obj, i);
+                var child = VisualTreeHelper.GetChild(parent, i);
                 if (child is T) { yield return (T)child; }
                 else
                 {

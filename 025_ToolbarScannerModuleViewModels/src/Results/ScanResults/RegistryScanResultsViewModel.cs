@@ -66,17 +66,17 @@ namespace ToolbarScannerModule.ViewModels.Results.ScanResults
 
         #region Private Methods
 
-        private void DecrementCount(string obj)
+        private void DecrementCount(string scanType)
         {
-            if (obj == "registry" && ObjectsSelected > 0)
+            if (scanType == "registry" && ObjectsSelected > 0)
             {
                 ObjectsSelected = ObjectsSelected - 1;
             }
         }
 
-        private void IncrementCount(string obj)
+        private void IncrementCount(string scanType)
         {
-            if (obj == "registry")
+            if (scanType == "registry")
             {
                 ObjectsSelected = ObjectsSelected + 1;
             }

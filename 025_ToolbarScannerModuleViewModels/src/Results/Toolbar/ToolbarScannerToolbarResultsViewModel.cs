@@ -3,7 +3,6 @@ namespace ToolbarScannerModule.ViewModels.Results.Toolbar {
 	using System.Collections.ObjectModel;
 	using System.ComponentModel.Composition;
 	using System.Linq;
-	using System.Runtime.CompilerServices;
 	using global::ToolbarScannerModule.Views.Results.Toolbar;
 	using Optimizer.Infrastructure;
 	using Optimizer.Infrastructure.Contracts;
@@ -18,7 +17,6 @@ namespace ToolbarScannerModule.ViewModels.Results.Toolbar {
 		private readonly IScannerService scannerService;
 
 		public ObservableCollection<ScanResult> ScanResults {
-			[CompilerGenerated]
 			get {
 				return this.scanResults;
 			}
@@ -32,7 +30,6 @@ namespace ToolbarScannerModule.ViewModels.Results.Toolbar {
 		}
 
 		public int ObjectsSelected {
-			[CompilerGenerated]
 			get {
 				return this.objectsSelected;
 			}
@@ -60,14 +57,14 @@ namespace ToolbarScannerModule.ViewModels.Results.Toolbar {
 			eventAggregator.GetEvent<DecrementCountEvent>().Subscribe(DecrementCount);
 		}
 
-		private void DecrementCount(string obj) {
-			if(obj == "toolbar" && ObjectsSelected > 0) {
+		private void DecrementCount(string scanType) {
+			if(scanType == "toolbar" && ObjectsSelected > 0) {
 				ObjectsSelected -= 1;
 			}
 		}
 
-		private void IncrementCount(string obj) {
-			if(obj == "toolbar") {
+		private void IncrementCount(string scanType) {
+			if(scanType == "toolbar") {
 				ObjectsSelected += 1;
 			}
 		}

@@ -3,7 +3,6 @@ namespace ToolbarScannerModule.ViewModels.Results.TrackingCookie {
 	using System.Collections.ObjectModel;
 	using System.ComponentModel.Composition;
 	using System.Linq;
-	using System.Runtime.CompilerServices;
 	using System.Windows;
 	using global::ToolbarScannerModule.ViewModels.Results.Toolbar;
 	using global::ToolbarScannerModule.Views.Results.TrackingCookie;
@@ -20,7 +19,6 @@ namespace ToolbarScannerModule.ViewModels.Results.TrackingCookie {
 		private readonly IScannerService scannerService;
 
 		public ObservableCollection<BrowserCookieItem> ScanResults {
-			[CompilerGenerated]
 			get {
 				return this.scanResults;
 			}
@@ -34,7 +32,6 @@ namespace ToolbarScannerModule.ViewModels.Results.TrackingCookie {
 		}
 
 		public int ObjectsSelected {
-			[CompilerGenerated]
 			get {
 				return this.objectsSelected;
 			}
@@ -62,14 +59,14 @@ namespace ToolbarScannerModule.ViewModels.Results.TrackingCookie {
 			eventAggregator.GetEvent<DecrementCountEvent>().Subscribe(DecrementCount);
 		}
 
-		private void DecrementCount(string obj) {
-			if(obj == "trackingcookie" && ObjectsSelected > 0) {
+		private void DecrementCount(string scanType) {
+			if(scanType == "trackingcookie" && ObjectsSelected > 0) {
 				ObjectsSelected -= 1;
 			}
 		}
 
-		private void IncrementCount(string obj) {
-			if(obj == "trackingcookie") {
+		private void IncrementCount(string scanType) {
+			if(scanType == "trackingcookie") {
 				ObjectsSelected += 1;
 			}
 		}

@@ -215,9 +215,9 @@ namespace ToolbarScannerModule.ViewModels.Settings.Quarantine
             }
         }
 
-        private void ScanCompleted(KeyValuePair<string, bool> obj)
+        private void ScanCompleted(KeyValuePair<string, bool> completedScan)
         {
-            if (obj.Key == "ToolbarScannerModule")
+            if (completedScan.Key == "ToolbarScannerModule")
             {
                 GetScanResults();
 

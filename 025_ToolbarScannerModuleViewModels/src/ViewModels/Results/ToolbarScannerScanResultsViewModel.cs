@@ -10,10 +10,10 @@ namespace ToolbarScannerModule.ViewModels.Results {
 	using System.Windows;
 	using System.Windows.Controls;
 	using Microsoft.Practices.ServiceLocation;
-	using global::ToolbarScannerModule.Views.Results;
-	using global::ToolbarScannerModule.ViewModels.Results.ScanResults;
-	using global::ToolbarScannerModule.ViewModels.Results.Toolbar;
-	using global::ToolbarScannerModule.ViewModels.Results.TrackingCookie;
+	using ToolbarScannerModule.Views.Results;
+	using ToolbarScannerModule.ViewModels.Results.ScanResults;
+	using ToolbarScannerModule.ViewModels.Results.Toolbar;
+	using ToolbarScannerModule.ViewModels.Results.TrackingCookie;
 	using Optimizer.Infrastructure;
 	using Optimizer.Infrastructure.Contracts;
 	using Optimizer.Infrastructure.Contracts.Services;

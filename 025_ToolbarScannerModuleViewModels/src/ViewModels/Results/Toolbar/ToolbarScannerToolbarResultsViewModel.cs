@@ -3,7 +3,7 @@ namespace ToolbarScannerModule.ViewModels.Results.Toolbar {
 	using System.Collections.ObjectModel;
 	using System.ComponentModel.Composition;
 	using System.Linq;
-	using global::ToolbarScannerModule.Views.Results.Toolbar;
+	using ToolbarScannerModule.Views.Results.Toolbar;
 	using Optimizer.Infrastructure;
 	using Optimizer.Infrastructure.Contracts;
 	using Optimizer.Infrastructure.Contracts.ScanResults;

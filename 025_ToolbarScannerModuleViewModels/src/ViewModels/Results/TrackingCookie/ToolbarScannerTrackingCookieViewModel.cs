@@ -4,8 +4,8 @@ namespace ToolbarScannerModule.ViewModels.Results.TrackingCookie {
 	using System.ComponentModel.Composition;
 	using System.Linq;
 	using System.Windows;
-	using global::ToolbarScannerModule.ViewModels.Results.Toolbar;
-	using global::ToolbarScannerModule.Views.Results.TrackingCookie;
+	using ToolbarScannerModule.ViewModels.Results.Toolbar;
+	using ToolbarScannerModule.Views.Results.TrackingCookie;
 	using Optimizer.Infrastructure;
 	using Optimizer.Infrastructure.Contracts;
 	using Optimizer.Infrastructure.Contracts.ScanResults;

@@ -120,9 +120,7 @@ namespace BrowserService
 
             try
             {
-                TrackingCookieDatabase newdb = JsonConvert.DeserializeObject<TrackingCookieDatabase>(File.ReadAllText(DbFilePath, Encoding.UTF8));
-
-                database = newdb;
+                database = JsonConvert.DeserializeObject<TrackingCookieDatabase>(File.ReadAllText(DbFilePath, Encoding.UTF8));
 
             }
             catch (Exception ex)

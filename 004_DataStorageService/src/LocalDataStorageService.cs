@@ -171,13 +171,13 @@ namespace DataStorageService
 
             foreach (PropertyInfo member in members)
             {
-                string t = GetColumnType(member);
+                string columnType = GetColumnType(member);
 
                 if (HasAutoIncrementColumn(member)) {
-                   t += " PRIMARY KEY AUTOINCREMENT";
+                   columnType += " PRIMARY KEY AUTOINCREMENT";
                 }
 
-                columns.Add(member.Name, t);
+                columns.Add(member.Name, columnType);
 
                 // set primary key, unless the column already is one
                 if (HasPrimaryKeyColumn(member) && !HasAutoIncrementColumn(member))
@@ -297,10 +297,10 @@ namespace DataStorageService
 
         private string GetColumnType(PropertyInfo property)
         {
-            string t;
+            string columnType;
             if (property.PropertyType == typeof(string))
             {
-                t = "TEXT";
+                columnType = "TEXT";
             }
             else if (property.PropertyType == typeof(int) ||
                      property.PropertyType == typeof(long) ||
@@ -309,29 +309,29 @@ namespace DataStorageService
                      property.PropertyType == typeof(short) ||
                      property.PropertyType == typeof(ushort))
             {
-                t = "INTEGER";
+                columnType = "INTEGER";
             }
             else if (property.PropertyType == typeof(decimal) ||
                      property.PropertyType == typeof(bool) ||
                      property.PropertyType == typeof(DateTime))
             {
-                t = "NUMERIC";
+                columnType = "NUMERIC";
             }
             else if (property.PropertyType == typeof(byte[]))
             {
-                t = "BLOB";
+                columnType = "BLOB";
             }
             else if (property.PropertyType == typeof(float) ||
                      property.PropertyType == typeof(double))
             {
-                t = "REAL";
+                columnType = "REAL";
             }
             else
             {
-                t = "BLOB";
+                columnType = "BLOB";
             }
 
-            return t;
+            return columnType;
         }
 
         private bool HasUniqueAttribute(PropertyInfo property)

@@ -575,7 +575,7 @@ namespace PrivacyProtectorModule.ViewModels
             eventAggregator.GetEvent<RemovalCompletedEvent>().Publish("PrivacyProtectorModule");
         }
 
-        private void ScansCompleted(KeyValuePair<string, bool> obj)
+        private void ScansCompleted(KeyValuePair<string, bool> completedScan)
         {
             if (ScanDisabled || ScanSkipped)
             {
@@ -583,7 +583,7 @@ namespace PrivacyProtectorModule.ViewModels
                 return;
             }
 
-            if (obj.Key.Contains("PrivacyProtectorModule"))
+            if (completedScan.Key.Contains("PrivacyProtectorModule"))
             {
                 ScanSkipped = scannerService.PrivacyProtectorScanResults.Any(r => r is SkippedScan);
                 if (ScanSkipped)

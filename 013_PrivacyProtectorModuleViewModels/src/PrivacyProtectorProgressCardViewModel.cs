@@ -313,9 +313,9 @@ namespace PrivacyProtectorModule.ViewModels
             EdgeSettings = settingsService.GetSettingsForType<PrivacyProtectorEdgeSettings>();
         }
 
-        private void ProgressInformationViewChanged(string obj)
+        private void ProgressInformationViewChanged(string moduleName)
         {
-            if (obj == nameof(PrivacyProtectorModule))
+            if (moduleName == nameof(PrivacyProtectorModule))
             {
                 BorderThickness = 2;
                 return;
@@ -323,11 +323,11 @@ namespace PrivacyProtectorModule.ViewModels
             BorderThickness = 0;
         }
 
-        private async void StartScan(KeyValuePair<string, bool> obj)
+        private async void StartScan(KeyValuePair<string, bool> completedScan)
         {
             var stopWatch = new Stopwatch();
             stopWatch.Start();
-            if (obj.Key != "ToolbarScannerModule")
+            if (completedScan.Key != "ToolbarScannerModule")
             {
                 return;
             }
@@ -360,7 +360,7 @@ namespace PrivacyProtectorModule.ViewModels
                 return;
             }
 
-            if (!obj.Value)
+            if (!completedScan.Value)
             {
                 ObjectBeingScanned = "Scan Skipped.";
                 scannerService.PrivacyProtectorScanResults.Add(new SkippedScan() { IsSelected = false });

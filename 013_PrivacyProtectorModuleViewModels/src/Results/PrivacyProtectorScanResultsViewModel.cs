@@ -308,13 +308,13 @@ namespace PrivacyProtectorModule.ViewModels.Results
             UpdateTitle();
         }
 
-        private void DecrementCounts(KeyValuePair<BrowserType, string> obj) => DecrementCounts(obj.Key);
+        private void DecrementCounts(KeyValuePair<BrowserType, string> changedList) => DecrementCounts(changedList.Key);
 
-        private void IncrementCounts(KeyValuePair<BrowserType, string> obj) => IncrementCounts(obj.Key);
+        private void IncrementCounts(KeyValuePair<BrowserType, string> changedList) => IncrementCounts(changedList.Key);
 
-        private void DecrementCounts(BrowserType obj)
+        private void DecrementCounts(BrowserType browser)
         {
-            switch (obj)
+            switch (browser)
             {
                 case BrowserType.Chrome:
                     --chromeCount;
@@ -335,9 +335,9 @@ namespace PrivacyProtectorModule.ViewModels.Results
             }
         }
 
-        private void IncrementCounts(BrowserType obj)
+        private void IncrementCounts(BrowserType browser)
         {
-            switch (obj)
+            switch (browser)
             {
                 case BrowserType.Chrome:
                     ++chromeCount;
@@ -415,14 +415,14 @@ namespace PrivacyProtectorModule.ViewModels.Results
             }
         }
 
-        private void ScanCompleted(KeyValuePair<string, bool> obj)
+        private void ScanCompleted(KeyValuePair<string, bool> completedScan)
         {
-            if (obj.Key != "PrivacyProtectorModule")
+            if (completedScan.Key != "PrivacyProtectorModule")
                 return;
             // A cancelled scan reports from its worker thread; the views and regions belong to the UI thread.
             if (!System.Windows.Application.Current.Dispatcher.CheckAccess())
             {
-                System.Windows.Application.Current.Dispatcher.Invoke(() => ScanCompleted(obj));
+                System.Windows.Application.Current.Dispatcher.Invoke(() => ScanCompleted(completedScan));
                 return;
             }
             if (!scannerService.PrivacyProtectorScanResults.Any())
@@ -482,7 +482,7 @@ namespace PrivacyProtectorModule.ViewModels.Results
                 EdgeToolTip = "Scan Disabled";
         }
 
-        private void SelectionChanged(object obj)
+        private void SelectionChanged(object selectedItem)
         {
             if (backButtonPressed)
             {
@@ -491,7 +491,7 @@ namespace PrivacyProtectorModule.ViewModels.Results
             else
             {
                 string text;
-                if ((text = WpfHelpers.FindVisualChildren<System.Windows.Controls.TextBlock>(obj as System.Windows.Controls.ListBoxItem).FirstOrDefault()?.Text) == null)
+                if ((text = WpfHelpers.FindVisualChildren<System.Windows.Controls.TextBlock>(selectedItem as System.Windows.Controls.ListBoxItem).FirstOrDefault()?.Text) == null)
                     return;
                 switch (text)
                 {
@@ -504,38 +504,38 @@ namespace PrivacyProtectorModule.ViewModels.Results
                     case "Google Chrome":
                         if (!ChromeResultsEnabled)
                             break;
-                        IView view1 = ServiceLocator.Current.GetInstance<IPrivacyProtectorChromeScanResultsViewModel>().View;
-                        if (!regionManager.Regions["PrivacyProtectorResultsRegion"].Views.Contains(view1))
-                            regionManager.Regions["PrivacyProtectorResultsRegion"].Add(view1);
+                        IView chromeView = ServiceLocator.Current.GetInstance<IPrivacyProtectorChromeScanResultsViewModel>().View;
+                        if (!regionManager.Regions["PrivacyProtectorResultsRegion"].Views.Contains(chromeView))
+                            regionManager.Regions["PrivacyProtectorResultsRegion"].Add(chromeView);
                         regionManager.RequestNavigate("PrivacyProtectorResultsRegion",
-                            new Uri(view1.ToString(), UriKind.Relative));
+                            new Uri(chromeView.ToString(), UriKind.Relative));
                         break;
                     case "Mozilla Firefox":
                         if (!FirefoxResultsEnabled)
                             break;
-                        IView view2 = ServiceLocator.Current.GetInstance<IPrivacyProtectorFirefoxScanResultsViewModel>().View;
-                        if (!regionManager.Regions["PrivacyProtectorResultsRegion"].Views.Contains(view2))
-                            regionManager.Regions["PrivacyProtectorResultsRegion"].Add(view2);
+                        IView firefoxView = ServiceLocator.Current.GetInstance<IPrivacyProtectorFirefoxScanResultsViewModel>().View;
+                        if (!regionManager.Regions["PrivacyProtectorResultsRegion"].Views.Contains(firefoxView))
+                            regionManager.Regions["PrivacyProtectorResultsRegion"].Add(firefoxView);
                         regionManager.RequestNavigate("PrivacyProtectorResultsRegion",
-                            new Uri(view2.ToString(), UriKind.Relative));
+                            new Uri(firefoxView.ToString(), UriKind.Relative));
                         break;
                     case "Internet Explorer":
                         if (!InternetExplorerEnabled)
                             break;
-                        IView view3 = ServiceLocator.Current.GetInstance<IPrivacyProtectorInternetExplorerScanResultsViewModel>().View;
-                        if (!regionManager.Regions["PrivacyProtectorResultsRegion"].Views.Contains(view3))
-                            regionManager.Regions["PrivacyProtectorResultsRegion"].Add(view3);
+                        IView internetExplorerView = ServiceLocator.Current.GetInstance<IPrivacyProtectorInternetExplorerScanResultsViewModel>().View;
+                        if (!regionManager.Regions["PrivacyProtectorResultsRegion"].Views.Contains(internetExplorerView))
+                            regionManager.Regions["PrivacyProtectorResultsRegion"].Add(internetExplorerView);
                         regionManager.RequestNavigate("PrivacyProtectorResultsRegion",
-                            new Uri(view3.ToString(), UriKind.Relative));
+                            new Uri(internetExplorerView.ToString(), UriKind.Relative));
                         break;
                     case "Microsoft Edge":
                         if (!EdgeResultsEnabled)
                             break;
-                        IView view4 = ServiceLocator.Current.GetInstance<IPrivacyProtectorEdgeScanResultsViewModel>().View;
-                        if (!regionManager.Regions["PrivacyProtectorResultsRegion"].Views.Contains(view4))
-                            regionManager.Regions["PrivacyProtectorResultsRegion"].Add(view4);
+                        IView edgeView = ServiceLocator.Current.GetInstance<IPrivacyProtectorEdgeScanResultsViewModel>().View;
+                        if (!regionManager.Regions["PrivacyProtectorResultsRegion"].Views.Contains(edgeView))
+                            regionManager.Regions["PrivacyProtectorResultsRegion"].Add(edgeView);
                         regionManager.RequestNavigate("PrivacyProtectorResultsRegion",
-                            new Uri(view4.ToString(), UriKind.Relative));
+                            new Uri(edgeView.ToString(), UriKind.Relative));
                         break;
                     default:
                         break;

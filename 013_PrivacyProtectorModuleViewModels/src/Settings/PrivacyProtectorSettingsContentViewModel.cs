@@ -79,12 +79,12 @@ namespace PrivacyProtectorModule.ViewModels.Settings
             eventAggregator.GetEvent<SaveSettingsEvent>().Subscribe(SaveSettings);
         }
 
-        private void SelectionChanged(object obj)
+        private void SelectionChanged(object selectedItem)
         {
-            if (obj == null)
+            if (selectedItem == null)
                 return;
 
-            var icon = (obj as ListBoxItem).FindVisualChildren<PackIcon>().FirstOrDefault();
+            var icon = (selectedItem as ListBoxItem).FindVisualChildren<PackIcon>().FirstOrDefault();
 
             if (icon == null)
                 return;
@@ -103,9 +103,9 @@ namespace PrivacyProtectorModule.ViewModels.Settings
             Description = "Scan Settings";
         }
 
-        private void ScanCompleted(KeyValuePair<string, bool> obj)
+        private void ScanCompleted(KeyValuePair<string, bool> completedScan)
         {
-            if (obj.Key != "PrivacyProtectorModule")
+            if (completedScan.Key != "PrivacyProtectorModule")
                 return;
 
             Application.Current.Dispatcher.Invoke(() =>

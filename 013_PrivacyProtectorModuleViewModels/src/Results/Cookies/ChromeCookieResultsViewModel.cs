@@ -37,9 +37,9 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cookies
             eventAggregator.GetEvent<Optimizer.Infrastructure.ScanCompletedEvent>().Subscribe(ScanCompleted);
         }
                 
-        private void ScanCompleted(KeyValuePair<string, bool> obj)
+        private void ScanCompleted(KeyValuePair<string, bool> completedScan)
         {
-            if (obj.Key != "PrivacyProtectorModule")
+            if (completedScan.Key != "PrivacyProtectorModule")
                 return;
 
             PopulateCookieResults();

@@ -151,9 +151,9 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
             SelectedIndex = 0;
         }
 
-        private void DecrementCount(System.Collections.Generic.KeyValuePair<BrowserType, string> obj)
+        private void DecrementCount(System.Collections.Generic.KeyValuePair<BrowserType, string> changedList)
         {
-            if (obj.Key != BrowserType.Chrome)
+            if (changedList.Key != BrowserType.Chrome)
             {
                 return;
             }
@@ -162,7 +162,7 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
 
             Title = $"Total Chrome Items Found: {totalCount:N0}";
 
-            switch (obj.Value)
+            switch (changedList.Value)
             {
                case "cookies":
                    cookieCount--;
@@ -180,9 +180,9 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
             }
         }
 
-        private void IncrementCount(System.Collections.Generic.KeyValuePair<BrowserType, string> obj)
+        private void IncrementCount(System.Collections.Generic.KeyValuePair<BrowserType, string> changedList)
         {
-            if (obj.Key != BrowserType.Chrome)
+            if (changedList.Key != BrowserType.Chrome)
             {
                 return;
             }
@@ -191,7 +191,7 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
 
             Title = $"Total Chrome Items Found: {totalCount:N0}";
 
-            switch (obj.Value)
+            switch (changedList.Value)
             {
                case "cookies":
                    cookieCount++;
@@ -295,14 +295,14 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
         }
 
 #pragma warning disable S2325 // Methods and properties that don't access instance data should be static
-        private void SelectionChanged(object obj)
+        private void SelectionChanged(object selectedItem)
         {
-            if (obj == null)
+            if (selectedItem == null)
             {
                 return;
             }
 
-            var icon = (obj as ListBoxItem)?.FindVisualChildren<PackIcon>()
+            var icon = (selectedItem as ListBoxItem)?.FindVisualChildren<PackIcon>()
                                             .FirstOrDefault();
 
             if (icon == null)

@@ -108,14 +108,14 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
             eventAggregator.GetEvent<DetailsBackButtonPressedEvent>().Subscribe(DetailsBackButtonPressed);
         }
 
-        private void DecrementCount(KeyValuePair<BrowserType, string> obj)
+        private void DecrementCount(KeyValuePair<BrowserType, string> changedList)
         {
-            if (obj.Key == BrowserType.Edge)
+            if (changedList.Key == BrowserType.Edge)
             {
                 totalCount--;
                 Title = $"Total Edge Items Found: {totalCount:N0}";
 
-                switch (obj.Value)
+                switch (changedList.Value)
                 {
                     case "cookies":
                         cookieCount--;
@@ -133,14 +133,14 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
             }
         }
 
-        private void IncrementCount(KeyValuePair<BrowserType, string> obj)
+        private void IncrementCount(KeyValuePair<BrowserType, string> changedList)
         {
-            if (obj.Key == BrowserType.Edge)
+            if (changedList.Key == BrowserType.Edge)
             {
                 totalCount++;
                 Title = $"Total Edge Items Found: {totalCount:N0}";
 
-                switch (obj.Value)
+                switch (changedList.Value)
                 {
                     case "cookies":
                         cookieCount++;
@@ -237,10 +237,10 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
             Description = $"Cache Items Found: {cacheCount:N0}";
         }
 
-        private void SelectionChanged(object obj)
+        private void SelectionChanged(object selectedItem)
         {
-            if (obj == null) return;
-            var icon = (obj as ListBoxItem).FindVisualChildren<PackIcon>().FirstOrDefault();
+            if (selectedItem == null) return;
+            var icon = (selectedItem as ListBoxItem).FindVisualChildren<PackIcon>().FirstOrDefault();
 
             if (icon == null) return;
 

@@ -114,14 +114,14 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
             }
         }
 
-        private void DecrementCount(KeyValuePair<BrowserType, string> obj)
+        private void DecrementCount(KeyValuePair<BrowserType, string> changedList)
         {
-            if (obj.Key == BrowserType.Firefox)
+            if (changedList.Key == BrowserType.Firefox)
             {
                 totalCount--;
                 Title = string.Format("Total Firefox Items Found: {0:N0}", totalCount);
 
-                switch (obj.Value)
+                switch (changedList.Value)
                 {
                     case "cookies":
                         cookieCount--;
@@ -139,14 +139,14 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
             }
         }
 
-        private void IncrementCount(KeyValuePair<BrowserType, string> obj)
+        private void IncrementCount(KeyValuePair<BrowserType, string> changedList)
         {
-            if (obj.Key == BrowserType.Firefox)
+            if (changedList.Key == BrowserType.Firefox)
             {
                 totalCount++;
                 Title = string.Format("Total Firefox Items Found: {0:N0}", totalCount);
 
-                switch (obj.Value)
+                switch (changedList.Value)
                 {
                     case "cookies":
                         cookieCount++;
@@ -239,39 +239,39 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
             Description = string.Format("Cache Items Found: {0:N0}", cacheCount);
         }
 
-        private void SelectionChanged(object obj)
+        private void SelectionChanged(object selectedItem)
         {
-            if (obj == null) return;
-            var packIcon = (obj as ListBoxItem).FindVisualChildren<PackIcon>().FirstOrDefault();
+            if (selectedItem == null) return;
+            var packIcon = (selectedItem as ListBoxItem).FindVisualChildren<PackIcon>().FirstOrDefault();
             if (packIcon == null) return;
 
             switch (packIcon.Kind)
             {
                 case PackIconKind.Cookie:
-                    var view1 = ServiceLocator.Current.GetInstance<IFirefoxCookieResultsViewModel>().View;
-                    if (!regionManager.Regions["FirefoxResultsDetailsRegion"].Views.Contains(view1))
+                    var cookieView = ServiceLocator.Current.GetInstance<IFirefoxCookieResultsViewModel>().View;
+                    if (!regionManager.Regions["FirefoxResultsDetailsRegion"].Views.Contains(cookieView))
                     {
-                        regionManager.Regions["FirefoxResultsDetailsRegion"].Add(view1);
+                        regionManager.Regions["FirefoxResultsDetailsRegion"].Add(cookieView);
                     }
-                    regionManager.RequestNavigate("FirefoxResultsDetailsRegion", new Uri(view1.ToString(), UriKind.Relative));
+                    regionManager.RequestNavigate("FirefoxResultsDetailsRegion", new Uri(cookieView.ToString(), UriKind.Relative));
                     SetCookiesFound();
                     break;
                 case PackIconKind.History:
-                    var view2 = ServiceLocator.Current.GetInstance<IFirefoxHistoryResultsViewModel>().View;
-                    if (!regionManager.Regions["FirefoxResultsDetailsRegion"].Views.Contains(view2))
+                    var historyView = ServiceLocator.Current.GetInstance<IFirefoxHistoryResultsViewModel>().View;
+                    if (!regionManager.Regions["FirefoxResultsDetailsRegion"].Views.Contains(historyView))
                     {
-                        regionManager.Regions["FirefoxResultsDetailsRegion"].Add(view2, null, true);
+                        regionManager.Regions["FirefoxResultsDetailsRegion"].Add(historyView, null, true);
                     }
-                    regionManager.RequestNavigate("FirefoxResultsDetailsRegion", new Uri(view2.ToString(), UriKind.Relative));
+                    regionManager.RequestNavigate("FirefoxResultsDetailsRegion", new Uri(historyView.ToString(), UriKind.Relative));
                     SetHistoryFound();
                     break;
                 case PackIconKind.Database:
-                    var view3 = ServiceLocator.Current.GetInstance<IFirefoxCacheResultsViewModel>().View;
-                    if (!regionManager.Regions["FirefoxResultsDetailsRegion"].Views.Contains(view3))
+                    var cacheView = ServiceLocator.Current.GetInstance<IFirefoxCacheResultsViewModel>().View;
+                    if (!regionManager.Regions["FirefoxResultsDetailsRegion"].Views.Contains(cacheView))
                     {
-                        regionManager.Regions["FirefoxResultsDetailsRegion"].Add(view3, null, true);
+                        regionManager.Regions["FirefoxResultsDetailsRegion"].Add(cacheView, null, true);
                     }
-                    regionManager.RequestNavigate("FirefoxResultsDetailsRegion", new Uri(view3.ToString(), UriKind.Relative));
+                    regionManager.RequestNavigate("FirefoxResultsDetailsRegion", new Uri(cacheView.ToString(), UriKind.Relative));
                     SetCacheFound();
                     break;
             }

@@ -125,14 +125,14 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
             eventAggregator.GetEvent<DetailsBackButtonPressedEvent>().Subscribe(DetailsBackButtonPressed);
         }
 
-        private void DecrementCount(KeyValuePair<BrowserType, string> obj)
+        private void DecrementCount(KeyValuePair<BrowserType, string> changedList)
         {
-            if (obj.Key == BrowserType.InternetExplorer)
+            if (changedList.Key == BrowserType.InternetExplorer)
             {
                 totalCount--;
                 Title = $"Total Internet Explorer Items Found: {totalCount:N0}";
 
-                switch (obj.Value)
+                switch (changedList.Value)
                 {
                     case "cookies":
                         cookieCount--;
@@ -150,14 +150,14 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
             }
         }
 
-        private void IncrementCount(KeyValuePair<BrowserType, string> obj)
+        private void IncrementCount(KeyValuePair<BrowserType, string> changedList)
         {
-            if (obj.Key == BrowserType.InternetExplorer)
+            if (changedList.Key == BrowserType.InternetExplorer)
             {
                 totalCount++;
                 Title = $"Total Internet Explorer Items Found: {totalCount:N0}";
 
-                switch (obj.Value)
+                switch (changedList.Value)
                 {
                     case "cookies":
                         cookieCount++;
@@ -248,14 +248,14 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
             Description = $"Cache Items Found: {cacheCount:N0}";
         }
 
-        private void SelectionChanged(object obj)
+        private void SelectionChanged(object selectedItem)
         {
-            if (obj == null)
+            if (selectedItem == null)
             {
                 return;
             }
 
-            var icon = (obj as System.Windows.Controls.ListBoxItem).FindVisualChildren<PackIcon>().FirstOrDefault();
+            var icon = (selectedItem as System.Windows.Controls.ListBoxItem).FindVisualChildren<PackIcon>().FirstOrDefault();
             if (icon != null)
             {
                 switch (icon.Kind)

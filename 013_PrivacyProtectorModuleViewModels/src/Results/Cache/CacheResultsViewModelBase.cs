@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Optimizer.Infrastructure;
 using Optimizer.Infrastructure.Contracts.Services;
+using PrivacyProtectorModule.Models;
 using PrivacyProtectorModule.Views.Results.Cache;
 using Prism.Events;
 
@@ -10,8 +11,8 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
     {
         private readonly IScannerService scannerService;
 
-        private List<global::PrivacyProtectorModule.Models.BrowserCacheItemProxy> _cacheResults;
-        public List<global::PrivacyProtectorModule.Models.BrowserCacheItemProxy> CacheResults
+        private List<BrowserCacheItemProxy> _cacheResults;
+        public List<BrowserCacheItemProxy> CacheResults
         {
             get => _cacheResults;
             set
@@ -29,7 +30,7 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
             IScannerService scannerService, ILoggingService loggingService, IApiService apiService) : base(view, loggingService, apiService)
         {
             this.scannerService = scannerService;
-            CacheResults = new List<global::PrivacyProtectorModule.Models.BrowserCacheItemProxy>();
+            CacheResults = new List<BrowserCacheItemProxy>();
             eventAggregator.GetEvent<DetailsBackButtonPressedEvent>().Subscribe(BackButtonPressed);
         }
 
@@ -44,7 +45,7 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
                     if (scannerServicePrivacyProtectorScanResult is BrowserCacheItem)
                         if (item.Path == (scannerServicePrivacyProtectorScanResult as BrowserCacheItem)?.Path)
                             if (item.Browser == (scannerServicePrivacyProtectorScanResult as BrowserCacheItem)?.Browser &&
-                                item.ContentSize == System.Math.Round((double)((scannerServicePrivacyProtectorScanResult as BrowserCacheItem).ContentSize / 1024f / 1024f), 2))
+                                item.ContentSize == System.Math.Round((scannerServicePrivacyProtectorScanResult as BrowserCacheItem).ContentSize / 1024f / 1024f, 2))
                                 scannerServicePrivacyProtectorScanResult.IsSelected = item.IsSelected;
                 }
         }

@@ -4,7 +4,6 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
     using Optimizer.Infrastructure.Contracts.Services;
     using PrivacyProtectorModule.Views.Results.Cache;
     using Optimizer.Infrastructure.Contracts;
-    using Optimizer.Infrastructure.Contracts.Services;
     using Prism.Events;
     using Prism.Regions;
     using System;

@@ -214,15 +214,15 @@ namespace PrivacyProtectorModule.ViewModels.Results.ScanResults
         {
             var cookies = scannerService.PrivacyProtectorScanResults
                                     .Where(x => x is BrowserCookieItem);
-            cookieCount          = cookies.Count(x => ((BrowserCookieItem) x).Browser == BrowserType.Chrome && ((BrowserCookieItem) x as BrowserCookieItem).IsSelected);
+            cookieCount          = cookies.Count(x => ((BrowserCookieItem) x).Browser == BrowserType.Chrome && ((BrowserCookieItem) x).IsSelected);
 
             var history = scannerService.PrivacyProtectorScanResults
                                                     .Where (x => x is BrowserHistoryItem);
-            historyCount = history.Count (x => ((BrowserHistoryItem) x).Browser == BrowserType.Chrome && ((BrowserHistoryItem) x as BrowserHistoryItem).IsSelected);
+            historyCount = history.Count (x => ((BrowserHistoryItem) x).Browser == BrowserType.Chrome && ((BrowserHistoryItem) x).IsSelected);
 
             var cache = scannerService.PrivacyProtectorScanResults
                                                     .Where (x => x is BrowserCacheItem);
-            cacheCount = cache.Count (x => ((BrowserCacheItem) x).Browser == BrowserType.Chrome && ((BrowserCacheItem) x as BrowserCacheItem).IsSelected);
+            cacheCount = cache.Count (x => ((BrowserCacheItem) x).Browser == BrowserType.Chrome && ((BrowserCacheItem) x).IsSelected);
 
             return cookieCount + historyCount + cacheCount;
         }

@@ -4,7 +4,6 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
     using Optimizer.Infrastructure.Contracts.Services;
     using PrivacyProtectorModule.Views.Results.Cache;
     using Optimizer.Infrastructure.Contracts;
-    using Optimizer.Infrastructure.Contracts.Services;
     using Prism.Events;
     using Prism.Regions;
     using System;
@@ -13,20 +12,22 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
     using System.Linq;
 
     /// <summary>
-    /// FirefoxCacheResultsViewModel class.
+    /// ChromeCacheResultsViewModel class.
     /// </summary>
-    [Export(typeof(IFirefoxCacheResultsViewModel))]
-    public class FirefoxCacheResultsViewModel : CacheResultsViewModelBase, IFirefoxCacheResultsViewModel
+    [Export(typeof(IChromeCacheResultsViewModel))]
+    public class ChromeCacheResultsViewModel : CacheResultsViewModelBase, IChromeCacheResultsViewModel
     {
         private readonly IScannerService scannerService;
+
         /// <summary>
-        /// Initializes a new instance of the <see cref="FirefoxCacheResultsViewModel"/> class.
+        /// Initializes a new instance of the <see cref="ChromeCacheResultsViewModel"/> class.
         /// </summary>
         /// <param name="view">The <see cref="IBrowserCacheResultsView"/></param>
         [ImportingConstructor]
-        public FirefoxCacheResultsViewModel(IBrowserCacheResultsView view,
-            IRegionManager regionManager, IScannerService scannerService, IEventAggregator eventAggregator,
-            ILoggingService loggingService, IApiService apiService)
+        public ChromeCacheResultsViewModel(IBrowserCacheResultsView view,
+            IRegionManager regionManager, IEventAggregator eventAggregator,
+            IScannerService scannerService, ILoggingService loggingService,
+            IApiService apiService)
             : base(view, eventAggregator, scannerService, loggingService, apiService)
         {
             this.scannerService = scannerService;
@@ -40,12 +41,14 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
         {
             this.CacheResults = new List<BrowserCacheItemProxy>();
             var filteredItems = this.scannerService.PrivacyProtectorScanResults.Where(x => x is BrowserCacheItem)
-                                .OrderByDescending(x => ((BrowserCacheItem)x).ContentSize).ToList().Where(x => ((BrowserCacheItem)x).Browser == BrowserType.MozillaFirefox);
-            foreach (BrowserCacheItem item in filteredItems.Cast<BrowserCacheItem>())
+                               .OrderByDescending(x => ((BrowserCacheItem)x).ContentSize).ToList();
+            if (!filteredItems.Any())
+                return;
+            foreach (BrowserCacheItem item in filteredItems.Where(x => ((BrowserCacheItem)x).Browser == BrowserType.GoogleChrome).Cast<BrowserCacheItem>())
             {
                 this.CacheResults.Add(new BrowserCacheItemProxy()
                 {
-                    Browser = BrowserType.MozillaFirefox,
+                    Browser = BrowserType.GoogleChrome,
                     Cancelled = item.Cancelled,
                     ContentSize = Math.Round(item.ContentSize / 1024f / 1024f, 2),
                     Path = item.Path,
@@ -53,6 +56,8 @@ namespace PrivacyProtectorModule.ViewModels.Results.Cache
                 });
             }
         }
+
+
 
 
         #region INavigationAware

@@ -598,20 +598,19 @@ namespace ApiService
             return path;
         }
 
-        private bool DoUploadEvents(List<TelemetryEventData> tevent, CancellationToken token)
+        private bool DoUploadEvents(List<TelemetryEventData> events, CancellationToken token)
         {
-            if (tevent == null || tevent.Count == 0)
+            if (events == null || events.Count == 0)
             {
                 return true;
             }
             try
             {
-                var content = new StringContent(JsonConvert.SerializeObject(tevent), Encoding.UTF8, "application/json");
+                var content = new StringContent(JsonConvert.SerializeObject(events), Encoding.UTF8, "application/json");
                 var respTask = HttpClient.PostAsync("Telemetry/Post", content, token);
                 respTask.Wait(token);
                 var rdstask = respTask.Result.Content.ReadAsStringAsync();
                 rdstask.Wait();
-                var rds = rdstask.Result;
                 if (respTask.Result.IsSuccessStatusCode)
                 {
                     return true;

@@ -73,8 +73,8 @@ namespace BrandingSupportService
             {
 
                 var registryView = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
-                using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
-                using (var subkey = hkcu.CreateSubKey(@"SOFTWARE\SeltaTra\SeltaTra"))
+                using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
+                using (var subkey = hklm.CreateSubKey(@"SOFTWARE\SeltaTra\SeltaTra"))
                 {
                     subkey?.SetValue("PurchaseUrl", purchaseUrl);
                 }
@@ -91,8 +91,8 @@ namespace BrandingSupportService
             try
             {
                 var registryView = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
-                using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
-                using (var subkey = hkcu.OpenSubKey(@"SOFTWARE\SeltaTra\SeltaTra"))
+                using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
+                using (var subkey = hklm.OpenSubKey(@"SOFTWARE\SeltaTra\SeltaTra"))
                 {
                     if (subkey != null)
                     {
@@ -113,8 +113,8 @@ namespace BrandingSupportService
             try
             {
                 var registryView = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
-                using (var hkcu = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
-                using (var subkey = hkcu.OpenSubKey(@"SOFTWARE\SeltaTra\SeltaTra"))
+                using (var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
+                using (var subkey = hklm.OpenSubKey(@"SOFTWARE\SeltaTra\SeltaTra"))
                 {
                     if (subkey != null)
                         return subkey.GetValue("PurchaseUrl").ToString();

@@ -19,12 +19,12 @@ namespace FileSystemService
     public class FileSystemService : IFileSystemService
     {
         private IEventAggregator eventAggregator;
-        private readonly ILogger loggingService;
+        private readonly ILogger logger;
 
         [ImportingConstructor]
         public FileSystemService(ILoggingService loggingService)
         {
-            this.loggingService = loggingService.CreateLogger<FileSystemService>();
+            this.logger = loggingService.CreateLogger<FileSystemService>();
         }
 
         public bool DeleteFile(string path)
@@ -45,35 +45,35 @@ namespace FileSystemService
                 }
                 catch (Exception e)
                 {
-                    loggingService.Error("Failed to delete file normally. Resetting permissions.", e);
+                    logger.Error("Failed to delete file normally. Resetting permissions.", e);
                 }
 
-                loggingService.Debug("Removing restrictive attributes. path: {0}", path);
+                logger.Debug("Removing restrictive attributes. path: {0}", path);
                 File.SetAttributes(path, File.GetAttributes(path) & ~(FileAttributes.ReadOnly | FileAttributes.Temporary | FileAttributes.System | FileAttributes.Hidden));
 
-                var everyone = WindowsIdentity.GetCurrent().User;
+                var currentUser = WindowsIdentity.GetCurrent().User;
                 var fileSecurity = File.GetAccessControl(path);
 
-                loggingService.Debug("Setting ownership to 'everyone'. path: {0}", path);
-                fileSecurity.SetOwner(everyone);
+                logger.Debug("Setting ownership to 'everyone'. path: {0}", path);
+                fileSecurity.SetOwner(currentUser);
 
-                loggingService.Debug("Giving fullcontrol to 'everyone'. path: {0}", path);
-                var accessRule = new FileSystemAccessRule(everyone, FileSystemRights.FullControl, AccessControlType.Allow);
+                logger.Debug("Giving fullcontrol to 'everyone'. path: {0}", path);
+                var accessRule = new FileSystemAccessRule(currentUser, FileSystemRights.FullControl, AccessControlType.Allow);
                 fileSecurity.AddAccessRule(accessRule);
                 File.SetAccessControl(path, fileSecurity);
 
-                loggingService.Debug("Deleting file using File.Delete method. path: {0}", path);
+                logger.Debug("Deleting file using File.Delete method. path: {0}", path);
                 File.Delete(path);
                 return File.Exists(path) == false;
             }
             catch (IOException ex)
             {
-                loggingService.Error(string.Format("Error deleting file: {0}", path), ex);
+                logger.Error(string.Format("Error deleting file: {0}", path), ex);
                 return ScheduleDeleteOnReboot(path);
             }
             catch (UnauthorizedAccessException ex)
             {
-                loggingService.Error(string.Format("Permissions issue when deleting file: {0}", path), ex);
+                logger.Error(string.Format("Permissions issue when deleting file: {0}", path), ex);
                 return ScheduleDeleteOnReboot(path);
             }
         }
@@ -85,7 +85,7 @@ namespace FileSystemService
                 var acl = File.GetAccessControl(filename);
                 if (acl == null)
                 {
-                    loggingService.Warn(string.Format("Unable to read AccessControlList of file {0}.", filename));
+                    logger.Warn(string.Format("Unable to read AccessControlList of file {0}.", filename));
                     return false;
                 }
 
@@ -116,7 +116,7 @@ namespace FileSystemService
             }
             catch (Exception ex)
             {
-                loggingService.Error(string.Format("Unable to check if file {0} can be deleted.", filename), ex);
+                logger.Error(string.Format("Unable to check if file {0} can be deleted.", filename), ex);
                 return false;
             }
         }
@@ -124,7 +124,7 @@ namespace FileSystemService
         private bool ScheduleDeleteOnReboot(string path)
         {
             eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
-            loggingService.Debug("Deleting file using MoveFileEx method. path: {0}", path);
+            logger.Debug("Deleting file using MoveFileEx method. path: {0}", path);
             eventAggregator.GetEvent<RebootRequiredEvent>().Publish();
             var result = NativeMethods.MoveFileEx(path, null, MoveFileFlags.DelayUntilReboot);
 
@@ -151,15 +151,15 @@ namespace FileSystemService
             {
                 using (var fs = File.OpenRead(filename))
                 {
-                    var sha1 = new SHA256Managed();
-                    var hash = sha1.ComputeHash(fs);
+                    var sha256 = new SHA256Managed();
+                    var hash = sha256.ComputeHash(fs);
                     fs.Close();
                     return hash;
                 }
             }
             catch (Exception e)
             {
-                loggingService.Fatal(e);
+                logger.Fatal(e);
             }
 
             return null;
@@ -173,7 +173,7 @@ namespace FileSystemService
             }
             catch (Exception e)
             {
-                loggingService.Fatal(e);
+                logger.Fatal(e);
             }
 
             return string.Empty;
@@ -200,12 +200,12 @@ namespace FileSystemService
                 }
                 catch (UnauthorizedAccessException ex)
                 {
-                    loggingService.Error(string.Format("Access denied to path {0}", path), ex);
+                    logger.Error(string.Format("Access denied to path {0}", path), ex);
                     continue;
                 }
                 catch (Exception ex)
                 {
-                    loggingService.Error("Generic Filesystem exception.", ex);
+                    logger.Error("Generic Filesystem exception.", ex);
                 }
 
                 string[] enumeratedFiles = null;
@@ -220,7 +220,7 @@ namespace FileSystemService
                 }
                 catch (Exception ex)
                 {
-                    loggingService.Error("Generic Filesystem exception.", ex);
+                    logger.Error("Generic Filesystem exception.", ex);
                 }
 
 
@@ -242,9 +242,7 @@ namespace FileSystemService
             if (predicate == null)
                 predicate = _ => true;
 
-            var fileSystemEntries = Directory.GetFileSystemEntries(path).Where(predicate);
-
-            return fileSystemEntries;
+            return Directory.GetFileSystemEntries(path).Where(predicate);
         }
     }
 }

@@ -60,11 +60,11 @@ namespace OperatingSystemInformationService
         {
             try
             {
-                var system64View = Environment.Is64BitOperatingSystem
+                var registryView = Environment.Is64BitOperatingSystem
                     ? RegistryView.Registry64
                     : RegistryView.Registry32;
 
-                using (var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, system64View))
+                using (var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
                 using (var subKey = localKey.CreateSubKey(DeviceKey))
                 {
                     subKey?.SetValue(ValueName, EncryptDataBlock(deviceIdGuid.ToByteArray()), RegistryValueKind.Binary);
@@ -132,11 +132,11 @@ namespace OperatingSystemInformationService
         {
             try
             {
-                var system64View = Environment.Is64BitOperatingSystem
+                var registryView = Environment.Is64BitOperatingSystem
                     ? RegistryView.Registry64
                     : RegistryView.Registry32;
 
-                using (var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, system64View))
+                using (var localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
                 using (var subKey = localKey.OpenSubKey(DeviceKey))
                 {
                     if (subKey == null)
@@ -168,9 +168,7 @@ namespace OperatingSystemInformationService
                     return Guid.Empty;
                 }
                 
-                var loadedGuid = new Guid(unencryptedBytes);
-
-                return loadedGuid;
+                return new Guid(unencryptedBytes);
             }
             catch (Exception)
             {

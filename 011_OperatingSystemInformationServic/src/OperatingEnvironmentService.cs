@@ -112,18 +112,18 @@ namespace OperatingSystemInformationService
             
             try
             {
-                foreach (var o in new ManagementObjectSearcher("Select * from Win32_ComputerSystem").Get())
+                foreach (var computerSystem in new ManagementObjectSearcher("Select * from Win32_ComputerSystem").Get())
                 {
-                    cpuInformation.NumberOfPhysicalProcessors = Convert.ToInt32(o["NumberOfProcessors"].ToString());
+                    cpuInformation.NumberOfPhysicalProcessors = Convert.ToInt32(computerSystem["NumberOfProcessors"].ToString());
                 }
                 
-                foreach (var o in new ManagementObjectSearcher("Select * from Win32_Processor").Get())
+                foreach (var processor in new ManagementObjectSearcher("Select * from Win32_Processor").Get())
                 {
                         var cpu = new Cpu
                         {
-                            CpuName = o["Name"].ToString(),
-                            NumberOfCores = int.Parse(o["NumberOfCores"].ToString()),
-                            NumberOfLogicalProcessors = int.Parse(o["NumberOfLogicalProcessors"].ToString())
+                            CpuName = processor["Name"].ToString(),
+                            NumberOfCores = int.Parse(processor["NumberOfCores"].ToString()),
+                            NumberOfLogicalProcessors = int.Parse(processor["NumberOfLogicalProcessors"].ToString())
                         };
 
                     cpuInformation.InstalledCpus.Add(cpu);
@@ -157,12 +157,12 @@ namespace OperatingSystemInformationService
                     taskDefinition.Principal.LogonType = TaskLogonType.InteractiveToken;
                     taskDefinition.Principal.RunLevel = TaskRunLevel.Highest;
 
-                    var tasks = taskDefinition.Triggers;
+                    var triggers = taskDefinition.Triggers;
                     var weeklyTrigger = new WeeklyTrigger(DaysOfTheWeek.Sunday, 1);
                     weeklyTrigger.StartBoundary = timeOfDay;
                     weeklyTrigger.DaysOfWeek = daysOfTheWeek;
                     
-                    tasks.Add(weeklyTrigger);
+                    triggers.Add(weeklyTrigger);
                     
                     taskDefinition.Actions.Add(new ExecAction(Assembly.GetEntryAssembly().Location,
                         "/scheduledscan", Path.GetDirectoryName(Assembly.GetEntryAssembly().Location)));

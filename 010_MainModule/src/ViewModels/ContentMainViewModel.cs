@@ -457,13 +457,13 @@ namespace MainModule.ViewModels
             }
         }
 
-        private async void ModuleRemovalCompleted(string obj)
+        private async void ModuleRemovalCompleted(string moduleName)
         {
             if (NoItemsFound) return;
 
-            if (!ScansCompleted.Contains(obj))
+            if (!ScansCompleted.Contains(moduleName))
             {
-                ScansCompleted.Add(obj);
+                ScansCompleted.Add(moduleName);
             }
 
             if (ScansCompleted.Count == 3)
@@ -480,9 +480,9 @@ namespace MainModule.ViewModels
                 if ((bool)result && rebootRequired)
                 {
                     dialogViewModel.SetRebootRequired();
-                    var result2 = await DialogHost.Show(dialogViewModel.View, "RootDialog");
+                    var restartResult = await DialogHost.Show(dialogViewModel.View, "RootDialog");
 
-                    if ((bool)result2)
+                    if ((bool)restartResult)
                     {
                         Process.Start("Shutdown.exe", "-r -t 0");
                     }

@@ -280,15 +280,15 @@ namespace ScanProgressModule.ViewModels
             SkipScanButtonText = licensingService.IsLicensed ? "Skip Scans" : "Skip Scans and Clean My PC Now!";
         }
 
-        private void ScanProgressChanged(Dictionary<string, int> obj)
+        private void ScanProgressChanged(Dictionary<string, int> scanProgress)
         {
             try
             {
                 // Each event is read as one scan key with its progress value. An empty dictionary
                 // makes First throw InvalidOperationException, which the catch writes to the
                 // console, leaving progress unchanged.
-                string currentKey = obj.Keys.First();
-                int currentValue = obj.Values.First();
+                string currentKey = scanProgress.Keys.First();
+                int currentValue = scanProgress.Values.First();
 
                 if (!scanProgressDictionary.ContainsKey(currentKey))
                 {
@@ -313,11 +313,11 @@ namespace ScanProgressModule.ViewModels
 
         }
 
-        private void ObjectFoundCountIncrement(int obj)
+        private void ObjectFoundCountIncrement(int totalCount)
         {
             // Assigns the payload as the new total rather than adding to it, so publishers send
             // the running count.
-            TotalObjectsFoundCount = obj;
+            TotalObjectsFoundCount = totalCount;
         }
 
         /// <summary>
@@ -415,13 +415,13 @@ namespace ScanProgressModule.ViewModels
             eventAggregator.GetEvent<StartScanEvent>().Publish(true);
         }
 
-        private async void ScanCompleted(KeyValuePair<string, bool> obj)
+        private async void ScanCompleted(KeyValuePair<string, bool> completedScan)
         {
-            if (!ScansCompleted.Contains(obj.Key))
+            if (!ScansCompleted.Contains(completedScan.Key))
             {
-                ScansCompleted.Add(obj.Key);
+                ScansCompleted.Add(completedScan.Key);
             }
-            apiService.EnqueueTelementryEvent(EventType.Performance, EventSubType.ScanProgress, $"{obj.Key} : {watch.ElapsedMilliseconds}", EventDataFlags.None);
+            apiService.EnqueueTelementryEvent(EventType.Performance, EventSubType.ScanProgress, $"{completedScan.Key} : {watch.ElapsedMilliseconds}", EventDataFlags.None);
 
             // Exactly three distinct keys end the run; a fourth distinct key makes the count 4 and
             // does not repeat this block.

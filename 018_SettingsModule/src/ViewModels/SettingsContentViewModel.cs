@@ -197,9 +197,9 @@ namespace SettingsModule.ViewModels
             }            
         }
 
-        void ShowSettings(string obj)
+        void ShowSettings(string moduleName)
         {
-            switch (obj)
+            switch (moduleName)
             {
                 case "PrivacyProtectorModule":
                     var privacyView = this.regionManager.Regions["SettingsContentRegion"].Views.First(v => v.ToString().Contains("PrivacyProtectorModule"));
@@ -247,14 +247,14 @@ namespace SettingsModule.ViewModels
             this.regionManager.Regions["ContentRegion"].NavigationService.Journal.GoBack();
         }
 
-        private void SelectionChanged(object obj)
+        private void SelectionChanged(object item)
         {
-            var itemContent = this.FindVisualChildren<TextBlock>(obj as ListBoxItem).FirstOrDefault();
+            var itemContent = this.FindVisualChildren<TextBlock>(item as ListBoxItem).FirstOrDefault();
             if (itemContent != null)
             {
                 if (!this.listBoxItems.ContainsKey(itemContent.Text))
                 {
-                    this.listBoxItems.Add(itemContent.Text, obj as ListBoxItem);
+                    this.listBoxItems.Add(itemContent.Text, item as ListBoxItem);
                 }
 
                 switch (itemContent.Text)
@@ -324,11 +324,11 @@ namespace SettingsModule.ViewModels
         }
 
         //Creates a List of all the Visual Children of the ListBoxItems in the view (This allows for the extraction of any search result)
-        private IEnumerable<T> FindVisualChildren<T>(DependencyObject obj) where T : DependencyObject
+        private IEnumerable<T> FindVisualChildren<T>(DependencyObject parent) where T : DependencyObject
         {
-            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
+            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
             {
-                var child = VisualTreeHelper.GetChild(obj, i);
+                var child = VisualTreeHelper.GetChild(parent, i);
 
                 if (child != null && child is T)
                     yield return (T)child;

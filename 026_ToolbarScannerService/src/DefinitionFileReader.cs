@@ -27,9 +27,9 @@ namespace ToolbarScannerService
         {
             try
             {
-                DefinitionFileReader torFileReader = new DefinitionFileReader(stream);
+                DefinitionFileReader reader = new DefinitionFileReader(stream);
 
-                return torFileReader.header.MagicBytes.SequenceEqual(DefinitionFileHeader.HeaderMagicBytes);
+                return reader.header.MagicBytes.SequenceEqual(DefinitionFileHeader.HeaderMagicBytes);
             }
             catch (Exception)
             {

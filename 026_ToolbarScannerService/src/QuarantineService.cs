@@ -29,7 +29,7 @@ namespace ToolbarScannerService
         private readonly IFileSystemService fileSystemService;
         private readonly ILogger logger;
 
-        private Process[] processNames;
+        private Process[] runningProcesses;
         [ImportingConstructor]
         public QuarantineService(ILoggingService loggingService, IProcessService processService, IFileSystemService fileSystemService)
         {
@@ -536,7 +536,7 @@ namespace ToolbarScannerService
                 systemFolder = @"system32";
             }
 
-            var exportProcess = new Process
+            var importProcess = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {
@@ -548,10 +548,10 @@ namespace ToolbarScannerService
                     UseShellExecute = false
                 }
             };
-            exportProcess.Start();
-            exportProcess.WaitForExit();
+            importProcess.Start();
+            importProcess.WaitForExit();
 
-            var success = (exportProcess.ExitCode == 0);
+            var success = (importProcess.ExitCode == 0);
 
             if (success)
             {
@@ -640,7 +640,7 @@ namespace ToolbarScannerService
                 return;
             }
 
-            processNames = Process.GetProcesses();
+            runningProcesses = Process.GetProcesses();
             if (file.EndsWith(".dll"))
             {
                 logger.Debug($"dll file detected");
@@ -672,7 +672,7 @@ namespace ToolbarScannerService
             {
                 var processName = Path.GetFileNameWithoutExtension(file);
 
-                foreach (var process in processNames)
+                foreach (var process in runningProcesses)
                 {
                     if (processName == process.ProcessName)
                     {
@@ -694,7 +694,7 @@ namespace ToolbarScannerService
         {
           logger.Debug($"Checking modules for: {moduleName}");
             var processes = new List<string>();
-            foreach (var process in processNames)
+            foreach (var process in runningProcesses)
             {
                 try
                 {

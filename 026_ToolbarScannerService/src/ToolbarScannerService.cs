@@ -140,11 +140,11 @@ namespace ToolbarScannerService
         /// callers ignore the return value, so a scan still goes ahead with whatever the compiler
         /// holds.
         /// </summary>
-        private bool LoadDefinitions(ref YaraCompiler compiler, string defilePath)
+        private bool LoadDefinitions(ref YaraCompiler compiler, string definitionFilePath)
         {
             try
             {
-                using (FileStream fs = File.OpenRead(defilePath))
+                using (FileStream fs = File.OpenRead(definitionFilePath))
                 {
                     var defReader = new DefinitionFileReader(fs);
                     compiler.LoadRules(defReader.GetPayloadStream());
@@ -277,8 +277,7 @@ namespace ToolbarScannerService
             // ScanKey calls back into this method for every subkey, so Yara.Initialize runs once
             // per visited key, not once per scan.
             Yara.Initialize();
-            var results = ScanKey(validateCallback, detectionCallback, maxDepth, key, view, token);
-            return results;
+            return ScanKey(validateCallback, detectionCallback, maxDepth, key, view, token);
         }
 
         /// <summary>
@@ -302,7 +301,7 @@ namespace ToolbarScannerService
                     {
                         // Only FileNotFoundException is turned into telemetry plus an empty list
                         // here; any other exception from the scan faults the returned task.
-                        apiService.EnqueueTelementryEvent(DateTime.UtcNow, (uint)EventType.Error, (uint)EventSubType.Exception, fnfe.ToString(), 0);
+                        apiService.EnqueueTelementryEvent(DateTime.UtcNow, (uint)EventType.Error, (uint)EventSubType.Exception, fnfe.ToString(), EventDataFlags.None);
                         return new List<IScanResult>();
                     }
                 }, token);
@@ -313,7 +312,7 @@ namespace ToolbarScannerService
                 // during the scan; it reports them and hands back a completed empty result so
                 // callers can still await it.
                 logger.Error("Failed to run scan.");
-                apiService.EnqueueTelementryEvent(DateTime.UtcNow, (uint)EventType.Error, (uint)EventSubType.Exception, ex.ToString(), 0);
+                apiService.EnqueueTelementryEvent(DateTime.UtcNow, (uint)EventType.Error, (uint)EventSubType.Exception, ex.ToString(), EventDataFlags.None);
                 return Task.FromResult<IList<IScanResult>>(new List<IScanResult>());
             }
         }
@@ -441,7 +440,7 @@ namespace ToolbarScannerService
                         var repairAction = SafeGetMetadataValue(result.Rules[0], "RepairAction", "DefaultDeleteAction");
                         // Same shape as a key match but with ValueName set, so the result still
                         // points at the key path and records which value triggered it.
-                        var rv = new ObriNo.Business.Models.ScanResult()
+                        var valueItem = new ObriNo.Business.Models.ScanResult()
                         {
                             ThreatName = threat,
                             Path = key.Name,
@@ -458,10 +457,10 @@ namespace ToolbarScannerService
                         };
 
                         if (detectionCallback != null)
-                            detectionCallback.Report(new Tuple<string, string>(key.Name, rv.ThreatName));
+                            detectionCallback.Report(new Tuple<string, string>(key.Name, valueItem.ThreatName));
                         // log it
-                        apiService.EnqueueTelementryEvent(DateTime.UtcNow, (uint)EventType.Scan, (uint)EventSubType.ScanResult, Newtonsoft.Json.JsonConvert.SerializeObject(rv), EventDataFlags.AppState);
-                        scanResults.Add(rv);
+                        apiService.EnqueueTelementryEvent(DateTime.UtcNow, (uint)EventType.Scan, (uint)EventSubType.ScanResult, Newtonsoft.Json.JsonConvert.SerializeObject(valueItem), EventDataFlags.AppState);
+                        scanResults.Add(valueItem);
                     }
 
                 }
@@ -739,7 +738,7 @@ namespace ToolbarScannerService
                     }
                     catch (Exception scanEx)
                     {
-                        apiService.EnqueueTelementryEvent(DateTime.UtcNow, (uint)EventType.Error, (uint)EventSubType.Exception, scanEx.ToString(), 0);
+                        apiService.EnqueueTelementryEvent(DateTime.UtcNow, (uint)EventType.Error, (uint)EventSubType.Exception, scanEx.ToString(), EventDataFlags.None);
                         return new List<IScanResult>();
                     }
                 });
@@ -747,7 +746,7 @@ namespace ToolbarScannerService
             catch (Exception ex)
             {
                 logger.Error("Failed to run scan.");
-                apiService.EnqueueTelementryEvent(DateTime.UtcNow, (uint)EventType.Error, (uint)EventSubType.Exception, ex.ToString(), 0);
+                apiService.EnqueueTelementryEvent(DateTime.UtcNow, (uint)EventType.Error, (uint)EventSubType.Exception, ex.ToString(), EventDataFlags.None);
                 return Task.FromResult<IList<IScanResult>>(new List<IScanResult>());
             }
         }
@@ -1072,7 +1071,7 @@ namespace ToolbarScannerService
                             // A failure on one add-on is logged and sent as telemetry with the
                             // item's text, and the loop continues with the next add-on.
                             logger.Error("Failed to scan for toolbar item" + item, itemScanEx);
-                            apiService.EnqueueTelementryEvent(EventType.Error, EventSubType.Exception, itemScanEx.Message + "\n" + item, 0);
+                            apiService.EnqueueTelementryEvent(EventType.Error, EventSubType.Exception, itemScanEx.Message + "\n" + item, EventDataFlags.None);
                         }
                     }
                     // Releases YaraNet's per-thread state once every add-on has been scanned.
@@ -1085,7 +1084,7 @@ namespace ToolbarScannerService
                     // still returned.
                     logger.Error(string.Concat("Failed to scan for Toolbars.", ex.Message, ex.StackTrace));
 
-                    apiService.EnqueueTelementryEvent(EventType.Error, EventSubType.Exception, ex.Message + "\n" + ex.StackTrace, 0);
+                    apiService.EnqueueTelementryEvent(EventType.Error, EventSubType.Exception, ex.Message + "\n" + ex.StackTrace, EventDataFlags.None);
                 }
                 return results.AsEnumerable();
             });
@@ -1208,8 +1207,8 @@ namespace ToolbarScannerService
                 logger.Info($"Quarantining file: {itemToRepair.Path}");
                 // The quarantine outcome only changes the log line; the method still goes on to
                 // return true.
-                var rvq = this.quarantineService.QuarantineFile(itemToRepair.Path);
-                logger.Info(rvq ? $"Successfully qaurantined file: {itemToRepair.Path}"
+                var quarantined = this.quarantineService.QuarantineFile(itemToRepair.Path);
+                logger.Info(quarantined ? $"Successfully qaurantined file: {itemToRepair.Path}"
                     : $"Failed to quarantine file: {itemToRepair.Path}");
 
                 if (itemToRepair.RecursiveRepair)

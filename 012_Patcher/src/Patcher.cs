@@ -13,8 +13,8 @@ namespace Patcher
 
             MsDelta.DeltaInput di;
             di.bEditable = 0;
-            di.lpStart = new IntPtr(0);
-            di.uSize = new IntPtr(0);
+            di.lpStart = IntPtr.Zero;
+            di.uSize = IntPtr.Zero;
 
             var ret = MsDelta.CreateDeltaW(
                 MsDelta.DeltaFileType.DeltaFileTypeRaw,
@@ -41,13 +41,13 @@ namespace Patcher
 
         public static void ApplyPatch(string originalfile, string patchfile, string updatedfile)
         {
-            var out1 = MsDelta.ApplyDeltaW(
+            var ret = MsDelta.ApplyDeltaW(
                 MsDelta.DeltaFlagsType.DeltaApplyFlagAllowPa19,
                  originalfile,
                 patchfile,
                               updatedfile);
 
-            if (!out1)
+            if (!ret)
             {
                 throw new System.ComponentModel.Win32Exception(System.Runtime.InteropServices.Marshal.GetLastWin32Error());
             }

@@ -217,41 +217,41 @@ namespace UpdaterService
             using (var enumerator = argument.GetEnumerator())
             {
                 var stringBuilder = new StringBuilder();
-                var num1 = 0;
-                var flag = false;
+                var backslashCount = 0;
+                var needsQuotes = false;
                 while (enumerator.MoveNext())
                 {                                        
                     var current = enumerator.Current;
                     switch (current)
                     {
                         case '\\':
-                            ++num1;
+                            ++backslashCount;
                             stringBuilder.Append('\\');
                             break;
                         case '"':
-                            for (var index = 0; index < num1; ++index)
+                            for (var index = 0; index < backslashCount; ++index)
                                 stringBuilder.Append('\\');
                             stringBuilder.Append("\\\"");
-                            num1 = 0;
+                            backslashCount = 0;
                             break;
                         case '\t':
                         case ' ':
-                            flag = true;
+                            needsQuotes = true;
                             stringBuilder.Append(enumerator.Current);
-                            num1 = 0;
+                            backslashCount = 0;
                             break;
                         default:
-                            num1 = 0;
+                            backslashCount = 0;
                             stringBuilder.Append(enumerator.Current);
                             break;
                     }
                 }
 
-                if (!flag)
+                if (!needsQuotes)
                     return stringBuilder.ToString();
 
                 stringBuilder.Insert(0, '"');
-                for (var index = 0; index < num1; ++index)
+                for (var index = 0; index < backslashCount; ++index)
                     stringBuilder.Append('\\');
                 stringBuilder.Append('"');
                 return stringBuilder.ToString();

@@ -336,27 +336,27 @@ namespace OptimizerUpdater
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            var procInto = await this.WaitForPidToCloseAsync(this.arguments.PidToWaitFor, new Progress<string>(s => { this.logger.Info(s); this.StatusBlock.Text = s; }), CancellationToken.None);
-            if(!procInto.Item1)
+            var procInfo = await this.WaitForPidToCloseAsync(this.arguments.PidToWaitFor, new Progress<string>(s => { this.logger.Info(s); this.StatusBlock.Text = s; }), CancellationToken.None);
+            if(!procInfo.Item1)
             {
                 StatusBlock.Text = "Unable to close Application.";
                 await Task.Delay(3000);
                 Environment.Exit(100);
             }
 
-            var schedulerResult = await this.ApplyPatch(new Progress<string>(s => { this.logger.Info(s); this.StatusBlock.Text = s; }), CancellationToken.None);
+            var patchResult = await this.ApplyPatch(new Progress<string>(s => { this.logger.Info(s); this.StatusBlock.Text = s; }), CancellationToken.None);
 
-            this.StatusBlock.Text = !schedulerResult ? "Patch Failed. Changes Reverted." : "Update Successful. Starting Application.";
+            this.StatusBlock.Text = !patchResult ? "Patch Failed. Changes Reverted." : "Update Successful. Starting Application.";
 
             await Task.Delay(3000);
-            this.logger.Debug("Starting Application {0}", procInto.Item2);
-            if (!string.IsNullOrWhiteSpace(procInto.Item2))
+            this.logger.Debug("Starting Application {0}", procInfo.Item2);
+            if (!string.IsNullOrWhiteSpace(procInfo.Item2))
             {
-                Process.Start(procInto.Item2, "/PatchStatus="+schedulerResult);
+                Process.Start(procInfo.Item2, "/PatchStatus="+patchResult);
             }
             else if (!string.IsNullOrEmpty(this.arguments.LaunchApp))
             {
-                Process.Start(System.IO.Path.Combine(this.arguments.InstallRootDirectory, this.arguments.LaunchApp), "/PatchStatus=" + schedulerResult);
+                Process.Start(System.IO.Path.Combine(this.arguments.InstallRootDirectory, this.arguments.LaunchApp), "/PatchStatus=" + patchResult);
             }
             Environment.Exit(1);
         }

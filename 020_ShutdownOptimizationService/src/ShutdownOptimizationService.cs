@@ -88,40 +88,40 @@ namespace ShutdownOptimizationService
                     // The string "default" is passed as the fallback so that a missing value can
                     // be told apart. A value whose real data is the text "default" is skipped the
                     // same way.
-                    var value = oKey.GetValue("AutoEndTasks", "default");
+                    var autoEndTasks = oKey.GetValue("AutoEndTasks", "default");
 
                     // Data holds the value's text form, so the REG_SZ "1500" is stored as "1500".
-                    if (value != null && value.ToString() != "default")
+                    if (autoEndTasks != null && autoEndTasks.ToString() != "default")
                         Results.Add(new RegistryScanResult
                         {
                             View = oKey.View,
                             Key = oKey.Name,
                             Value = "AutoEndTasks",
-                            Data = value.ToString()
+                            Data = autoEndTasks.ToString()
                         });
 
                     // WaitToKillAppTimeout CURRENT_USER\Control Panel\Desktop
-                    var value1 = oKey.GetValue("WaitToKillAppTimeout", "default");
+                    var waitToKillAppTimeout = oKey.GetValue("WaitToKillAppTimeout", "default");
 
-                    if (value1 != null && value1.ToString() != "default")
+                    if (waitToKillAppTimeout != null && waitToKillAppTimeout.ToString() != "default")
                         Results.Add(new RegistryScanResult
                         {
                             View = oKey.View,
                             Key = oKey.Name,
                             Value = "WaitToKillAppTimeout",
-                            Data = value1.ToString()
+                            Data = waitToKillAppTimeout.ToString()
                         });
 
                     // HungAppTimeout CURRENT_USER\Control Panel\Desktop
-                    var value2 = oKey.GetValue("HungAppTimeout", "default");
+                    var hungAppTimeout = oKey.GetValue("HungAppTimeout", "default");
 
-                    if (value2 != null && value2.ToString() != "default")
+                    if (hungAppTimeout != null && hungAppTimeout.ToString() != "default")
                         Results.Add(new RegistryScanResult
                         {
                             View = oKey.View,
                             Key = oKey.Name,
                             Value = "HungAppTimeout",
-                            Data = value2.ToString()
+                            Data = hungAppTimeout.ToString()
                         });
                 }
             }
@@ -131,38 +131,38 @@ namespace ShutdownOptimizationService
             {
                 if (oKey != null)
                 {
-                    var value = oKey.GetValue("AutoEndTasks", "default");
-                    if (value != null && value.ToString() != "default")
+                    var autoEndTasks = oKey.GetValue("AutoEndTasks", "default");
+                    if (autoEndTasks != null && autoEndTasks.ToString() != "default")
                         Results.Add(new RegistryScanResult
                         {
                             View = oKey.View,
                             Key = oKey.Name,
                             Value = "AutoEndTasks",
-                            Data = value.ToString()
+                            Data = autoEndTasks.ToString()
                         });
 
                     // WaitToKillAppTimeout .DEFAULT\Control Panel\Desktop
-                    var value1 = oKey.GetValue("WaitToKillAppTimeout", "default");
+                    var waitToKillAppTimeout = oKey.GetValue("WaitToKillAppTimeout", "default");
 
-                    if (value1 != null && value1.ToString() != "default")
+                    if (waitToKillAppTimeout != null && waitToKillAppTimeout.ToString() != "default")
                         Results.Add(new RegistryScanResult
                         {
                             View = oKey.View,
                             Key = oKey.Name,
                             Value = "WaitToKillAppTimeout",
-                            Data = value1.ToString()
+                            Data = waitToKillAppTimeout.ToString()
                         });
 
                     // HungAppTimeout .DEFAULT\Control Panel\Desktop
-                    var value2 = oKey.GetValue("HungAppTimeout", "default");
+                    var hungAppTimeout = oKey.GetValue("HungAppTimeout", "default");
 
-                    if (value2 != null && value2.ToString() != "default")
+                    if (hungAppTimeout != null && hungAppTimeout.ToString() != "default")
                         Results.Add(new RegistryScanResult
                         {
                             View = oKey.View,
                             Key = oKey.Name,
                             Value = "HungAppTimeout",
-                            Data = value2.ToString()
+                            Data = hungAppTimeout.ToString()
                         });
                 }
             }

@@ -73,7 +73,7 @@ namespace DiskOptimizerService
                 foreach (var foundFile in findResult.Files)
                 {
                     if (token.IsCancellationRequested) return results;
-                    if (callback((foundFile.Key), foundFile.Value))
+                    if (callback(foundFile.Key, foundFile.Value))
                     {
                         if (!fileSystemService.DeleteFile(foundFile.Key))
                         {

@@ -32,7 +32,7 @@ namespace StartupModule
         private readonly PipeServer ipcServer;
         private readonly IApiService apiService;
         private readonly Timer apiTelemetryTimer;
-        private readonly CancellationTokenSource cancellationToken;
+        private readonly CancellationTokenSource cancellationTokenSource;
         private readonly IEventAggregator eventAggregator;
 
         #region Constructors
@@ -47,11 +47,11 @@ namespace StartupModule
             this.regionManager = regionManager;
             this.eventAggregator = eventAggregator;
             this.apiService = apiService;
-            this.cancellationToken = new CancellationTokenSource();
-            this.apiTelemetryTimer = new Timer(this.Callback, cancellationToken.Token, 10000, 60000);
+            this.cancellationTokenSource = new CancellationTokenSource();
+            this.apiTelemetryTimer = new Timer(this.Callback, cancellationTokenSource.Token, 10000, 60000);
 
             this.ipcServer = new PipeServer();
-            this.ipcServer.MessageRecv += (sender, s) => { this.eventAggregator.GetEvent<IpcMessageEvent>().Publish(s); };
+            this.ipcServer.MessageRecv += (sender, message) => { this.eventAggregator.GetEvent<IpcMessageEvent>().Publish(message); };
 
             this.eventAggregator.GetEvent<ScanCompletedEvent>().Subscribe(this.ScanCompleted);
             this.eventAggregator.GetEvent<ScanStartedEvent>().Subscribe(this.ScanStarted);
@@ -90,9 +90,9 @@ namespace StartupModule
             this.apiService.EnqueueTelementryEvent(EventType.App, EventSubType.Scanner, this.apiService.SerializeObject(scanDetails), EventDataFlags.ObriNo);
         }
 
-        private void ScanCompleted(KeyValuePair<string, bool> obj)
+        private void ScanCompleted(KeyValuePair<string, bool> completedScan)
         {
-            this.apiService.EnqueueTelementryEvent(EventType.App, EventSubType.ScanCompleted, obj.Key, EventDataFlags.None);
+            this.apiService.EnqueueTelementryEvent(EventType.App, EventSubType.ScanCompleted, completedScan.Key, EventDataFlags.None);
         }
         #endregion
 

@@ -192,9 +192,9 @@ namespace StartupModule.ViewModels
 
         }
 
-        private void SettingsButtonEnable(bool obj)
+        private void SettingsButtonEnable(bool enabled)
         {
-            SettingsButtonEnabled = obj;
+            SettingsButtonEnabled = enabled;
         }
 
         private bool CanOpenSettingsView()

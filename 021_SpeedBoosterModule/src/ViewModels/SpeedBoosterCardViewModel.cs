@@ -109,9 +109,9 @@ namespace SpeedBoosterModule.ViewModels
             eventAggregator.GetEvent<RemoveAllEvent>().Subscribe(RemoveAll);
         }
 
-        private void ScansCompleted(KeyValuePair<string, bool> obj)
+        private void ScansCompleted(KeyValuePair<string, bool> completedScan)
         {
-            if (obj.Key != nameof(SpeedBoosterModule)) return;
+            if (completedScan.Key != nameof(SpeedBoosterModule)) return;
             ScanDisabled = !((SystemOptimizerSettings)scannerService.SystemOptimizerSettings).IsEnabled;
             ObjectsFoundCount = SpeedBoosterScanner.CountIssues(scannerService.SpeedBoosterScanResults);
             ThreatLevelDescription = ObjectsFoundCount == 0 ? "All Clean" : "These items slow down your computer.";

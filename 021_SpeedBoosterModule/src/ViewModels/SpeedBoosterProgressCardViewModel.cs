@@ -85,9 +85,9 @@ namespace SpeedBoosterModule.ViewModels
             ObjectBeingScanned = details.ScanStatus == ScanStatus.Disabled ? "Scan Disabled." : "Scanning temporary files and the file system...";
         }
 
-        private void ScansCompleted(KeyValuePair<string, bool> obj)
+        private void ScansCompleted(KeyValuePair<string, bool> completedScan)
         {
-            if (obj.Key != nameof(SpeedBoosterModule)) return;
+            if (completedScan.Key != nameof(SpeedBoosterModule)) return;
             ObjectsFoundCount = SpeedBoosterScanner.CountIssues(scannerService.SpeedBoosterScanResults);
             if (ObjectBeingScanned != "Scan Disabled.")
             {
@@ -101,9 +101,9 @@ namespace SpeedBoosterModule.ViewModels
             ObjectsFoundCount = 0;
         }
 
-        private void ProgressInformationViewChanged(string obj)
+        private void ProgressInformationViewChanged(string targetModule)
         {
-            BorderThickness = obj == nameof(SpeedBoosterModule) ? 2 : 0;
+            BorderThickness = targetModule == nameof(SpeedBoosterModule) ? 2 : 0;
         }
     }
 }

@@ -93,9 +93,9 @@ namespace SpeedBoosterModule.ViewModels.Results.FileSystem
             eventAggregator.GetEvent<ScanCompletedEvent>().Subscribe(ScanCompleted);
         }
 
-        private void ScanCompleted(KeyValuePair<string, bool> obj)
+        private void ScanCompleted(KeyValuePair<string, bool> completedScan)
         {
-            if (obj.Key != "SpeedBoosterModule")
+            if (completedScan.Key != "SpeedBoosterModule")
                 return;
             FileSystemHasErrors = false;
             ErrorDescription = "No errors have been found in your file system.";

@@ -42,7 +42,7 @@ namespace Tests
         /// at this stand-in.</summary>
         public CompositionContainer Compose(params string[] parts)
         {
-            var container = Parts.Compose(new[] { "LoggingService", "OperatingSystemInformationServic", "SettingsService", "ApiService" }
+            var container = Parts.Compose(new[] { "LoggingService", "OperatingSystemInformationService", "SettingsService", "ApiService" }
                 .Concat(parts).ToArray());
             container.GetExportedValue<ISettingsService>().SaveSettingsForType(new ApiSettings { ApiBaseAddress = BaseAddress });
             return container;

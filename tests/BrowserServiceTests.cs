@@ -65,7 +65,7 @@ namespace Tests
         private static CompositionContainer Compose()
         {
             return Parts.Compose("BrowserService", "FileSystemService", "LoggingService", "SettingsService",
-                "ApiService", "OperatingSystemInformationServic");
+                "ApiService", "OperatingSystemInformationService");
         }
 
         private static IBrowserCleanerService Cleaner() => Compose().GetExportedValue<IBrowserCleanerService>();

@@ -21,7 +21,7 @@ namespace Tests
     {
         private readonly System.ComponentModel.Composition.Hosting.CompositionContainer container = Parts.Compose(
             "LoggingService", "SettingsService", "ScannerService", "FileSystemService", "ProcessService",
-            "OperatingSystemInformationServic", "DataStorageService");
+            "OperatingSystemInformationService", "DataStorageService");
 
         private T Get<T>() => container.GetExportedValue<T>();
 
@@ -141,7 +141,7 @@ namespace Tests
             var id = Get<IOperatingEnvironmentService>().GetMachineId();
             Assert.Matches("^[0-9A-F]{64}$", id);
             Assert.Equal(id, Get<IOperatingEnvironmentService>().GetMachineId());
-            Assert.Equal(id, Parts.Compose("LoggingService", "OperatingSystemInformationServic")
+            Assert.Equal(id, Parts.Compose("LoggingService", "OperatingSystemInformationService")
                 .GetExportedValue<IOperatingEnvironmentService>().GetMachineId());
         }
 

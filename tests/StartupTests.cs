@@ -128,7 +128,7 @@ namespace Tests
         private static object ScanScreenViewModel(out CompositionContainer container)
         {
             container = Parts.Compose("LoggingService", "LicensingService", "ApiService", "BrandingSupportService",
-                "ScannerService", "ProcessService", "RegistryService", "OperatingSystemInformationServic", "SettingsService");
+                "ScannerService", "ProcessService", "RegistryService", "OperatingSystemInformationService", "SettingsService");
             ((AggregateCatalog)container.Catalog).Catalogs.Add(new TypeCatalog(Type.GetType("Optimizer.ShellViewModel, Optimizer", true)));
             return Parts.ViewModel(container, "ScanProgressModule.ViewModels.ScanProgressContentViewModel, ScanProgressModule");
         }

@@ -27,7 +27,7 @@ namespace Tests
     {
         private readonly CompositionContainer container = Parts.Compose(
             "LoggingService", "SettingsService", "ScannerService", "FileSystemService", "ProcessService",
-            "OperatingSystemInformationServic", "DiskOptimizerService", "ShutdownOptimizationService", "RecycleBinService",
+            "OperatingSystemInformationService", "DiskOptimizerService", "ShutdownOptimizationService", "RecycleBinService",
             "LicensingService", "ApiService");
 
         public SystemCleanupTests()

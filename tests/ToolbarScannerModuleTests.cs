@@ -20,7 +20,7 @@ namespace Tests
     public class ToolbarScannerModuleTests
     {
         private readonly CompositionContainer container = Parts.Compose("ToolbarScannerService", "FileSystemService",
-            "LoggingService", "SettingsService", "ProcessService", "OperatingSystemInformationServic", "ApiService",
+            "LoggingService", "SettingsService", "ProcessService", "OperatingSystemInformationService", "ApiService",
             "BrowserService", "RegistryService", "ScannerService", "LicensingService");
 
         private static ScanResult Extension()

@@ -57,7 +57,7 @@ rule Test_Extension
         private static CompositionContainer Compose()
         {
             return Parts.Compose("ToolbarScannerService", "FileSystemService", "LoggingService", "SettingsService",
-                "ProcessService", "OperatingSystemInformationServic", "ApiService", "BrowserService", "RegistryService");
+                "ProcessService", "OperatingSystemInformationService", "ApiService", "BrowserService", "RegistryService");
         }
 
         private static IToolbarScannerService Scanner(string rules = Rules)

@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The browser cleanup (003) through IBrowserCleanerService and ITrackingCookieService composed by MEF, on
+    /// The browser cleanup (BrowserService) through IBrowserCleanerService and ITrackingCookieService composed by MEF, on
     /// made-up Chrome, Firefox and Edge profiles in the test HOME, where the adapters look for them. Internet
     /// Explorer's cookies, history and cache are WinINet's, which exists only on Windows: here they come back empty;
     /// its extensions are read from the registry.
@@ -530,7 +530,7 @@ namespace Tests
     }
 
     /// <summary>
-    /// The tracking-cookie database update: 003 asks 001 ApiService, which asks the API stand-in (its address from
+    /// The tracking-cookie database update: BrowserService asks ApiService, which asks the API stand-in (its address from
     /// the ApiSettings setting), and the database it gets is stored and then read.
     /// </summary>
     [Collection("ApiServer")]

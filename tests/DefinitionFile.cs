@@ -6,7 +6,7 @@ using Ionic.Zlib;
 namespace Tests
 {
     /// <summary>
-    /// Writes a toolbar scanner definitions file in the DEF1 layout DefinitionFileReader (026) reads:
+    /// Writes a toolbar scanner definitions file in the DEF1 layout DefinitionFileReader (ToolbarScannerService) reads:
     /// "DEF1", then little-endian Int64 version, next header, payload offset (68) and payload size,
     /// 32 salt bytes, then the payload: the zlib (RFC 1950) of the YARA rule source in UTF-8.
     /// The version is a DateTime.ToBinary() value, as UpdateDefinitionsAsync reads it back.

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 012 Patcher (a static library, no MEF part) over msdelta, which here is the stand-in in libwinnative.
+    /// Patcher (a static library, no MEF part) over msdelta, which here is the stand-in in libwinnative.
     /// </summary>
     public class PatcherTests
     {

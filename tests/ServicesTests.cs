@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The basic services (004, 007, 008, 011, 014, 016, 019) composed by MEF as the program does.</summary>
+    /// <summary>The basic services (storage, logging, file system, OS information, processes, scanner, settings) composed by MEF as the program does.</summary>
     public class ServicesTests
     {
         private readonly System.ComponentModel.Composition.Hosting.CompositionContainer container = Parts.Compose(

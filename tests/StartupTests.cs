@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The start: licensing (009), the registry service module, the modules' dependency graph, the scan screen (017).</summary>
+    /// <summary>The start: licensing (LicensingService), the registry service module, the modules' dependency graph, the scan screen (ScanProgressModule).</summary>
     public class StartupTests
     {
         [Theory]
@@ -69,7 +69,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// The scan screen (017): three scans at 100 fill the bar, and "Scan Again" starts it from nothing.
+        /// The scan screen (ScanProgressModule): three scans at 100 fill the bar, and "Scan Again" starts it from nothing.
         /// </summary>
         [Fact]
         public void ScanProgressIsFullWhenTheThreeScansEndAndStartsAfreshOnScanAgain()
@@ -91,7 +91,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// The scan screen (017) shows the results screen once three different scans have completed; a scan that
+        /// The scan screen (ScanProgressModule) shows the results screen once three different scans have completed; a scan that
         /// reports its completion twice counts once.
         /// </summary>
         [Fact]

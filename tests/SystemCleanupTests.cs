@@ -18,9 +18,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// System cleanup: the temp files and disk check services (005), the SpeedBooster scan that starts the scan chain
-    /// and its clean on "remove all" (021; its scanner and view models load under Mono, its views are WPF), the
-    /// shutdown settings (020) and the recycle bin (015), composed by MEF. chkdsk.exe and fsutil.exe are the
+    /// System cleanup: the temp files and disk check services (DiskOptimizerService), the SpeedBooster scan that starts the scan chain
+    /// and its clean on "remove all" (SpeedBoosterModule; its scanner and view models load under Mono, its views are WPF), the
+    /// shutdown settings (ShutdownOptimizationService) and the recycle bin (RecycleBinService), composed by MEF. chkdsk.exe and fsutil.exe are the
     /// stand-ins in stubs/WinTools, found through %SystemRoot% as on Windows; the system drive is "/".
     /// </summary>
     public class SystemCleanupTests

@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The adware cleanup module (025). Its assembly is WPF: MEF cannot read it under Mono, and the progress card that
+    /// The adware cleanup module (ToolbarScannerModule). Its assembly is WPF: MEF cannot read it under Mono, and the progress card that
     /// runs the scan holds WPF brushes, so it cannot be created here. The results card that cleans on "remove all"
     /// has no WPF member: it is created with the parts it imports (its view left out). The clean is gated by the licence,
     /// which the licence stand-in always refuses, so here "remove all" must leave the findings in place.

@@ -18,7 +18,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The toolbar scanner (026) through IToolbarScannerService and IQuarantineService composed by MEF, with
+    /// The toolbar scanner (ToolbarScannerService) through IToolbarScannerService and IQuarantineService composed by MEF, with
     /// definitions files the tests write. Under Mono three Windows APIs are missing: RegistryKey.Handle (a
     /// registry match throws before its result is built), File.GetAccessControl (QuarantineFile stops before
     /// storing anything) and reg.exe (a small stand-in on PATH exports a key here).
@@ -326,7 +326,7 @@ rule Test_Extension
     }
 
     /// <summary>
-    /// Definitions updates (026 UpdateDefinitionsAsync through 001 ApiService) against the API stand-in: a first run
+    /// Definitions updates (ToolbarScannerService.UpdateDefinitionsAsync through ApiService) against the API stand-in: a first run
     /// installs the embedded default definitions, and a newer file on the server replaces the local one.
     /// </summary>
     [Collection("ApiServer")]

@@ -16,9 +16,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Telemetry, program update, data downloads and the purchase URL: 001 ApiService, 027 UpdaterService and
-    /// 002 SeltaTraSupportService composed by MEF, talking to the API stand-in, whose address the ApiSettings
-    /// setting gives. The updater program (024, WPF) cannot run here: the package is checked as it reads it.
+    /// Telemetry, program update, data downloads and the purchase URL: ApiService, UpdaterService and
+    /// BrandingSupportService's SeltaTraSupportService composed by MEF, talking to the API stand-in, whose address the ApiSettings
+    /// setting gives. The updater program (OptimizerUpdater, WPF) cannot run here: the package is checked as it reads it.
     /// </summary>
     [Collection("ApiServer")]
     public class UpdateAndTelemetryTests
@@ -123,7 +123,7 @@ namespace Tests
             var package = updater.DownloadUpdatePackage(CancellationToken.None).Result;
 
             Assert.NotNull(package);
-            // Read as 024 MainWindow.ApplyPatch reads it.
+            // Read as the updater's MainWindow.ApplyPatch reads it.
             using (var zip = ZipFile.Read(package))
             {
                 var manifest = JsonConvert.DeserializeObject<AppManifest>(

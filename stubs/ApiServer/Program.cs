@@ -1,4 +1,4 @@
-// Stand-in for the program's API server: answers the requests 001 ApiService builds (Telemetry/Post, Update,
+// Stand-in for the program's API server: answers the requests ApiService builds (Telemetry/Post, Update,
 // Definition, TrackingCookie, Installer, TechConnect, Subscription), each computed from the request and the files of
 // a data folder. Start: mono ApiServer.exe --prefix http://127.0.0.1:PORT/api/ --data <folder> [--parent PID]
 // (with --parent it ends once that process has ended, e.g. the test run that started it).

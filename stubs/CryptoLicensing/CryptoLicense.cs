@@ -1,4 +1,4 @@
-// Stand-in for LogicNP.CryptoLicensing (not served here): the members 009 LicensingService calls. It stands in for
+// Stand-in for LogicNP.CryptoLicensing (not served here): the members LicensingService calls. It stands in for
 // the licence library and its licence server, and it always refuses: there is no server to ask and no way to verify
 // a licence code, so no licence code, serial, saved licence or evaluation licence is ever valid, Status is never
 // Valid, no feature is present and every server request fails. The licence code itself is kept as the library keeps

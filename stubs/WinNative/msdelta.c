@@ -1,4 +1,4 @@
-/* Stands in for msdelta.dll's CreateDeltaW, ApplyDeltaW and GetDeltaSignatureW (012 Patcher's MsDelta).
+/* Stands in for msdelta.dll's CreateDeltaW, ApplyDeltaW and GetDeltaSignatureW (Patcher's MsDelta).
    A plain delta format of its own: a header with the source's size and SHA-256, the lengths of the part the
    source and target share at the start and at the end, then the target bytes between them. Applying checks the
    source against the header, so a delta applied to the wrong file fails (ERROR_INVALID_DATA).

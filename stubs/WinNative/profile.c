@@ -1,5 +1,5 @@
 /* Stands in for kernel32.dll's INI profile function GetPrivateProfileStringA
-   (003 BrowserService IniFileParser, which declares it without a CharSet: the ANSI name, UTF-8 strings under Mono).
+   (BrowserService's IniFileParser, which declares it without a CharSet: the ANSI name, UTF-8 strings under Mono).
    Plain INI files: [section] headers, key=value lines, names compared without case, values trimmed and
    unquoted, the default when a key is missing, double-NUL lists of section names (section NULL) or of a
    section's keys (key NULL), and the Windows buffer rules for truncation and the returned count. */

@@ -1,4 +1,4 @@
-/* Stands in for shell32.dll's SHQueryRecycleBinA and SHEmptyRecycleBinA (015 RecycleBinService's Native, declared
+/* Stands in for shell32.dll's SHQueryRecycleBinA and SHEmptyRecycleBinA (RecycleBinService's Native, declared
    without a CharSet: ANSI names). The recycle bin here is the user's trash of the freedesktop.org trash spec,
    $XDG_DATA_HOME/Trash (default ~/.local/share/Trash): the query counts the items in its files/ folder and the bytes
    they hold; emptying deletes them and their .trashinfo records in info/. There is no per-drive bin, so every

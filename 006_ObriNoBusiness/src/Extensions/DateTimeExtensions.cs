@@ -20,10 +20,10 @@ namespace ObriNo.Business.Extensions
         /// <returns>Дата в формате <see cref="DateTime"/> </returns>
         public static DateTime FromUnixTime(this long unixTime)
         {
-            DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // The result has Kind Utc. For example, 86400 gives 1970-01-02 00:00 UTC, and a
             // negative count gives a date before the epoch.
-            return dt.AddSeconds(unixTime);
+            return epoch.AddSeconds(unixTime);
         }
 
         /// <summary>
@@ -33,11 +33,11 @@ namespace ObriNo.Business.Extensions
         /// <returns>Число </returns>
         public static long ToUnixTime(this DateTime date)
         {
-            DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // The subtraction compares ticks only, so a Local date is counted as if it were UTC.
             // Convert.ToInt64 rounds fractional seconds to the nearest whole number, with halves
             // to even, so 2.5 s gives 2.
-            return Convert.ToInt64((date - dt).TotalSeconds);
+            return Convert.ToInt64((date - epoch).TotalSeconds);
         }
 
         #endregion

@@ -53,12 +53,12 @@ namespace ObriNo.Business.Extensions
             var attributes = Type.GetProperty(PropertyName).GetCustomAttributes(typeof(DisplayNameAttribute), false);
             // Only the first DisplayNameAttribute found is used. A property without one yields an
             // empty string rather than null.
-            var descriptionAttribute = attributes.Length > 0 ? attributes[0] as DisplayNameAttribute : null;
-            if (descriptionAttribute == null)
+            var displayNameAttribute = attributes.Length > 0 ? attributes[0] as DisplayNameAttribute : null;
+            if (displayNameAttribute == null)
             {
                 return string.Empty;
             }
-            return descriptionAttribute.DisplayName;
+            return displayNameAttribute.DisplayName;
         }
 
         #endregion

@@ -160,17 +160,17 @@ namespace ObriNo.Business.Models
             // 17 and the last at 33. This gives Name App, Parent Software\Vendor, root
             // HKEY_CURRENT_USER and, finally, Key Software\Vendor\App.
             var lastSlashIndex = Key.LastIndexOf("\\", StringComparison.Ordinal);
-            var firstSidIndex = Key.IndexOf("\\", StringComparison.Ordinal);
+            var firstSlashIndex = Key.IndexOf("\\", StringComparison.Ordinal);
             Name = Key.Substring(lastSlashIndex + 1);
             // The Parent length is the total length minus the root and its separator, minus the
             // leaf, minus the separator before the leaf: 37 - 18 - 3 - 1 = 15 in that example. A
             // key directly under its hive, or the hive itself, has an empty Parent.
-            Parent = lastSlashIndex > firstSidIndex ? Key.Substring(firstSidIndex + 1, Key.Length - Key.Substring(0, firstSidIndex + 1).Length - Key.Substring(lastSlashIndex + 1).Length - 1) : string.Empty;
-            var root = firstSidIndex < 0 ? Key : Key.Substring(0, firstSidIndex);
+            Parent = lastSlashIndex > firstSlashIndex ? Key.Substring(firstSlashIndex + 1, Key.Length - Key.Substring(0, firstSlashIndex + 1).Length - Key.Substring(lastSlashIndex + 1).Length - 1) : string.Empty;
+            var root = firstSlashIndex < 0 ? Key : Key.Substring(0, firstSlashIndex);
             Hive = ParseHiveFolderName(root);
             // Key is overwritten to drop the root and its separator, which leaves a path relative
             // to Hive, as OpenKey needs; for the hive itself that path is empty.
-            Key = firstSidIndex < 0 ? string.Empty : Key.Substring(root.Length + 1);
+            Key = firstSlashIndex < 0 ? string.Empty : Key.Substring(root.Length + 1);
             View = key.View;
             Value = valueName;
 

@@ -9,12 +9,9 @@ using Newtonsoft.Json.Bson;
 using Optimizer.Infrastructure.Contracts.Services;
 using Optimizer.Infrastructure.Utilities;
 using SettingsService.Extensions;
-using RegistryKeyPermissionCheck = Microsoft.Win32.RegistryKeyPermissionCheck;
-using RegistryKeyValueType = Microsoft.Win32.RegistryValueKind;
-using Registry = Microsoft.Win32.Registry;
-using ExportAttribute = System.ComponentModel.Composition.ExportAttribute;
-using ImportingConstructorAttribute = System.ComponentModel.Composition.ImportingConstructorAttribute;
-using Debug = System.Diagnostics.Debug;
+using Microsoft.Win32;
+using System.ComponentModel.Composition;
+using System.Diagnostics;
 
 namespace SettingsService
 {
@@ -37,26 +34,26 @@ namespace SettingsService
       {
          // create given type and return populated with it'defaults
          T instance = new T();
-         foreach (var p in instance.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
+         foreach (var property in instance.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public))
          {
-            if (!HasDefaultValueAttribute(instance, p))
+            if (!HasDefaultValueAttribute(instance, property))
             {
                continue;
             }
-            var dv = GetPropertyDefaultValue(instance, p);
-            if (dv == null)
+            var defaultValue = GetPropertyDefaultValue(instance, property);
+            if (defaultValue == null)
             {
                continue;
             }
-            if (p.PropertyType == typeof(bool))
+            if (property.PropertyType == typeof(bool))
             {
                // Get a boolean equivalent of the default value.
-               var dvBool = Convert.ToBoolean(dv);
-               p.SetValue(instance, dvBool);
+               var defaultBool = Convert.ToBoolean(defaultValue);
+               property.SetValue(instance, defaultBool);
             }
             else
             {
-               p.SetValue(instance, dv);
+               property.SetValue(instance, defaultValue);
             }
          }
          return instance;
@@ -103,7 +100,7 @@ namespace SettingsService
                   logger.Error("Failed to write settings to storage.");
                   return false;
                }
-               key.SetValue(settingsName, ToBinaryJson(settings), RegistryKeyValueType.Binary);
+               key.SetValue(settingsName, ToBinaryJson(settings), RegistryValueKind.Binary);
                return true;
             }
          }
@@ -154,8 +151,7 @@ namespace SettingsService
             using (BsonReader reader = new BsonReader(stream))
             {
                var serializer = new JsonSerializer();
-               T result = serializer.Deserialize<T>(reader);
-               return result;
+               return serializer.Deserialize<T>(reader);
             }
          }
       }

@@ -9,9 +9,9 @@ namespace LoggingService
     {
         private readonly log4net.ILog logger;
 
-        public Log4NetLogger(Type t)
+        public Log4NetLogger(Type type)
         {
-            logger = log4net.LogManager.GetLogger(t);
+            logger = log4net.LogManager.GetLogger(type);
         }
 
         public void Debug(object message)

@@ -28,7 +28,7 @@ namespace LoggingService
                     return;
                 }
               
-                var h = (Hierarchy)LogManager.GetRepository();
+                var hierarchy = (Hierarchy)LogManager.GetRepository();
 
                 var traceAppender = new TraceAppender();
                 var patternLayout = new PatternLayout() { ConversionPattern = LogPattern };
@@ -37,7 +37,7 @@ namespace LoggingService
                 traceAppender.Threshold = Level.Error;
                 traceAppender.Layout = patternLayout;
                 traceAppender.ActivateOptions();
-                h.Root.AddAppender(traceAppender);
+                hierarchy.Root.AddAppender(traceAppender);
 
                 // The log file: <LocalApplicationData>\<LogPath>\log.txt; MinimalLock lets the program and the updater share it.
                 var logFolder = LogPath.Replace("{vendor}", AssemblyHelpers.GetAssemblyCompanyName())
@@ -50,10 +50,10 @@ namespace LoggingService
                     Layout = patternLayout
                 };
                 fileAppender.ActivateOptions();
-                h.Root.AddAppender(fileAppender);
+                hierarchy.Root.AddAppender(fileAppender);
 
-                h.Root.Level = Level.Info;
-                h.Configured = true;
+                hierarchy.Root.Level = Level.Info;
+                hierarchy.Configured = true;
 
                 configured = true;
             }

@@ -39,10 +39,10 @@ namespace Optimizer.Infrastructure
 
                     if (property.PropertyType == typeof(bool))
                     {
-                        var flag = true;
-                        if (value == null || bool.TryParse(value, out flag))
+                        var switchValue = true;
+                        if (value == null || bool.TryParse(value, out switchValue))
                         {
-                            property.SetValue(result, flag);
+                            property.SetValue(result, switchValue);
                         }
                     }
                     else if (value != null)

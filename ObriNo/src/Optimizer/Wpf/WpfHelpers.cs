@@ -7,13 +7,13 @@ namespace Optimizer.Wpf
     public static class WpfHelpers
     {
         /// <summary>
-        /// Walks the visual tree below obj and yields every element of type T (without looking inside those).
+        /// Walks the visual tree below parent and yields every element of type T (without looking inside those).
         /// </summary>
-        public static IEnumerable<T> FindVisualChildren<T>(this DependencyObject obj) where T : DependencyObject
+        public static IEnumerable<T> FindVisualChildren<T>(this DependencyObject parent) where T : DependencyObject
         {
-            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
+            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
             {
-                var child = VisualTreeHelper.GetChild(obj, i);
+                var child = VisualTreeHelper.GetChild(parent, i);
 
                 if (child is T found)
                 {
